@@ -1,0 +1,16 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace CalsaTra.ServiceContracts.MfaShared
+{
+    [ExcludeFromCodeCoverage]
+    public enum MfaType
+    {
+        /// <summary>
+        /// Unknown is -1 so that zero stays a real choice, Totp.
+        /// </summary>
+        Unknown = -1,
+        Totp = 0,
+        Sms = 1,
+        Recovery = 2,
+    }
+}

@@ -1,0 +1,10 @@
+namespace CalsaTra.Domain.DeviceSecurityPosture
+{
+    /// <summary>
+    /// Wraps a single DspInstruction.
+    /// </summary>
+    public class DspInstructionDto
+    {
+        public DspInstruction Instruction { get; set; }
+    }
+}

@@ -1,0 +1,5 @@
+namespace CalsaTra.Domain2.LoginFlow;
+
+public class UserLoggedOutEvent
+{
+}

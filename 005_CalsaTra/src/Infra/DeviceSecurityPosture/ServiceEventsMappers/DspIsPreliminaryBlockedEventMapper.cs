@@ -1,0 +1,22 @@
+using CalsaTra.Common.Domain.Events;
+using CalsaTra.Domain2.DeviceSecurityPosture;
+using CalsaTra.Infra.EventsFromService;
+using DomainEvent = CalsaTra.Domain2.DeviceSecurityPosture.DspIsPreliminaryBlockedEvent;
+using ServiceContracts = CalsaTra.ServiceContracts.DeviceSecurityPosture.ServiceMessages.DspIsPreliminaryBlockedEvent;
+
+namespace CalsaTra.Infra.DeviceSecurityPosture.ServiceEventsMappers
+{
+    /// <summary>
+    /// Passes the service's new preliminary-blocked value on to the app; it is kept apart from the
+    /// final blocked event.
+    /// </summary>
+    public class DspIsPreliminaryBlockedEventMapper : EventMapperBase<ServiceContracts, DomainEvent>
+    {
+        public DspIsPreliminaryBlockedEventMapper(IEvents events, IMessagingServer serviceEvents) :
+            base(events, serviceEvents)
+        {
+        }
+
+        protected override DomainEvent Make(ServiceContracts source) => new DomainEvent(source.NewValue);
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using System.Linq;
+using CalsaTra.Common.Domain.Events;
+using CalsaTra.Domain2.FeatureFlags;
+using CalsaTra.Infra.EventsFromService;
+using DomainFlag = CalsaTra.Common.Domain.FeatureFlags.FeatureFlag;
+using ServiceFlag = CalsaTra.ServiceContracts.FeatureFlags.FeatureFlag;
+using ServiceContracts = CalsaTra.ServiceContracts.FeatureFlags.FeatureFlagsChangedEvent;
+using DomainEvent = CalsaTra.Domain2.FeatureFlags.FeatureFlagsChangedEvent;
+
+namespace CalsaTra.Infra.FeatureFlags
+{
+    /// <summary>
+    /// Publishes the service's feature flag list as an app event and keeps the flag telling whether
+    /// it was fetched online.
+    /// </summary>
+    public class FeatureFlagsChangedEventMapper : EventMapperBase<ServiceContracts, DomainEvent>
+    {
+        public FeatureFlagsChangedEventMapper(IEvents events, IMessagingServer serviceEvents) :
+            base(events, serviceEvents)
+        {
+        }
+
+        protected override DomainEvent Make(ServiceContracts source) =>
+            new DomainEvent(source.Flags.Select(Map), source.IsFetchedOnline);
+
+        /// <summary>
+        /// Each service flag needs its own case; a flag added to the contract but not here throws
+        /// NotImplementedException, so that message is never published.
+        /// </summary>
+        private DomainFlag Map(ServiceFlag flag) => flag switch
+        {
+            ServiceFlag.DspFirewallPrecheck => DomainFlag.DspFirewallPrecheck,
+            ServiceFlag.PlanEditing => DomainFlag.PlanEditing,
+            ServiceFlag.SupportLevelBasedOnVersion => DomainFlag.SupportLevelBasedOnVersion,
+            ServiceFlag.TosUpdated => DomainFlag.TosUpdated,
+            ServiceFlag.ValidateCredentialsFirstOnLogin => DomainFlag.ValidateCredentialsFirstOnLogin,
+            _ => throw new NotImplementedException($"Got unknown VpnState {flag}.")
+        };
+    }
+}

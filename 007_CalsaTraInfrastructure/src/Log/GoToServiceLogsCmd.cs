@@ -1,0 +1,6 @@
+namespace CalsaTra.Infrastructure.Log
+{
+    public class GoToServiceLogsCmd
+    {
+    }
+}

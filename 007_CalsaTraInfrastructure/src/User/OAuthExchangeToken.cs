@@ -1,0 +1,42 @@
+using CalsaTra.Common.Domain.Log;
+using CalsaTra.Domain.User;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace CalsaTra.Infrastructure.User
+{
+    /// <summary>
+    /// Passes a sign-in exchange token from Set to the single pending Receive call.
+    /// </summary>
+    public class OAuthExchangeToken : IOAuthExchangeTokenReceiver, IOAuthExchangeTokenSetter
+    {
+        private readonly ILog _log;
+        private TaskCompletionSource<string>? _waitingForExchangeToken;
+
+        public OAuthExchangeToken(ILog log)
+        {
+            _log = log;
+        }
+
+        public Task<string> Receive(CancellationToken cancellationToken)
+        {
+            _log.Info("Waiting for exchange token.");
+            // A new Receive cancels the previous waiter; only the latest caller gets the token.
+            _waitingForExchangeToken?.TrySetCanceled();
+            _waitingForExchangeToken = new TaskCompletionSource<string>();
+            // The callback reads the field at cancel time, so a later Receive's task may be the
+            // one cancelled.
+            cancellationToken.Register(() => _waitingForExchangeToken.TrySetCanceled());
+
+            return _waitingForExchangeToken.Task;
+        }
+
+        public void Set(string exchangeToken)
+        {
+            _log.Info("Exchange token received.");
+            // Has no effect if nobody is waiting or the waiter was already completed; the token is
+            // not stored.
+            _waitingForExchangeToken?.TrySetResult(exchangeToken);
+        }
+    }
+}

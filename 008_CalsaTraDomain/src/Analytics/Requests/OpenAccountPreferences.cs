@@ -1,0 +1,12 @@
+namespace CalsaTra.Domain.Analytics.Requests
+{
+    public class OpenAccountPreferences : AnalyticEventBase
+    {
+        public override string Category => "Preferences";
+        public override string Action => "Open Account preferences";
+        /// <summary>
+        /// There is no label, so it is null.
+        /// </summary>
+        public override string Label => null;
+    }
+}

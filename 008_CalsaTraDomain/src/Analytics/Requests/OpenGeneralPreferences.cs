@@ -1,0 +1,12 @@
+namespace CalsaTra.Domain.Analytics.Requests
+{
+    public class OpenGeneralPreferences : AnalyticEventBase
+    {
+        public override string Category => "Preferences";
+        public override string Action => "Open General preferences";
+        /// <summary>
+        /// There is no label, so it is null.
+        /// </summary>
+        public override string Label => null;
+    }
+}

@@ -1,0 +1,25 @@
+using CalsaTra.Domain.Api.Models;
+using CalsaTra.Domain.Vpn.Models;
+
+namespace CalsaTra.Domain.Analytics.Requests
+{
+    public class VpnConnecting : AnalyticEventBase
+    {
+        /// <summary>
+        /// Only shared gateways are named in the label. Every other gateway type gets the generic
+        /// organization wording.
+        /// </summary>
+        public VpnConnecting(ConnectionAttemptInfo connectionAttemptInfo)
+        {
+            Label = connectionAttemptInfo.Type switch
+            {
+                GatewayType.Shared => $"Connecting to shared Gateway `{connectionAttemptInfo.DisplayName}` using `{connectionAttemptInfo.VpnProtocol.ToAnalyticsString()}`",
+                _                  => $"Connecting to organization Gateway using `{connectionAttemptInfo.VpnProtocol.ToAnalyticsString()}`"
+            };
+        }
+
+        public override string Category => Domain.Analytics.Category.VPN;
+        public override string Action   => Domain.Analytics.AppAction.Connecting;
+        public override string Label    { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalsaTra.Domain.Api.Models
+{
+    public class Config
+    {
+        public string ClientId { get; set; }
+    }
+}

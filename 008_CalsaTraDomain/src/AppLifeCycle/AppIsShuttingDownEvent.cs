@@ -1,0 +1,9 @@
+namespace CalsaTra.Domain.AppLifeCycle
+{
+    /// <summary>
+    /// Marker event with no data.
+    /// </summary>
+    public class AppIsShuttingDownEvent
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace CalsaTra.Domain.Service
+{
+    public class ServiceIsRunningEvent
+    {
+    }
+
+    public class ServiceNotRunningEvent
+    {
+    }
+}

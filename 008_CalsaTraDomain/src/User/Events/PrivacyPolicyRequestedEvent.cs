@@ -1,0 +1,10 @@
+namespace CalsaTra.Domain.User.Events
+{
+    /// <summary>
+    /// Requests the privacy policy step.
+    /// </summary>
+    public class PrivacyPolicyRequestedEvent : OnboardingRequestedBaseEvent
+    {
+        public PrivacyPolicyRequestedEvent() { }
+    }
+}

@@ -1,0 +1,39 @@
+using DalnoTro.KillSwitchSdk;
+using CalsaTra.Common.Domain.Log;
+using CalsaTra.Service.Domain.Firewall.Firewall;
+using System.Collections.Generic;
+
+namespace CalsaTra.Service.Infra.Firewall
+{
+    public partial class KillSwitchSdkFirewallAdapter : IFirewallAdapter
+    {
+        const int ERROR_FILE_NOT_FOUND = 2;
+
+        private readonly KillSwitchManager _killSwitchManager;
+        private readonly List<string> _whiteListedApps;
+        private readonly ILog _log;
+
+        public KillSwitchSdkFirewallAdapter(
+            KillSwitchManager killSwitchManager,
+            List<string> whiteListedApps,
+            ILog log)
+        {
+            _killSwitchManager = killSwitchManager;
+            _whiteListedApps = whiteListedApps;
+            _log = log;
+        }
+
+        public void BlockNonVpnTraffic(bool isLanAccessEnabled)
+        {
+            // Whitelisted apps keep network access while everything else outside the VPN is
+            // blocked. LAN traffic is allowed only when the flag is set.
+            SafeKillSwitchManagerAction(ksm => ksm.BlockNonVpnTraffic(_whiteListedApps, isLanAccessEnabled),
+                nameof(_killSwitchManager.BlockNonVpnTraffic));
+        }
+
+        public void StopBlockingTraffic()
+        {
+            SafeKillSwitchManagerAction(ksm => ksm.StopBlockingTraffic(), nameof(_killSwitchManager.StopBlockingTraffic));
+        }
+    }
+}
