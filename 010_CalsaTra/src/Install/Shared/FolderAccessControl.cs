@@ -35,7 +35,7 @@ namespace CalsaTra.Install.Shared
                 Directory.CreateDirectory(path);
             }
 
-            var security = Directory.GetAccessControl(path);
+            var security = new DirectoryInfo(path).GetAccessControl();
 
             // Disable inheritance and remove existing permissions
             security.SetAccessRuleProtection(true, false);
@@ -49,7 +49,7 @@ namespace CalsaTra.Install.Shared
             // Set Administrators as owner
             security.SetOwner(AdminSid);
 
-            Directory.SetAccessControl(path, security);
+            new DirectoryInfo(path).SetAccessControl(security);
 
             // Subfolders are reset after the root is saved, so they inherit the new root rules.
             RestrictAllSubfolders(path, excludedSubfolders);
@@ -62,10 +62,10 @@ namespace CalsaTra.Install.Shared
                 Directory.CreateDirectory(path);
             }
 
-            var security = Directory.GetAccessControl(path);
+            var security = new DirectoryInfo(path).GetAccessControl();
 
             security.AddAccessRule(CreateReadAndExecuteRule(UsersSid));
-            Directory.SetAccessControl(path, security);
+            new DirectoryInfo(path).SetAccessControl(security);
         }
 
         public static FileSystemAccessRule CreateFullControlRule(SecurityIdentifier securityIdentifier)
@@ -114,7 +114,7 @@ namespace CalsaTra.Install.Shared
         public static AuthorizationRuleCollection GetDirectoryRules(string dirPath)
         {
             // Includes inherited rules, which the comparer then rejects as unmatched.
-            return Directory.GetAccessControl(dirPath)
+            return new DirectoryInfo(dirPath).GetAccessControl()
                 .GetAccessRules(true, true, typeof(SecurityIdentifier));
         }
 
@@ -135,7 +135,7 @@ namespace CalsaTra.Install.Shared
             {
                 if (!excludedFullPaths.Contains(NormalizePath(d)))
                 {
-                    var subSecurity = Directory.GetAccessControl(d);
+                    var subSecurity = new DirectoryInfo(d).GetAccessControl();
 
                     // Protection is turned on and explicit rules removed, then inheritance is
                     // switched back on without copying, so the subfolder takes only its parent's
@@ -144,7 +144,7 @@ namespace CalsaTra.Install.Shared
                     RemoveExplicitRules(subSecurity);
                     subSecurity.SetAccessRuleProtection(false, false);
 
-                    Directory.SetAccessControl(d, subSecurity);
+                    new DirectoryInfo(d).SetAccessControl(subSecurity);
                     RestrictSubfolders(d, excludedFullPaths);
                 }
             }

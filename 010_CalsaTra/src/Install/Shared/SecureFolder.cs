@@ -49,7 +49,8 @@ namespace CalsaTra.Install.Shared
         /// </summary>
         public static void SecurelyDelete(string folderPath)
         {
-            FolderAccessControl.RestrictFolderPermissionsToAdmin(folderPath);
+            if (OperatingSystem.IsWindows())
+                FolderAccessControl.RestrictFolderPermissionsToAdmin(folderPath);
             Directory.Delete(folderPath, true);
         }
 

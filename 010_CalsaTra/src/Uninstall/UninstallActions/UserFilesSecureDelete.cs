@@ -44,7 +44,7 @@ namespace CalsaTra.Uninstall.UninstallActions
                 {
                     foreach (var userPath in _userFoldersToDelete)
                     {
-                        var path = $"{folder}\\{userPath}";
+                        var path = Path.Combine(folder, userPath.Replace('\\', Path.DirectorySeparatorChar));
                         if (Directory.Exists(path))
                         {
                             foldersPath.Add(path);
