@@ -18,7 +18,7 @@ namespace DalnoTro.ValsaLiaNetworkSdk
             // Event kinds other than node, relay and error are only logged, never forwarded.
             switch (payload)
             {
-                case Event.Node(var nodeEvent):
+                case Event.Node nodeEvent:
                 {
                     // Node state is lower-cased. A missing endpoint, hostname or nickname becomes
                     // an empty string, so consumers never get null for these.
@@ -42,7 +42,7 @@ namespace DalnoTro.ValsaLiaNetworkSdk
                     break;
                 }
 
-                case Event.Relay(var relayEvent):
+                case Event.Relay relayEvent:
                 {
                     // Connection state is lower-cased to match node state, and weight is cast to
                     // int.
@@ -63,7 +63,7 @@ namespace DalnoTro.ValsaLiaNetworkSdk
                     break;
                 }
 
-                case Event.Error(var errorEvent):
+                case Event.Error errorEvent:
                 {
                     var telioErrorEvent =
                         new TelioErrorEvent(errorEvent.body.level, errorEvent.body.msg,

@@ -1,0 +1,7 @@
+namespace DalnoTro.ValsaLiaNetworkSdk;
+
+public enum SplitTunnelMode
+{
+    Default,
+    Inverse
+}
