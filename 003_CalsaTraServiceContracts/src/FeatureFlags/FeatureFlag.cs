@@ -5,7 +5,6 @@ namespace CalsaTra.ServiceContracts.FeatureFlags
     /// <summary>
     /// Feature flags with their values as string hashes.
     /// </summary>
-    [ExcludeFromCodeCoverage]
     public enum FeatureFlag
     {
         /// <summary>

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace CalsaTra.ServiceContracts.LoginFlow
 {
-    [ExcludeFromCodeCoverage]
     public enum AuthenticationProvider
     {
         /// <summary>

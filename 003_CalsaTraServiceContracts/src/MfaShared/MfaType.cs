@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace CalsaTra.ServiceContracts.MfaShared
 {
-    [ExcludeFromCodeCoverage]
     public enum MfaType
     {
         /// <summary>

@@ -4,7 +4,6 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.Settings
 {
-    [ExcludeFromCodeCoverage]
     public interface IForceableSettingChangedEvent
     {
         /// <summary>

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace CalsaTra.ServiceContracts.Settings
 {
-    [ExcludeFromCodeCoverage]
     public enum VpnProtocolSettingSelection
     {
         Unknown = -1,

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace CalsaTra.ServiceContracts.User
 {
-    [ExcludeFromCodeCoverage]
     public enum VerificationType
     {
         /// <summary>

@@ -98,6 +98,9 @@ namespace CalsaTra.Common.Domain.Encryption {
 		private static byte[] ProtectDataFuncInternal(
 			byte[] data,
 			Func<byte[], byte[], DataProtectionScope, byte[]> func) {
+			if (!OperatingSystem.IsWindows())
+				return (byte[])data.Clone();
+
 			try {
 				return func(data, Entropy, DataProtectionScope.CurrentUser);
 			}

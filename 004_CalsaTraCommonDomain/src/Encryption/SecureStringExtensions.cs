@@ -6,6 +6,13 @@ using System.Text;
 namespace CalsaTra.Common.Domain.Encryption {
 	public static class SecureStringExtensions {
 		/// <summary>
+		/// The plaintext of the secure string; null for a null instance or null ciphertext.
+		/// </summary>
+		public static string ToInsecureString(this B2BSecureString secret) {
+			return secret;
+		}
+
+		/// <summary>
 		/// Every intermediate plaintext buffer is wiped in finally, even when protectFunc throws.
 		/// </summary>
 		public static byte[] ToProtectedBytes(this SecureString secret, Func<byte[], byte[]> protectFunc) {

@@ -5,7 +5,7 @@ using CalsaTra.ServiceContracts.AlwaysOnVpn.ServiceMessages;
 namespace CalsaTra.ServiceContracts.AlwaysOnVpn.State
 {
     [ExcludeFromCodeCoverage]
-    public abstract class TimedAlwaysOnVpnStateBase : AlwaysOnVpnStateBase
+    public abstract class TimedAlwaysOnVpnStateBase : ServiceMessages.AlwaysOnVpnStateBase
     {
         public DateTime EndsAtUtc { get; set; }
 

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace CalsaTra.ServiceContracts.AppVersioning.ServiceMessages
 {
-    [ExcludeFromCodeCoverage]
     public enum SupportabilityLevel
     {
         /// <summary>

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace CalsaTra.ServiceContracts.Vpn.ServiceMessages
 {
-    [ExcludeFromCodeCoverage]
     public enum VpnTechnology
     {
         OpenTcp = 0,

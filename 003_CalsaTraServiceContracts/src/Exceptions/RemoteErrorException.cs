@@ -1,0 +1,17 @@
+using System;
+
+namespace CalsaTra.ServiceContracts.Exceptions
+{
+    public class RemoteErrorException : ServerHandledException
+    {
+        /// <summary>
+        /// The message is "ErrorCode &lt;code&gt;": the app reads the code back from it.
+        /// </summary>
+        public RemoteErrorException(int? errorCode, Exception innerException) : base($"{nameof(ErrorCode)} {errorCode}", innerException)
+        {
+            ErrorCode = errorCode;
+        }
+
+        public int? ErrorCode { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace CalsaTra.ServiceContracts.Exceptions
+{
+    [DataContract]
+    public abstract class WrappedExceptionDetailsBase
+    {
+    }
+}

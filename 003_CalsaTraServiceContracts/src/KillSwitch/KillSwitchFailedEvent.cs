@@ -1,0 +1,16 @@
+using System.Diagnostics.CodeAnalysis;
+using CalsaTra.ServiceContracts.Messaging;
+
+namespace CalsaTra.ServiceContracts.KillSwitch
+{
+    [ExcludeFromCodeCoverage]
+    public class KillSwitchFailedEvent : IServiceMessage
+    {
+        public string ExceptionInfo { get; set; }
+        /// <summary>
+        /// True when enabling failed, false when disabling failed.
+        /// </summary>
+        public bool FailedToEnable { get; set; }
+        public bool IsKillSwitchFileNotFound { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Diagnostics.CodeAnalysis;
+using CalsaTra.ServiceContracts.Messaging;
+using CalsaTra.ServiceContracts.MfaShared;
+
+namespace CalsaTra.ServiceContracts.LoginFlow.AppMessages
+{
+    [ExcludeFromCodeCoverage]
+    public class LoginMfaCmd : IAppCommand
+    {
+        public string OrganizationId { get; set; }
+        public string VerificationCode { get; set; }
+        public MfaType MfaType { get; set; }
+    }
+}

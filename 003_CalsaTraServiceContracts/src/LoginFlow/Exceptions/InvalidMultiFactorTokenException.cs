@@ -1,0 +1,8 @@
+using CalsaTra.ServiceContracts.Exceptions;
+
+namespace CalsaTra.ServiceContracts.LoginFlow.Exceptions
+{
+    public class InvalidMultiFactorTokenException : ServerHandledException
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System.Diagnostics.CodeAnalysis;
+using CalsaTra.ServiceContracts.Messaging;
+using CalsaTra.ServiceContracts.Serialization;
+
+namespace CalsaTra.ServiceContracts.Settings.ServiceMessages
+{
+    [ExcludeFromCodeCoverage]
+    public class LanAccessSettingChangedEvent : IServiceMessage, IForceableSettingChangedEvent
+    {
+        public SerializableOption<bool> NewValue { get; set; }
+        public bool IsForced { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Diagnostics.CodeAnalysis;
+using CalsaTra.ServiceContracts.Messaging;
+using CalsaTra.ServiceContracts.Serialization;
+
+namespace CalsaTra.ServiceContracts.Settings.ServiceMessages.SmartAccess
+{
+    [ExcludeFromCodeCoverage]
+    public class SmartAccessDnsNameChangedEvent : IServiceMessage
+    {
+        public SerializableOption<SmartAccessInfo> NewValue { get; set; }
+        public bool IsForced { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace CalsaTra.ServiceContracts.User.AppMessages
+{
+    [ExcludeFromCodeCoverage]
+    public class CompletePrivacyPolicyCmd : CompleteOnboardingStepCmdBase
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using CalsaTra.ServiceContracts.Exceptions;
+
+namespace CalsaTra.ServiceContracts.User.Exceptions
+{
+    public class InvalidVerificationCodeException : ServerHandledException
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace CalsaTra.ServiceContracts.Vpn.ServiceMessages
+{
+    [ExcludeFromCodeCoverage]
+    public class ConnectionInfo
+    {
+        public string GatewayId { get; set; }
+        public string DisplayName { get; set; }
+        public VpnTechnology VpnProtocol { get; set; }
+        public bool IsPreferredProtocol { get; set; }
+    }
+}
