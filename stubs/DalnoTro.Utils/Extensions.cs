@@ -67,6 +67,9 @@ namespace DalnoTro.Utils
     public static class StringExtensions
     {
         public static void EnsureDirectoryExists(this string path) => Directory.CreateDirectory(path);
+
+        /// <summary>The first <paramref name="length"/> characters, or the whole string when it is shorter.</summary>
+        public static string Left(this string value, int length) => value.Length <= length ? value : value.Substring(0, length);
     }
 
     /// <summary>A point on the earth; distances in metres.</summary>

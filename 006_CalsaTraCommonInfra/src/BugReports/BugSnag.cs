@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using System.Threading.Tasks;
+using Exception = System.Exception;
 
 namespace CalsaTra.Common.Infra.BugReports
 {

@@ -28,7 +28,7 @@ namespace CalsaTra.Common.Infra.Log
             RegexOptions.Compiled,
             matchTimeout: System.TimeSpan.FromMilliseconds(100));
 
-        public static string HideIpAddresses(string message) => ReplaceWithRegex(message, IpV4AddressRegex, match => $"[IP:{match.Value.GetHashCode()}]");
+        public static string HideIpAddresses(this string message) => ReplaceWithRegex(message, IpV4AddressRegex, match => $"[IP:{match.Value.GetHashCode()}]");
 
         private static string ReplaceWithRegex(this string message, Regex regex, MatchEvaluator matchEvaluator)
         {

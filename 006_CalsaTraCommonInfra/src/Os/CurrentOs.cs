@@ -154,6 +154,9 @@ namespace CalsaTra.Common.Infra.Os
         /// </summary>
         private T GetValueFromCurrentVersionRegistryKey<T>(string value)
         {
+            if (!OperatingSystem.IsWindows())
+                return default;
+
             try
             {
                 using var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", false);

@@ -18,6 +18,7 @@ using CalsaTra.Common.Domain.Exceptions;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Common.Domain.Repository;
 using Void = DalnoTro.Utils.Void;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 #nullable enable
 
@@ -136,7 +137,7 @@ namespace CalsaTra.Common.Infra.Repository
             await SafelyExecuteDbOperationAsync(db => UpdateOptionValue(db, id, newValue));
         }
 
-        public async Task<bool> Modify<T>(string id, Func<Option<T>, (Option<T> updatedValue, bool)> modifyFunc) where T : class
+        public async Task<bool> Modify<T>(string id, Func<Option<T>, (Option<T>, bool)> modifyFunc) where T : class
         {
             if (string.IsNullOrWhiteSpace(id))
                 throw new ArgumentNullException(nameof(id));

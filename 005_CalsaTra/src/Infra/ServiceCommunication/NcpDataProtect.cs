@@ -1,8 +1,8 @@
 using System;
 using CalsaTra.Domain2.DataProtect;
-using NordSecurity.Communication.Pipes;
-using NordSecurity.Communication.Pipes.Client;
-using NordSecurity.Communication.Pipes.Encryption;
+using BrareVan.Communication.Pipes;
+using BrareVan.Communication.Pipes.Client;
+using BrareVan.Communication.Pipes.Encryption;
 
 namespace CalsaTra.Infra.ServiceCommunication
 {

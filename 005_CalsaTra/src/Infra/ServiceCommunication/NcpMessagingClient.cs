@@ -10,8 +10,8 @@ using CalsaTra.Domain2.LoginFlow.Exceptions;
 using CalsaTra.Domain2.Service;
 using CalsaTra.Domain2.User.Exceptions;
 using CalsaTra.ServiceContracts.Messaging;
-using NordSecurity.Communication.Pipes;
-using NordSecurity.Communication.Pipes.PubSub;
+using BrareVan.Communication.Pipes;
+using BrareVan.Communication.Pipes.PubSub;
 using RemoteErrorException = CalsaTra.Domain2.Exceptions.RemoteErrorException;
 using Void = DalnoTro.Utils.Void;
 

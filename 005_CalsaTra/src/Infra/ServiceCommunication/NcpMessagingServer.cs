@@ -4,9 +4,9 @@ using System.Threading.Tasks;
 using DalnoTro.Utils;
 using CalsaTra.Common.Domain.Boot;
 using CalsaTra.Common.Domain.Log;
-using NordSecurity.Communication.Pipes;
-using NordSecurity.Communication.Pipes.PubSub;
-using NordSecurity.Communication.Pipes.Server;
+using BrareVan.Communication.Pipes;
+using BrareVan.Communication.Pipes.PubSub;
+using BrareVan.Communication.Pipes.Server;
 using CalsaTra.Infra.EventsFromService;
 
 namespace CalsaTra.Infra.ServiceCommunication

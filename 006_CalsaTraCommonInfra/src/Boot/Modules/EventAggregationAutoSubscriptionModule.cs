@@ -5,7 +5,7 @@ using Autofac.Core.Registration;
 using Autofac.Core.Resolving.Pipeline;
 using CalsaTra.Common.Domain.Events;
 
-namespace CalsaTra.Boot.Modules;
+namespace CalsaTra.Common.Infra.Boot.Modules;
 
 /// <summary>
 /// An <see cref="Autofac"/> module that auto-subscribes instances of types that implement <see cref="IListen"/>
@@ -21,9 +21,9 @@ public sealed class EventAggregationAutoSubscriptionModule : Autofac.Module
 	{
 		registration.PipelineBuilding += (_, pipeline) =>
 		{
-			// Placed at the end of the Sharing phase so it runs around the shared-instance lookup.
-			// A singleton can still reach SubscribeListener on later resolves.
-			pipeline.Use(PipelinePhase.Sharing, MiddlewareInsertionMode.EndOfPhase, SubscribeListener);
+			// Placed at the end of the Activation phase, so each new instance is subscribed once,
+			// right after it is created.
+			pipeline.Use(PipelinePhase.Activation, MiddlewareInsertionMode.EndOfPhase, SubscribeListener);
 		};
 	}
 

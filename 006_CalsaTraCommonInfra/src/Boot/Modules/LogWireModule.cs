@@ -7,6 +7,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using static Autofac.Core.Resolving.Pipeline.PipelinePhase;
+using Module = Autofac.Module;
 
 namespace CalsaTra.Common.Infra.Boot.Modules
 {

@@ -1,9 +1,8 @@
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Service.Communication.AppMessagesHandling;
-using NordSecurity.Communication.Pipes;
-using NordSecurity.Communication.Pipes.Client;
-using NordSecurity.Communication.Pipes.Encryption;
-using NordSecurity.SecureData;
+using BrareVan.Communication.Pipes;
+using BrareVan.Communication.Pipes.Client;
+using BrareVan.Communication.Pipes.Encryption;
 
 namespace CalsaTra.Service.Communication.NcpAdapter
 {

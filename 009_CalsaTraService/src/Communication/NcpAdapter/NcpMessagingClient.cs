@@ -1,7 +1,7 @@
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Service.Communication.ServiceEvents;
 using CalsaTra.ServiceContracts.Messaging;
-using NordSecurity.Communication.Pipes.PubSub;
+using BrareVan.Communication.Pipes.PubSub;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -3,10 +3,11 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Flare.Net;
-using Nord.Common.Validation.FileSigning;
+using Melranex.Common.Validation.FileSigning;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Domain.Timer;
-using CalsaTra.Service.Domain.Update.Updates;
+using ITimer = CalsaTra.Domain.Timer.ITimer;
+using static CalsaTra.Service.Domain.Update.Updates;
 using DalnoTro.Utils;
 using UpdateInfo = CalsaTra.Service.Domain.Update.Models.UpdateInfo;
 using UpdateChannel = CalsaTra.Service.Domain.Update.Models.UpdateChannel;
@@ -328,8 +329,8 @@ namespace CalsaTra.Service.Infra.Update
             return argsString.ToString();
         }
 
-        private static Nord.Common.Validation.FileSigning.CertificateInfo Map(CertificateInfo ci) =>
-            new Nord.Common.Validation.FileSigning.CertificateInfo
+        private static Melranex.Common.Validation.FileSigning.CertificateInfo Map(CertificateInfo ci) =>
+            new Melranex.Common.Validation.FileSigning.CertificateInfo
                 (ci.CertificateThumbprint, ci.CertificateName, ci.IssuerOid);
 
         private enum CheckOutcome

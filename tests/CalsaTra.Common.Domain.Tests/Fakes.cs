@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading.Tasks;
+using CalsaTra.Common.Domain.Log;
+using CalsaTra.Common.Domain.MainThread;
+
+namespace CalsaTra.Common.Domain.Tests
+{
+    internal class RecordingLog : ILog
+    {
+        public ConcurrentQueue<string> Lines { get; } = new ConcurrentQueue<string>();
+        public void Init(string context) => Lines.Enqueue($"init {context}");
+        public void Info(string message = null, Exception exception = null) => Lines.Enqueue($"info {message}");
+        public void Warn(string message = null, Exception exception = null) => Lines.Enqueue($"warn {message}");
+        public void Error(string message = null, Exception exception = null) => Lines.Enqueue($"error {message}");
+        public void Fatal(string message = null, Exception exception = null) => Lines.Enqueue($"fatal {message}");
+        public Task Dispose() => Task.CompletedTask;
+    }
+
+    /// <summary>Runs the work at once on the calling thread; returns null tasks when not running.</summary>
+    internal class InlineMainThread : IMainThread
+    {
+        public bool Running { get; set; } = true;
+        public Task InvokeAsync(Action action) { action(); return Task.CompletedTask; }
+        public Task<T> InvokeAsync<T>(Func<T> func) => Task.FromResult(func());
+        public Task InvokeAsync(Func<Task> func) => Running ? func() : null;
+        public Task<R> InvokeAsync<R>(Func<Task<R>> func) => func();
+        public void ScheduleInEventQueue(Action action) => action();
+    }
+}
