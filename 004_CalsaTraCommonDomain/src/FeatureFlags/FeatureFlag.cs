@@ -10,6 +10,11 @@ namespace CalsaTra.Common.Domain.FeatureFlags
 		E2M6G9S4B1Y7Q3X5N,
 		F8J1L5P7Z2K4W9T6R,
 		GD4ZHMT4PP741GFM,
-		TermsOfServicePopup
+		TermsOfServicePopup,
+		NcpValsaLia,
+		ShowNewMeshnetFeatures,
+		ShowNewApplicationUi,
+		ShowScannerInNewApplicationUi,
+		ProfiledThreatProtection
     }
 }

@@ -22,12 +22,12 @@ namespace CalsaTra.Domain.AlwaysOnVpn
         }
 
         /// <summary>
-        /// A null value means the setting is unknown, so the adapter is left as it is.
+        /// An empty value means the setting is unknown, so the adapter is left as it is.
         /// </summary>
         public Task Handle(AlwaysOnVpnEnabledChangedEvent e)
             => SyncTask.Run(() =>
             {
-                if (e.NewValue is null)
+                if (!e.NewValue.HasValue)
                     return;
 
                 if (e.NewValue.Value)

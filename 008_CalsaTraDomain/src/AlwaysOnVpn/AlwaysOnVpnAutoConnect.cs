@@ -31,7 +31,7 @@ namespace CalsaTra.Domain.AlwaysOnVpn
         /// </summary>
         public async Task Handle(AlwaysOnVpnEnabledChangedEvent e)
         {
-            if (e.NewValue is null)
+            if (!e.NewValue.HasValue)
                 return;
 
             var lastValue = _lastReceivedEnabledValue;

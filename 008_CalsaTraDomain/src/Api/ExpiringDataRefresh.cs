@@ -8,6 +8,7 @@ using CalsaTra.Common.Domain.Exceptions;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.Timer;
+using ITimer = CalsaTra.Domain.Timer.ITimer;
 
 namespace CalsaTra.Domain.Api
 {

@@ -9,6 +9,7 @@ using CalsaTra.Domain.Api;
 using CalsaTra.Domain.User;
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.Timer;
+using ITimer = CalsaTra.Domain.Timer.ITimer;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Common.Domain.Exceptions;
@@ -38,6 +39,35 @@ namespace CalsaTra.Domain.ApiNotify
         private string?                   _clientId;
         private CancellationTokenSource   _cancellationTokenSource;
         private NotificationTokens?       _notificationTokens;
+
+        /// <summary>
+        /// Each retry waits a random delay from the options' interval for that retry; the delay is
+        /// drawn when the attempt before it fails. The full retry goes on with the default delay
+        /// once its intervals are used up, until logout cancels it.
+        /// </summary>
+        public ApiNotifications(IApiNotificationsService apiNotificationsService, INotificationsApi notificationsApi,
+            ITimer timer, ILog log, Options options)
+        {
+            _apiNotificationsService = apiNotificationsService;
+            _notificationsApi        = notificationsApi;
+            _timer                   = timer;
+            _log                     = log;
+            _cancellationTokenSource = new CancellationTokenSource();
+
+            _notificationServiceConnectRetry = new Retry()
+                .SetNumOfRetries(options.NotificationServiceConnectRetryIntervals.Count + 1)
+                .RetryOn(ex => ex is not OperationCanceledException)
+                .WithLog((msg, ex) => log.Warn(msg, ex));
+            _notificationServiceConnectRetry.OnError((_, attempt) => _notificationServiceConnectRetry.SetSleepInBetween(
+                GetDelay(attempt - 1, options.NotificationServiceConnectRetryIntervals)));
+
+            _fullNotificationConnectRetry = new Retry()
+                .SetNumOfRetries(int.MaxValue)
+                .RetryOn(ex => ex is not OperationCanceledException)
+                .WithLog((msg, ex) => log.Warn(msg, ex));
+            _fullNotificationConnectRetry.OnError((_, attempt) => _fullNotificationConnectRetry.SetSleepInBetween(
+                GetDelay(attempt - 1, options.FullNotificationConnectRetryIntervals, options.DefaultFullRetryDelay)));
+        }
 
         public Task Handle(TokensChangedEvent e)
             => SyncTask.Run(() =>

@@ -10,6 +10,7 @@ using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.Boot;
 using CalsaTra.Domain.Repository;
 using CalsaTra.Domain.Timer;
+using ITimer = CalsaTra.Domain.Timer.ITimer;
 using CalsaTra.Domain.User;
 
 namespace CalsaTra.Domain.AppVersioning
@@ -85,8 +86,8 @@ namespace CalsaTra.Domain.AppVersioning
 
             if (_isLastLevelCritical.Value)
             {
-                // rememberDevice is false so the device is not kept for the next login.
-                await _user.Logout(rememberDevice: false);
+                // The app itself signs out here; the server did not initiate it.
+                await _user.Logout(isRemoteInitiated: false);
             }
             else
             {

@@ -16,6 +16,7 @@ using CalsaTra.Domain.DeviceSecurityPosture.Checkers;
 using CalsaTra.Domain.DeviceSecurityPosture.CheckResults;
 using CalsaTra.Domain.Exceptions;
 using CalsaTra.Domain.Timer;
+using ITimer = CalsaTra.Domain.Timer.ITimer;
 using CalsaTra.Domain.User.Events;
 
 namespace CalsaTra.Domain.DeviceSecurityPosture
@@ -55,7 +56,7 @@ namespace CalsaTra.Domain.DeviceSecurityPosture
 
         public DspCheckResultsSender(IEnumerable<IDspRuleChecker> checkers, ITimer timer, IDateTime dateTimeProvider,
             IDspEvaluationApi dspEvaluationApi, ILog log, IEvents events, IAppContext appContext, IDeviceId deviceId,
-            Version calsaTraVersion, Options options)
+            System.Version calsaTraVersion, Options options)
         {
             _checkers = checkers;
             _timer = timer;

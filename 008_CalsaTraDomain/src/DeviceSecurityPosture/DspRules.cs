@@ -10,6 +10,7 @@ using CalsaTra.Domain.Api;
 using CalsaTra.Domain.Api.Models.DeviceSecurityPosture;
 using CalsaTra.Domain.Repository;
 using CalsaTra.Domain.Timer;
+using ITimer = CalsaTra.Domain.Timer.ITimer;
 using CalsaTra.Domain.User.Events;
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.User;

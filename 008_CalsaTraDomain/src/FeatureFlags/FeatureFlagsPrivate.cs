@@ -8,6 +8,7 @@ using CalsaTra.Domain.Api;
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.Repository;
 using CalsaTra.Domain.Timer;
+using ITimer = CalsaTra.Domain.Timer.ITimer;
 using CalsaTra.Domain.User.Events;
 
 namespace CalsaTra.Domain.FeatureFlags

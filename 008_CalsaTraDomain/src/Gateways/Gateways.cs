@@ -63,7 +63,7 @@ namespace CalsaTra.Domain.Gateways
                 // a second fetch.
                 if (_gateways == null)
                 {
-                    await LoadFromApi();
+                    await LoadFromApi(System.Threading.CancellationToken.None);
                 }
             }
             catch (DomainException)

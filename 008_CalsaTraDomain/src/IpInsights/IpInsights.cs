@@ -10,6 +10,7 @@ using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.Exceptions.RemoteError;
 using CalsaTra.Domain.Repository;
 using CalsaTra.Domain.Timer;
+using ITimer = CalsaTra.Domain.Timer.ITimer;
 using CalsaTra.Domain.User.Events;
 using CalsaTra.Domain.Vpn;
 using CalsaTra.Domain.Vpn.Events;
@@ -103,6 +104,21 @@ namespace CalsaTra.Domain.IpInsights
                 : new IpInsightsChangedOfflineEvent(data);
         }
 
+        /// <summary>
+        /// Asks about the VPN connection while one is active, else about the plain public IP. A
+        /// dropped result is not cached: the refresh is cancelled and tried again shortly.
+        /// </summary>
+        protected override async Task<Expiring<IpInsight>> Get(CancellationToken cancellationToken)
+        {
+            var result = _currentConnection.IsActive
+                ? await GetIpInsightFromVpnConnectionInfo(cancellationToken)
+                : await GetIpInsight(cancellationToken);
+
+            return result.HasValue
+                ? result.Value
+                : throw new OperationCanceledException("No IP insight for the current connection state.");
+        }
+
         // VPN state is determined from VpnStateChangedEvent only and may not occur due to technical reasons
         // This method can be called for timer eventually when VPN is off
         private async Task<Option<Expiring<IpInsight>>> GetIpInsight(CancellationToken cancellationToken)
@@ -146,7 +162,7 @@ namespace CalsaTra.Domain.IpInsights
             var firstApiCallTime = _dateTime.Now;
 
             // retry if VPN connection data is absent in BE 
-            return await _apiCallWhenVpnOnRetry.ThrowIfAllFail(async () =>
+            return await _apiCallWhenVpnOnRetry.ThrowIfAllFail<Option<Expiring<IpInsight>>>(async () =>
             {
                 // With three retries at five minutes apart this limit is reached only if calls
                 // themselves stall; past one hour the result is None.

@@ -23,8 +23,7 @@ namespace CalsaTra.Domain.IpInsights
             // The first insight always publishes because the stored code starts null.
             if (_lastCountryCode == e.NewValue.CountryCode) return;
             _lastCountryCode = e.NewValue.CountryCode;
-            _events.Publish(new IpInsightCountryChangedEvent(e.NewValue.CountryCode, e.NewValue.Country),
-                isMainThread: false);
+            _events.PublishAndForget(new IpInsightCountryChangedEvent(e.NewValue.CountryCode, e.NewValue.Country));
         });
     }
 }

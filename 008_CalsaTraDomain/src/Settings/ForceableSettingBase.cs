@@ -120,7 +120,7 @@ namespace CalsaTra.Domain.Settings
         protected sealed override Task<T> ConvertToExternal(T? internalValue) => Task.FromResult(internalValue!.Value);
         protected sealed override async Task<Option<T?>> GetUserValue() =>
             (await GetValueFromRepository()) switch {
-                var value and not null => value.Value.ToOption(),
+                var value and not null => value.ToOption(),
                 _ => Option<T?>.None,
             };
     }

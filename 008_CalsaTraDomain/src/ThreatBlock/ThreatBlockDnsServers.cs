@@ -6,6 +6,7 @@ using CalsaTra.Common.Domain.Log;
 using CalsaTra.Domain.Api;
 using CalsaTra.Domain.Repository;
 using CalsaTra.Domain.Timer;
+using ITimer = CalsaTra.Domain.Timer.ITimer;
 using System.Threading;
 using System.Threading.Tasks;
 using CalsaTra.Domain.User.Events;

@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using DalnoTro.Utils;
 using CalsaTra.Domain.DeviceId;
-using CalsaTra.Domain.Events;
+using CalsaTra.Common.Domain.Events;
 
 namespace CalsaTra.Domain.User
 {

@@ -104,6 +104,27 @@ namespace CalsaTra.Domain.User
         }
 
         /// <summary>
+        /// Sign-in through a third-party provider: only the hash of a one-time secret goes out
+        /// with the request, the user signs in on the provider's page, and the exchange token that
+        /// comes back is traded, with the secret itself, for the API tokens.
+        /// </summary>
+        public async Task LoginWith3rdParty(string organizationId, AuthenticationProvider authenticationProvider, CancellationToken cancelToken = default)
+        {
+            var secret = _oAuthSecretFactory.Create();
+            var oAuthInfo = await _authenticationApi.GetOAuthInfo(organizationId, authenticationProvider, secret.SecretHash, cancelToken);
+
+            _events.PublishAndForget(new RedirectUserToLoginUriCmd(new Uri(oAuthInfo.LoginUrl)));
+
+            var exchangeToken = await _oAuthExchangeTokenReceiver.Receive(cancelToken);
+            var isSuccessfulLogin = await HandleMfa(() => _authenticationApi.LoginWithOAuth(exchangeToken, secret.Secret, cancelToken));
+
+            if (isSuccessfulLogin)
+            {
+                await UpdateLoggedInInfo(organizationId, cancelToken);
+            }
+        }
+
+        /// <summary>
         /// Restores a session without the network: needs a stored organization id, stored tokens
         /// and every essential info readable from storage, else announces logged out.
         /// </summary>
@@ -162,7 +183,7 @@ namespace CalsaTra.Domain.User
         public void RefreshRemoteSettings()
         {
             _events.PublishAndForget(new ExpireDataCmd<List<UserService>>());
-            _events.PublishAndForget(new ExpireDataCmd<UserCentralizedSettings>());
+            _events.PublishAndForget(new ExpireDataCmd<Api.Models.UserCentralizedSettings>());
             _events.PublishAndForget(new ExpireDataCmd<List<MfaConfigurationItem>>());
         }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using CalsaTra.Domain.Api.Models;
-using CalsaTra.Domain.Gateways.CustomDnses;
+using static CalsaTra.Domain.Gateways.CustomDnses;
 using CalsaTra.Domain.ThreatBlock;
 using CalsaTra.Domain.Vpn.Models;
 using CalsaTra.Common.Domain.Log;

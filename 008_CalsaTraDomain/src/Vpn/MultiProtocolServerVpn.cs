@@ -18,7 +18,7 @@ namespace CalsaTra.Domain.Vpn
     /// Routes each connection to the single adapter that supports its protocol. Credential or DNS
     /// changes become a reconnect by raising a synthetic Disconnected state.
     /// </summary>
-    public class MultiProtocolServerVpn : IServerVpn, IListen<ServiceCredentialsChangedEvent>
+    public class MultiProtocolServerVpn : Vpn.IServerVpn, IListen<ServiceCredentialsChangedEvent>
     {
         public interface IVpnProtocolAdapter : IVpnStateChangePublisher
         {

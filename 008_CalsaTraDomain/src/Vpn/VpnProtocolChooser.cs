@@ -5,6 +5,7 @@ using DalnoTro.Utils;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Domain.Api.Models;
+using CalsaTra.Domain.Exceptions;
 using CalsaTra.Domain.Settings.Protocol;
 using CalsaTra.Domain.Vpn.Events;
 using CalsaTra.Domain.Vpn.Models;
@@ -111,6 +112,66 @@ namespace CalsaTra.Domain.Vpn
         }
 
         public VpnTechnology Current => _preparedList[_index];
+
+        /// <summary>
+        /// Starts a new walk over the protocols the gateway offers: the preferred rotation of the
+        /// chosen protocol, or in Auto mode the order the history suggests, without the protocols
+        /// the gateway lacks. Throws when none is left.
+        /// </summary>
+        public void Reset(IEnumerable<VpnTechnology> available)
+        {
+            _preparedList = PrepareList(available);
+            _index = -1;
+
+            if (_preparedList.Length == 0)
+            {
+                throw new FailedToChooseServerException("The gateway offers no protocol to try.", _log.Info);
+            }
+        }
+
+        /// <summary>
+        /// Throws once every protocol of the walk has been tried.
+        /// </summary>
+        public VpnTechnology MoveToNext()
+        {
+            if (_preparedList == null || _index + 1 >= _preparedList.Length)
+            {
+                throw new FailedToChooseServerException("All protocols have been tried.", _log.Info);
+            }
+
+            _index++;
+            return Current;
+        }
+
+        /// <summary>
+        /// Takes the new set of protocols without starting over, if the current protocol is still
+        /// among them; otherwise changes nothing and returns false.
+        /// </summary>
+        public bool TryUpdateSilently(IEnumerable<VpnTechnology> available, VpnTechnology current)
+        {
+            var list = PrepareList(available);
+            var index = System.Array.IndexOf(list, current);
+            if (index < 0)
+            {
+                return false;
+            }
+
+            _preparedList = list;
+            _index = index;
+            return true;
+        }
+
+        private VpnTechnology[] PrepareList(IEnumerable<VpnTechnology> available)
+        {
+            var availableList = available.ToList();
+            var order = _currentVpnProtocolSetting is { } setting
+                        && setting != VpnProtocolSettingSelection.Auto
+                        && setting != VpnProtocolSettingSelection.Unknown
+                ? _preferredProtocolRotations[setting.ToVpnTechnology()]
+                : GetAutoListForCurrentNetwork();
+
+            return order.Where(availableList.Contains).ToArray();
+        }
 
         public Task Handle(VpnProtocolSettingChangedEvent e)
         {

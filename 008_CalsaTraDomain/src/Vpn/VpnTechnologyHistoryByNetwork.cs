@@ -47,7 +47,7 @@ namespace CalsaTra.Domain.Vpn
             await _repository.Overwrite(CurrentNetworkKey, new VpnTechnologyHistoryRecord
             {
                 VpnTechnologies = Technologies
-            });
+            }.ToOption());
         }
 
         public async Task Handle(WiFiChangedEvent e)

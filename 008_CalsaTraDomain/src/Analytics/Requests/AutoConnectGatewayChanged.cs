@@ -9,11 +9,11 @@ namespace CalsaTra.Domain.Analytics.Requests
             // Only public gateways include their name in the label.
             switch (gateway.Type)
             {
-                case Gateway.GatewayType.Public:
+                case GatewayType.Shared:
                     Label = $"Selected shared Gateway `{gateway.Name}` for auto-connect";
                     break;
 
-                case Gateway.GatewayType.Private:
+                case GatewayType.Private:
                 // Unknown gateway types are reported the same as private ones.
                 default:
                     Label = "Selected organization Gateway for auto-connect";

@@ -153,7 +153,7 @@ namespace CalsaTra.Domain.Settings.AutoConnectToGateway
                     // The migration is marked done before copying, so a failure in the copy below
                     // is not retried.
                     _dbMigrations.Completed.Add(migrationId);
-                    await _repository.Overwrite(_dbMigrations);
+                    await _repository.Overwrite(_dbMigrations.ToOption());
                     
                     // Online-fetched values are skipped. The legacy AutoConnectToGatewayId is
                     // copied into the new GatewayData.Id.

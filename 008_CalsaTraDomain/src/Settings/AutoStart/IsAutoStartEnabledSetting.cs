@@ -12,7 +12,7 @@ namespace CalsaTra.Domain.Settings.AutoStart
     /// Auto-start setting kept in app context storage as an inverted "disabled" flag, with a
     /// one-time stored-data migration.
     /// </summary>
-    public class IsAutoStartEnabledSetting : AppContextForceableSettingBase<bool>, IIsAutoStartEnabledSetting
+    public class IsAutoStartEnabledSetting : AppContextForceableSettingBase<bool, bool?>, IIsAutoStartEnabledSetting
     {
         private readonly IAutoStartAdapter _autoStartAdapter;
         private bool _isForcedLocallyCached;
@@ -47,7 +47,7 @@ namespace CalsaTra.Domain.Settings.AutoStart
                 // Recorded as done before rewriting the model, so a failure afterwards does not
                 // repeat it.
                 _dbMigrations.Completed.Add(migrationId);
-                await Repository.Overwrite(_dbMigrations);
+                await Repository.Overwrite(_dbMigrations.ToOption());
                 // Any existing record becomes disabled; with none, it becomes enabled offline, or
                 // stays unset when fetched online. IsForcedLocally resets to false.
                 isAutoStartDisabledModel = new IsAutoStartDisabled
@@ -73,6 +73,12 @@ namespace CalsaTra.Domain.Settings.AutoStart
             // Assumes a stored value exists; null here would throw.
             return Task.FromResult(!internalValue.Value);
         }
+
+        protected override async Task<Option<bool?>> GetUserValue() => (await GetValueFromRepository()) switch
+        {
+            var value and not null => value.ToOption(),
+            _ => Option<bool?>.None,
+        };
 
         protected override bool IsForcedFromRemoteSettingsEvent(UserCentralizedSettingsChangedEvent e)
         {

@@ -76,7 +76,7 @@ namespace CalsaTra.Domain.Settings.Protocol
             {
                 var reconnectGateway = _currentConnection.ActiveGateway.Value;
 
-                _mainThread.Post(() => _vpn.Connect(reconnectGateway.Identifier));
+                _mainThread.ScheduleInEventQueue(() => _vpn.Connect(reconnectGateway.Identifier));
             }
         }
 

@@ -26,6 +26,21 @@ namespace CalsaTra.Domain.Settings.Protocol
             }
         }
 
+        public static VpnProtocolSettingSelection ToVpnProtocolSettingSelection(this VpnTechnology t)
+        {
+            switch (t)
+            {
+                case VpnTechnology.OpenUdp:
+                    return VpnProtocolSettingSelection.OpenVpnUdp;
+                case VpnTechnology.OpenTcp:
+                    return VpnProtocolSettingSelection.OpenVpnTcp;
+                case VpnTechnology.ValsaLia:
+                    return VpnProtocolSettingSelection.ValsaLia;
+                default:
+                    return VpnProtocolSettingSelection.Unknown;
+            }
+        }
+
         /// <summary>
         /// Falls back to the enum name, so new values still produce a label instead of failing.
         /// </summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using DalnoTro.Utils;
 using CalsaTra.Common.Domain.DateTime;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
@@ -8,6 +9,7 @@ using CalsaTra.Domain.Api;
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.Repository;
 using CalsaTra.Domain.Timer;
+using ITimer = CalsaTra.Domain.Timer.ITimer;
 
 namespace CalsaTra.Domain.User.EssentialLoginInfos
 {
@@ -49,7 +51,7 @@ namespace CalsaTra.Domain.User.EssentialLoginInfos
                 await _userRepository.Overwrite(Option<Expiring<UserRemoteSettings>>.None);
 
                 // Schedule refresh for UserCentralizedSettings to skip repository refresh
-                ScheduleRefreshAfterRepository(wasRecentlyUpdated: true);
+                ScheduleRefreshAfterRepository(null, forceRefresh: true);
 
                 return true;
             }

@@ -4,10 +4,10 @@ using CalsaTra.Domain.Browser;
 namespace CalsaTra.Domain.User.Events
 {
     /// <summary>
-    /// Always forces the public browser for the login URI.
+    /// Rethrows browser launch failures so the login flow can react to them.
     /// </summary>
     public class RedirectUserToLoginUriCmd : GoToUrlCmdBase
     {
-        public RedirectUserToLoginUriCmd(Uri uri) : base(uri, forcePublicBrowser: true) { }
+        public RedirectUserToLoginUriCmd(Uri uri) : base(uri, rethrowException: true) { }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using CalsaTra.Domain.Api.Models;
 
 namespace CalsaTra.Domain.Vpn.Models
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using CalsaTra.Domain.Api.Models;
 
 namespace CalsaTra.Domain.Vpn.Models
 {

@@ -9,7 +9,7 @@ namespace CalsaTra.Domain.Api
     /// <summary>
     /// Fetches gateways and custom DNS entries.
     /// </summary>
-    public interface IB2BGatewaysApi
+    public interface IGatewaysApi
     {
         Task<Expiring<List<Gateway>>> Get(CancellationToken cancellationToken = default);
 

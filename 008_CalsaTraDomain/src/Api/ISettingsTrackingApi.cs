@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using CalsaTra.Domain.Settings.Tracking;
+
+namespace CalsaTra.Domain.Api
+{
+    public interface ISettingsTrackingApi
+    {
+        Task SendAll(IEnumerable<SettingChangedTrackingInfo> settings, string deviceId, long unixTimeMs, CancellationToken cancellationToken = default);
+        Task SendSingle(SettingChangedTrackingInfo setting, string deviceId, long unixTimeMs, CancellationToken cancellationToken = default);
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Net;
+
+namespace CalsaTra.Domain.Api.Models
+{
+    public class Route
+    {
+        public Route()
+        {
+        }
+
+        public Route(IPAddress destination, byte netMaskLength)
+        {
+            Destination = destination;
+            NetMaskLength = netMaskLength;
+        }
+
+        public IPAddress Destination { get; set; }
+        public byte NetMaskLength { get; set; }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Route route &&
+                   Equals(Destination, route.Destination) &&
+                   NetMaskLength == route.NetMaskLength;
+        }
+
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(Destination, NetMaskLength);
+        }
+
+        public override string ToString()
+        {
+            return $"{Destination}/{NetMaskLength}";
+        }
+    }
+}

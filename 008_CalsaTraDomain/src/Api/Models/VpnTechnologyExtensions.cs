@@ -1,0 +1,12 @@
+using CalsaTra.Domain.Settings.Protocol;
+
+namespace CalsaTra.Domain.Api.Models
+{
+    public static class VpnTechnologyExtensions
+    {
+        /// <summary>
+        /// The same label the protocol setting of this technology has.
+        /// </summary>
+        public static string ToAnalyticsString(this VpnTechnology t) => t.ToVpnProtocolSettingSelection().ToAnalyticsString();
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalsaTra.Domain.AppContext
+{
+    public interface IAppContext
+    {
+        bool IsUserLoggedOrLoggingIn { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalsaTra.Domain.DeviceId
+{
+    public interface IDeviceId
+    {
+        string Get();
+    }
+}

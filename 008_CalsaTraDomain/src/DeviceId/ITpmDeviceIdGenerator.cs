@@ -1,0 +1,12 @@
+using System;
+
+namespace CalsaTra.Domain.DeviceId
+{
+    /// <summary>
+    /// Null when this source gives no identifier on the machine.
+    /// </summary>
+    public interface ITpmDeviceIdGenerator
+    {
+        Guid? Generate();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace CalsaTra.Domain.DeviceSecurityPosture
+{
+    public interface IDspForceStatusUpdate
+    {
+        Task ForceRefresh();
+    }
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using CalsaTra.Domain.Api.Models;
+
+namespace CalsaTra.Domain.Organizations
+{
+    public interface IOrganizations
+    {
+        Task<IEnumerable<AuthenticationMethodType>> GetAuthenticationMethods(string organizationId, CancellationToken cancellationToken = default);
+    }
+}

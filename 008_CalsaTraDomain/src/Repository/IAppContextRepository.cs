@@ -1,0 +1,24 @@
+using System;
+using System.Threading.Tasks;
+using DalnoTro.Utils;
+
+namespace CalsaTra.Domain.Repository
+{
+    /// <summary>
+    /// App-wide storage; each class type has at most one stored value.
+    /// </summary>
+    public interface IAppContextRepository
+    {
+        event EventHandler RepositoryDeleted;
+
+        Task<Option<T>> Get<T>() where T : class;
+
+        Task<bool> Exists<T>() where T : class;
+
+        Task Overwrite<T>(Option<T> newValue) where T : class;
+
+        Task<bool> Modify<T>(Func<Option<T>, (Option<T> newValue, bool updated)> modifyFunc) where T : class;
+
+        Task<bool> Delete<T>() where T : class;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CalsaTra.Domain.Repository.Migrations.Helpers
+{
+    public interface IWiFiProfiles
+    {
+        IReadOnlyDictionary<string, string> GetSsidsByProfileName();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace CalsaTra.Domain.Repository.Migrations
+{
+    public interface IDbMigrator
+    {
+        Task ApplyMigrations();
+    }
+}

@@ -1,0 +1,6 @@
+namespace CalsaTra.Domain.Settings.AlwaysOnVpn
+{
+    public interface IAlwaysOnVpnSetting : ISettingBase<bool>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace CalsaTra.Domain.Settings.AppStartAutoConnect
+{
+    public interface IIsAppStartAutoConnectEnabledSetting : ISettingBase<bool>
+    {
+    }
+}

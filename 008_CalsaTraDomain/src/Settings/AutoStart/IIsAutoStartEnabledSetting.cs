@@ -1,0 +1,6 @@
+namespace CalsaTra.Domain.Settings.AutoStart
+{
+    public interface IIsAutoStartEnabledSetting : ISettingBase<bool>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalsaTra.Domain.Settings
+{
+    public interface IForceableSettingChangedEvent : ISettingChangedEvent
+    {
+        bool IsForced { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace CalsaTra.Domain.Settings.KillSwitch
+{
+    public interface IIsKillSwitchEnabledSetting : ISettingBase<bool>
+    {
+    }
+}

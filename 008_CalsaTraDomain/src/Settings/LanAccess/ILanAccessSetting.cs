@@ -1,0 +1,6 @@
+namespace CalsaTra.Domain.Settings.LanAccess
+{
+    public interface ILanAccessSetting : ISettingBase<bool>
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using System.Threading.Tasks;
+
+namespace CalsaTra.Domain.Settings.Protocol
+{
+    public interface IVpnProtocolSetting
+    {
+        /// <summary>
+        /// Tells whether the user is connected now and how the new selection would affect that.
+        /// </summary>
+        ProtocolChangeConflict GetConflict(VpnProtocolSettingSelection newVpnProtocolSetting);
+
+        Task SetVpnProtocol(VpnProtocolSettingSelection newVpnProtocolSetting,
+            ProtocolChangeConflict protocolChangeConflict, bool isForcedLocally = false);
+
+        Task RemoveForcedLocallyFlag();
+    }
+}

@@ -1,0 +1,6 @@
+namespace CalsaTra.Domain.Settings.ThreatBlock
+{
+    public interface IThreatBlockSetting : ISettingBase<bool>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace CalsaTra.Domain.Settings.VpnNotifications
+{
+    public interface IAreVpnNotificationsEnabledSetting : ISettingBase<bool>
+    {
+    }
+}

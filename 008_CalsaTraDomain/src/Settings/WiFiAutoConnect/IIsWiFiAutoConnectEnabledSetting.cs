@@ -1,0 +1,6 @@
+namespace CalsaTra.Domain.Settings.WiFiAutoConnect
+{
+    public interface IIsWiFiAutoConnectEnabledSetting : ISettingBase<bool>
+    {
+    }
+}

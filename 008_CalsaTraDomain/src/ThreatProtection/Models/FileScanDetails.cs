@@ -1,0 +1,24 @@
+namespace CalsaTra.Domain.ThreatProtection.Models
+{
+    public class FileScanDetails
+    {
+        public FileScanDetails(uint error, string filename, ulong fileSize, uint scanDuration, string malwareName)
+        {
+            Error = error;
+            Filename = filename;
+            FileSize = fileSize;
+            ScanDuration = scanDuration;
+            MalwareName = malwareName;
+        }
+
+        public uint Error { get; }
+
+        public string Filename { get; }
+
+        public ulong FileSize { get; }
+
+        public uint ScanDuration { get; }
+
+        public string MalwareName { get; }
+    }
+}

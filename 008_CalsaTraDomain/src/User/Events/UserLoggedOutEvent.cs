@@ -1,0 +1,6 @@
+namespace CalsaTra.Domain.User.Events
+{
+    public class UserLoggedOutEvent
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+
+namespace CalsaTra.Domain.User
+{
+    public interface IUserVerification
+    {
+        /// <summary>
+        /// Returns the seconds to wait before another code may be requested.
+        /// </summary>
+        Task<int> SendVerificationCode();
+    }
+}

@@ -1,0 +1,16 @@
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using DalnoTro.Utils;
+using CalsaTra.Domain.Vpn.Models;
+
+namespace CalsaTra.Domain.Vpn
+{
+    public interface INetworkInformation
+    {
+        /// <summary>
+        /// The address the VPN gave this device for the connection; None when it cannot be read.
+        /// </summary>
+        Task<Option<IPAddress>> GetVpnLocalIp(ConnectionAttemptInfo connectionAttemptInfo, CancellationToken cancellationToken);
+    }
+}

@@ -1,0 +1,10 @@
+namespace CalsaTra.Domain.Vpn.Models
+{
+    public enum VpnError
+    {
+        Other,
+        AuthenticationError,
+        CertificateMissingInSystem,
+        UnknownValsaLiaError
+    }
+}

@@ -1,0 +1,81 @@
+using System.Linq;
+using System.Threading.Tasks;
+using CalsaTra.Domain.AlwaysOnVpn;
+using CalsaTra.Domain.AlwaysOnVpn.Events;
+using CalsaTra.Domain.Api.Models;
+using CalsaTra.Domain.AutoConnect;
+using CalsaTra.Domain.Repository;
+using CalsaTra.Domain.Settings.AlwaysOnVpn;
+using CalsaTra.Domain.Settings.AppStartAutoConnect;
+using CalsaTra.Domain.Settings.KillSwitch;
+using CalsaTra.Domain.User.Events;
+
+namespace CalsaTra.Domain.Tests
+{
+    public class SettingsTests
+    {
+        private static UserCentralizedSettingsChangedEvent KillSwitch(bool isEnforced, bool enabled)
+            => new(new UserCentralizedSettings { KillSwitch = new BoolSetting { IsEnforced = isEnforced, Enabled = enabled } }, true);
+
+        [Fact]
+        public async Task Enforced_organisation_value_overrides_the_users_until_enforcement_ends()
+        {
+            var events = Broker.Create();
+            var userRepository = new UserSettingsAndCacheRepository(new MemoryRepository(), new NullLog());
+            userRepository.SetUser("user-1");
+            var setting = new IsKillSwitchEnabledSetting(events, userRepository, new NullLog());
+            events.Subscribe(setting);
+            var changes = new Recorder<IsKillSwitchEnabledChangedEvent>(events);
+            string Last() => $"{changes.Got.Last().NewValue.Value}/{changes.Got.Last().IsForced}";
+
+            await events.Publish(KillSwitch(isEnforced: false, enabled: false));
+            await setting.Overwrite(true);
+            Assert.Equal("True/False", Last());
+
+            await events.Publish(KillSwitch(isEnforced: true, enabled: false));
+            Assert.Equal("False/True", Last());
+
+            await setting.Overwrite(true);
+            Assert.Equal("False/True", Last());
+
+            await events.Publish(KillSwitch(isEnforced: false, enabled: false));
+            Assert.Equal("True/False", Last());
+        }
+
+        private class Connection : IAutomaticConnection
+        {
+            public int Ensured;
+            public Task EnsureConnection() { Ensured++; return Task.CompletedTask; }
+        }
+
+        /// <summary>
+        /// Each step is "on"/"off" (an always-on change from storage), "ON"/"OFF" (from an online
+        /// fetch) or "is-off" (the service reports always-on currently off).
+        /// </summary>
+        [Theory]
+        [InlineData("ON", 1)]
+        [InlineData("on", 0)]
+        [InlineData("off on", 1)]
+        [InlineData("on ON", 0)]
+        [InlineData("on is-off on", 1)]
+        public async Task Always_on_connects_only_when_it_turns_on(string steps, int connects)
+        {
+            var events = Broker.Create();
+            var userRepository = new UserSettingsAndCacheRepository(new MemoryRepository(), new NullLog());
+            userRepository.SetUser("user-1");
+            var connection = new Connection();
+            var autoConnect = new AlwaysOnVpnAutoConnect(new IsAppStartAutoConnectEnabledSetting(events, userRepository, new NullLog()),
+                connection, new NullLog());
+
+            foreach (var step in steps.Split(' '))
+            {
+                if (step == "is-off")
+                    await autoConnect.Handle(new AlwaysOnVpnCurrentlyIsOffEvent(false));
+                else
+                    await autoConnect.Handle(new AlwaysOnVpnEnabledChangedEvent(step.ToLower() == "on", false, step.ToUpper() == step));
+            }
+
+            Assert.Equal(connects, connection.Ensured);
+        }
+    }
+}
