@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using CalsaTra.Domain.Api;
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Common.Domain.Exceptions;
+using CalsaTra.Domain.Exceptions.RemoteError;
 using CalsaTra.Infrastructure.Api.Deserializers;
 using CalsaTra.Infrastructure.Api.Mappers;
 using CalsaTra.Infrastructure.Api.Models;
@@ -31,8 +32,8 @@ namespace CalsaTra.Infrastructure.Api
     {
         private readonly ILog _log;
         /// <summary>
-        /// Only read here, never assigned in this class, so SendMfaSms and LoginMfa throw
-        /// InvalidOperationException while it is still null.
+        /// The token of the last sign-in that asked for a second factor; SendMfaSms and LoginMfa
+        /// throw InvalidOperationException while it is still null.
         /// </summary>
         private string _mfaToken;
 
@@ -176,9 +177,17 @@ namespace CalsaTra.Infrastructure.Api
 
         private async Task LoginInternal(HttpRequestMessage httpRequestMessage, CancellationToken cancellationToken)
         {
-            await Send(httpRequestMessage,
-                new DefaultExceptionMapDeserializer<TokensWith2Fa>(_log),
-                cancellationToken);
+            try
+            {
+                await Send(httpRequestMessage,
+                    new DefaultExceptionMapDeserializer<TokensWith2Fa>(_log),
+                    cancellationToken);
+            }
+            catch (MustEnterMfaException e)
+            {
+                _mfaToken = e.MfaToken;
+                throw;
+            }
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace CalsaTra.Infrastructure.Api
                     Content = new StringContent(JsonConvert.SerializeObject(result, ClientApiFormats.JsonSettings), Encoding.UTF8, "application/json")
                 },
                 deserializer: new DefaultExceptionMapDeserializer<DspInstructionResponse>(_log),
-                cancellation: cancellationToken);
+                cancellationToken: cancellationToken);
             return Map(response);
         }
 

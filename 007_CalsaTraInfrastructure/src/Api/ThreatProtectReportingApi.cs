@@ -9,14 +9,14 @@ using DalnoTro.ClientApiSdk.Extensions.Exceptions;
 using DalnoTro.ClientApiSdk.Extensions.TokensStorage;
 using DalnoTro.ClientApiSdk.Managers;
 using CalsaTra.Infrastructure.Api.Deserializers;
-using CalsaTra.Domain.ThreatProtection.ThreatProtectMalwareEventsReporting;
+using static CalsaTra.Domain.ThreatProtection.ThreatProtectMalwareEventsReporting;
 using CalsaTra.Domain.ThreatProtection.Models;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Linq;
 using System.Threading.Tasks;
-using CalsaTra.Domain.ThreatProtection.ThreatProtectDailyStatisticsReporting;
+using static CalsaTra.Domain.ThreatProtection.ThreatProtectDailyStatisticsReporting;
 using CalsaTra.Infrastructure.Api.Models;
 
 

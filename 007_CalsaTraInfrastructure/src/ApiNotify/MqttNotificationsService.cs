@@ -5,8 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using DalnoTro.Utils;
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Diagnostics;
+using MQTTnet.Diagnostics.Logger;
 using MQTTnet.Protocol;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -22,7 +21,8 @@ using CalsaTra.Domain.FeatureFlags;
 using CalsaTra.Domain.Timer;
 using CalsaTra.Domain.User;
 
-using IMqttClient = MQTTnet.Client.IMqttClient;
+using IMqttClient = MQTTnet.IMqttClient;
+using ITimer = CalsaTra.Domain.Timer.ITimer;
 
 namespace CalsaTra.Infrastructure.ApiNotify
 {
@@ -34,7 +34,7 @@ namespace CalsaTra.Infrastructure.ApiNotify
 		private readonly ITimer _timer;
 		private readonly IUser _user;
 		private readonly IDspCheckResultsSender _dspCheck;
-		private readonly MqttFactory _mqttFactory;
+		private readonly MqttClientFactory _mqttFactory;
 		private readonly MqttClientSubscribeOptions _mqttClientSubscribeOptions;
 		private IMqttClient _mqttClient;
 		/// <summary>
@@ -52,8 +52,8 @@ namespace CalsaTra.Infrastructure.ApiNotify
 		private int _threatProtectionConfigurationChanged;
 
 		/// <summary>
-		/// The client is built here but never connected; connecting with the subscribe options and
-		/// certificate handler is left to the rest of the class.
+		/// The client is built here; StartListening connects it with the subscribe options and the
+		/// certificate handler.
 		/// </summary>
 		public MqttNotificationsService(string pinnedPublicKey, ILog log, IEvents events, ITimer timer, IUser user, IDspCheckResultsSender dspCheck)
 		{
@@ -63,7 +63,7 @@ namespace CalsaTra.Infrastructure.ApiNotify
 			_timer = timer;
 			_user = user;
 			_dspCheck = dspCheck;
-			_mqttFactory = new MqttFactory(new MqttLoggerAdapter(log));
+			_mqttFactory = new MqttClientFactory(new MqttLoggerAdapter(log));
 
 			// Every topic is subscribed with at-least-once QoS, so the same message can arrive
 			// twice; handlers only set flags, so repeats are harmless.
@@ -115,9 +115,7 @@ namespace CalsaTra.Infrastructure.ApiNotify
 		/// </summary>
 		private async Task OnMessageReceived(MqttApplicationMessageReceivedEventArgs e)
 		{
-			string payload = e.ApplicationMessage?.PayloadSegment.Array is not null
-				? Encoding.UTF8.GetString(e.ApplicationMessage.PayloadSegment.Array, e.ApplicationMessage.PayloadSegment.Offset, e.ApplicationMessage.PayloadSegment.Count)
-				: null;
+			string payload = e.ApplicationMessage?.ConvertPayloadToString();
 			// A payload that is not valid JSON makes JObject.Parse throw here, before the
 			// acknowledgement is sent.
 			JObject jPayload = !string.IsNullOrEmpty(payload) ? JObject.Parse(payload) : null;

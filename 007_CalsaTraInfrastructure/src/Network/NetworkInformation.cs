@@ -56,8 +56,8 @@ namespace CalsaTra.Infrastructure.Network
         {
             switch (connectionAttemptInfo.VpnProtocol)
             {
-                case VpnTechnology.OpenVpnUdp:
-                case VpnTechnology.OpenVpnTcp:
+                case VpnTechnology.OpenUdp:
+                case VpnTechnology.OpenTcp:
                     // The adapter is matched by its description text, so this string must equal
                     // the installed adapter's description exactly.
                     return await GetVpnAdapterIp("TAP-CalsaTra Windows Adapter V9", cancellationToken);

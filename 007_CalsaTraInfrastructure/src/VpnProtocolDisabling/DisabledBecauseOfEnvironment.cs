@@ -1,5 +1,5 @@
 using CalsaTra.Domain.Api.Models;
-using CalsaTra.Domain.VpnProtocolDisabling.VpnProtocolDisabling;
+using static CalsaTra.Domain.VpnProtocolDisabling.VpnProtocolDisabling;
 using System.Collections.Generic;
 using DalnoTro.ValsaLiaNetworkSdk;
 

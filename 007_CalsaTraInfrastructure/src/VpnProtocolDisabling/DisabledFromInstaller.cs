@@ -1,5 +1,5 @@
 using CalsaTra.Domain.Api.Models;
-using CalsaTra.Domain.VpnProtocolDisabling.VpnProtocolDisabling;
+using static CalsaTra.Domain.VpnProtocolDisabling.VpnProtocolDisabling;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
@@ -41,12 +41,12 @@ namespace CalsaTra.Infrastructure.VpnProtocolDisabling
 
                 if (File.Exists(_options.DisableOpenVpnUdpPath))
                 {
-                    disabledProtocols.Add(VpnTechnology.OpenVpnUdp);
+                    disabledProtocols.Add(VpnTechnology.OpenUdp);
                 }
 
                 if (File.Exists(_options.DisableOpenVpnTcpPath))
                 {
-                    disabledProtocols.Add(VpnTechnology.OpenVpnTcp);
+                    disabledProtocols.Add(VpnTechnology.OpenTcp);
                 }
 
                 if (File.Exists(_options.DisableValsaLiaPath))

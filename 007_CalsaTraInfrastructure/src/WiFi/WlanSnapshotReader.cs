@@ -1,4 +1,5 @@
 using CalsaTra.Common.Domain.Log;
+using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.WiFi;
 using CalsaTra.Infrastructure.Network;
 using SimpleWifi.Win32;

@@ -50,7 +50,7 @@ namespace CalsaTra.Infrastructure.Api.Deserializers
         private IEnumerable<Gateway> ParsePrivate(IEnumerable<ServersBundle> bundles) =>
             bundles.Where(IsPrivate)
                 .SelectMany(x => ParseWithConnections(x.Bundles))
-                .Modify(x => x.Type = GatewayType.EvvaRo);
+                .Modify(x => x.Type = GatewayType.Private);
 
         /// <summary>
         /// Shared groups are identified by "countries", not "shared".
@@ -58,7 +58,7 @@ namespace CalsaTra.Infrastructure.Api.Deserializers
         private IEnumerable<Gateway> ParseShared(IEnumerable<ServersBundle> bundles) =>
             bundles.Where(IsShared)
                 .SelectMany(x => ParseWithConnections(x.Bundles))
-                .Modify(x => x.Type = GatewayType.Partner);
+                .Modify(x => x.Type = GatewayType.Shared);
 
         /// <summary>
         /// IsValidGateway guarantees Id is non-null, so Id.Value below cannot throw.
@@ -98,7 +98,7 @@ namespace CalsaTra.Infrastructure.Api.Deserializers
         /// </summary>
         private bool FilterInvalidServers((VpnTechnology, Ip) arg)
         {
-            if (arg.Item1 == VpnTechnology.Undefined)
+            if (arg.Item1 == VpnTechnology.Unknown)
             {
                 return LogInvalidServerAndReturnFalse(arg, "this technology is not supported");
             }
@@ -108,7 +108,7 @@ namespace CalsaTra.Infrastructure.Api.Deserializers
                 return LogInvalidServerAndReturnFalse(arg, "couldn't parse IP from address property");
             }
 
-            if (arg.Item1 == VpnTechnology.Valsalia && string.IsNullOrWhiteSpace(arg.Item2.ServerKey))
+            if (arg.Item1 == VpnTechnology.ValsaLia && string.IsNullOrWhiteSpace(arg.Item2.ServerKey))
             {
                 return LogInvalidServerAndReturnFalse(arg, "ValsaLia servers must contain ServerKey");
             }
@@ -177,11 +177,11 @@ namespace CalsaTra.Infrastructure.Api.Deserializers
         {
             switch (protocol)
             {
-                case VpnProtocol.OpenvpnTcp: return VpnTechnology.OpenVpnTcp;
-                case VpnProtocol.OpenvpnUdp: return VpnTechnology.OpenVpnUdp;
-                case VpnProtocol.Valsalia: return VpnTechnology.Valsalia;
-                // Protocols not listed map to Undefined, which FilterInvalidServers then drops.
-                default: return VpnTechnology.Undefined;
+                case VpnProtocol.OpenvpnTcp: return VpnTechnology.OpenTcp;
+                case VpnProtocol.OpenvpnUdp: return VpnTechnology.OpenUdp;
+                case VpnProtocol.Valsalia: return VpnTechnology.ValsaLia;
+                // Protocols not listed map to Unknown, which FilterInvalidServers then drops.
+                default: return VpnTechnology.Unknown;
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using CalsaTra.Common.Domain.Log;
@@ -72,6 +73,37 @@ namespace CalsaTra.Infrastructure.Api.Handlers
             var result = new HttpClientHandler();
             result.ServerCertificateCustomValidationCallback += OnServerCertificateCustomValidationCallback;
             return result;
+        }
+
+        /// <summary>
+        /// The delegating handlers in front of the SDK's own, outermost first; the optional ones
+        /// join as the options say.
+        /// </summary>
+        public IEnumerable<DelegatingHandler> CreateCustomHandlers()
+        {
+            if (_options.AddFinalApiExceptionMapHandler)
+            {
+                yield return new FinalApiExceptionMapHandler(_finalExceptionsLog);
+            }
+            yield return new UserAgentHandler(_version, _osInfo);
+            if (_options.AddXDeviceHeadersHandler)
+            {
+                yield return new XDeviceHeadersHandler(_deviceId);
+            }
+            yield return new RequestLoggingHandler(_requestLog);
+            yield return new RequestLimitingHandler(_dateTime, _limiterLog);
+            if (_options.AddDefaultRetryHandler)
+            {
+                yield return new DefaultRetryHandler();
+            }
+            if (_options.AddMfaSaveSetupTokenHandler)
+            {
+                yield return new MfaSaveSetupTokenHandler(_mfaSetupTokenStorage);
+            }
+            if (_options.AddMfaApplySetupTokenHandler)
+            {
+                yield return new MfaApplySetupTokenHandler(_mfaSetupTokenStorage);
+            }
         }
 
         private bool OnServerCertificateCustomValidationCallback(HttpRequestMessage message,

@@ -2,7 +2,6 @@ using CalsaTra.Common.Domain.DateTime;
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.Settings.AutoConnectToGateway;
 using CalsaTra.Infrastructure.Api.Models;
-using CalsaTra.Infrastructure.SettingsTracking.Trackers.ConnectionEventsTracker;
 using DalnoTro.Utils;
 
 namespace CalsaTra.Infrastructure.SettingsTracking.Trackers
