@@ -100,8 +100,19 @@ namespace DalnoTro.ClientApiSdk.Extensions.Authentication
                 {
                     Content = new FormUrlEncodedContent(new Dictionary<string, string> { { "refresh_token", rejected.RefreshToken } }),
                 };
-                using var response = await _httpClient.SendAsync(request, cancellationToken);
-                var renewed = await JsonBody.Read<TTokens>(response);
+                TTokens renewed;
+                try
+                {
+                    using var response = await _httpClient.SendAsync(request, cancellationToken);
+                    renewed = await JsonBody.Read<TTokens>(response);
+                }
+                catch (Exception e) when (e is not HttpRequestException && e is not OperationCanceledException)
+                {
+                    // The backend refused the renewal: the stored tokens are of no use any more.
+                    await _tokensStorageExtension.Delete();
+                    throw;
+                }
+
                 await _tokensStorageExtension.Save(renewed);
                 return renewed;
             }
