@@ -13,6 +13,7 @@ using CalsaTra.Common.Infra.Boot.Modules;
 using CalsaTra.Common.Infra.Boot.Native;
 using CalsaTra.Common.Infra.BugReports;
 using CalsaTra.Service.Boot;
+using CalsaTra.Service.DebugMocks;
 using CalsaTra.Service.Infra.OsUsers;
 using DalnoTro.Utils;
 
@@ -29,6 +30,12 @@ namespace CalsaTra.Service
 
         public static void Main(string[] a)
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                ConsoleApplicationRunner.Run(Start, Stop);
+                return;
+            }
+
             CreateAndStartService();
         }
 
@@ -133,6 +140,12 @@ namespace CalsaTra.Service
 
         private static void RegisterOsUsersInterfaces(ContainerBuilder containerBuilder)
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                containerBuilder.RegisterInstance(new OsUsersLoginDebugMock(TimeSpan.FromDays(1))).AsImplementedInterfaces();
+                return;
+            }
+
             // The running service instance is exposed through its interfaces; _service must be set
             // before the container is built.
             containerBuilder.RegisterInstance(_service).AsImplementedInterfaces();
@@ -155,6 +168,7 @@ namespace CalsaTra.Service
                 // leaves both flags false.
                 InfrastructureModule.IsTestApi = ini.Read("api", "modes").Equals("test", StringComparison.OrdinalIgnoreCase);
                 InfrastructureModule.IsPreProdApi = ini.Read("api", "modes").Equals("pre-prod", StringComparison.OrdinalIgnoreCase);
+                InfrastructureModule.TestApiPinnedPublicKey = ini.Read("pinnedPublicKey", "modes");
             }
             catch (IOException e)
             {

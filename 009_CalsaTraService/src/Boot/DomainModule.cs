@@ -20,6 +20,7 @@ using CalsaTra.Domain.Mfa;
 using CalsaTra.Domain.Organizations;
 using CalsaTra.Domain.Repository;
 using CalsaTra.Domain.Repository.Migrations;
+using CalsaTra.Domain.Settings.Acknowledgement;
 using CalsaTra.Domain.Settings.AlwaysOnVpn;
 using CalsaTra.Domain.Settings.AppStartAutoConnect;
 using CalsaTra.Domain.Settings.AutoConnectToGateway;
@@ -83,18 +84,18 @@ namespace CalsaTra.Service.Boot
             // lambda runs again on each resolve.
             builder.Register(ci => _isTestEnv ? new Version(9999, 0, 0, 0) : EntryAssemblyInfo.Version);
 
-            builder.RegisterType<Domain.User.EssentialLoginInfos.UserInfo>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<Domain.User.EssentialLoginInfos.ServiceCredentials>().AsImplementedInterfaces()
+            builder.RegisterType<CalsaTra.Domain.User.EssentialLoginInfos.UserInfo>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<CalsaTra.Domain.User.EssentialLoginInfos.ServiceCredentials>().AsImplementedInterfaces()
                 .SingleInstance();
-            builder.RegisterType<Domain.User.EssentialLoginInfos.UserCentralizedSettings>().AsImplementedInterfaces()
+            builder.RegisterType<CalsaTra.Domain.User.EssentialLoginInfos.UserCentralizedSettings>().AsImplementedInterfaces()
                 .SingleInstance();
-            builder.RegisterType<Domain.User.EssentialLoginInfos.UserServices>().AsImplementedInterfaces()
+            builder.RegisterType<CalsaTra.Domain.User.EssentialLoginInfos.UserServices>().AsImplementedInterfaces()
                 .SingleInstance();
-            builder.RegisterType<Domain.User.User>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<CalsaTra.Domain.User.User>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<UserVerification>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<OnboardingFlow>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<Domain.AppContext.AppContext>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<Domain.Organizations.Organizations>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<CalsaTra.Domain.AppContext.AppContext>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<CalsaTra.Domain.Organizations.Organizations>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<Gateways>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<MfaConfiguration>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<IpInsights>().AsImplementedInterfaces().SingleInstance();
@@ -110,7 +111,7 @@ namespace CalsaTra.Service.Boot
             // Because it is a single instance, that is the same object that is handed out through
             // its interfaces.
             builder.RegisterType<VpnReconnect>().AsImplementedInterfaces().AsSelf().SingleInstance();
-            builder.RegisterType<Domain.Vpn.Vpn>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<CalsaTra.Domain.Vpn.Vpn>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<DistanceServerRatingCalculator>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<VpnTechnologyHistoryByNetwork>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<VpnProtocolChooser>().AsImplementedInterfaces().SingleInstance();
@@ -130,6 +131,7 @@ namespace CalsaTra.Service.Boot
             builder.RegisterType<FavoriteGatewaysSetting>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<IsWiFiAutoConnectEnabledSetting>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<IsAutoStartEnabledSetting>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<ForceableSettingsAcknowledgement>().AsImplementedInterfaces().SingleInstance();
 
             builder.RegisterType<AppStartAutoConnect>().AsImplementedInterfaces().SingleInstance();
             // These two are exposed only through the one interface given. Other interfaces they
@@ -146,14 +148,14 @@ namespace CalsaTra.Service.Boot
             builder.RegisterType<UserSettingsAndCacheRepository>().AsImplementedInterfaces().SingleInstance();
 
             builder.RegisterType<CurrentConnection>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<Domain.KillSwitch.KillSwitch>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<Domain.AlwaysOnVpn.AlwaysOnVpn>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<Domain.ThreatProtection.ThreatProtect>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<CalsaTra.Domain.KillSwitch.KillSwitch>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<CalsaTra.Domain.AlwaysOnVpn.AlwaysOnVpn>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<CalsaTra.Domain.ThreatProtection.ThreatProtect>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<ThreatProtectMalwareEventsReporting>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<ThreatProtectDailyStatisticsReporting>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<AlwaysOnVpnAutoConnect>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<ThreatBlockDnsServers>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<Domain.ThreatBlock.ThreatBlock>().AsImplementedInterfaces().SingleInstance();
+            builder.RegisterType<CalsaTra.Domain.ThreatBlock.ThreatBlock>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<MultiProtocolServerVpn>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<VpnStateNotifications>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<LocalIpNotifier>().AsImplementedInterfaces().SingleInstance();

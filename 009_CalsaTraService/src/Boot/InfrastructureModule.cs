@@ -51,7 +51,17 @@ namespace CalsaTra.Service.Boot
         internal static TimeSpan ForcedUpdateLastCall = TimeSpan.FromMinutes(5);
         internal static TimeSpan OptionalUpdateReminderInterval = TimeSpan.FromHours(7);
 
-        private readonly string PinnedPublicKey = "3082010A0282010100E0C2F589585057115A4287F74D6F" +
+        /// <summary>
+        /// Test mode only: the public key of the test backend, named in stage.ini; empty keeps the
+        /// product's pin.
+        /// </summary>
+        internal static string TestApiPinnedPublicKey { get; set; }
+
+        private string PinnedPublicKey => IsTestApi && !string.IsNullOrEmpty(TestApiPinnedPublicKey)
+            ? TestApiPinnedPublicKey
+            : ProductPinnedPublicKey;
+
+        private readonly string ProductPinnedPublicKey = "3082010A0282010100E0C2F589585057115A4287F74D6F" +
                                                   "80A4EAF89FE720A11BD48F61BBDEA256972E9C4B9741" +
                                                   "FED81F5150424FB1AE0EFA94488F01A66ED08D69ACBE" +
                                                   "9AFFAF7A7D4827ECC7385ACF82682AF10A2892144E3F" +
@@ -132,7 +142,7 @@ namespace CalsaTra.Service.Boot
 
             builder.RegisterType<TokensRefreshExtension<TokensWith2Fa>>().WithParameter(
                 new TypedParameter(typeof(Configuration),
-                new Configuration("", "", authUrl: AuthUrl))).WithParameter(
+                new Configuration("", apiUrl: "", authUrl: AuthUrl))).WithParameter(
                 (pi, cc) => pi.ParameterType == typeof(ICustomHandlersFactory),
                 (pi, cc) => cc.ResolveNamed<ICustomHandlersFactory>("ForTokensRefresh"))
                 .SingleInstance();
@@ -247,7 +257,7 @@ namespace CalsaTra.Service.Boot
 
             builder.RegisterType<FileExistsCheckerAdapter>().AsImplementedInterfaces().SingleInstance();
 
-            builder.RegisterType<CryptographicRng69BytesOAuthSecretFactory>().AsImplementedInterfaces()
+            builder.RegisterType<Sha256Random69BytesOAuthSecretFactory>().AsImplementedInterfaces()
                    .SingleInstance();
 
             RegisterProtocolDisablers(builder);
@@ -266,7 +276,7 @@ namespace CalsaTra.Service.Boot
 
         private static string GetDbPassword()
         {
-            return System.Security.Principal.WindowsIdentity.GetCurrent().User.Value;
+            return OperatingSystem.IsWindows() ? System.Security.Principal.WindowsIdentity.GetCurrent().User.Value : Environment.UserName;
         }
 
         private static string GetAppLocalPath(string filename)

@@ -16,7 +16,7 @@ using CalsaTra.Domain.Vpn.Models;
 using CalsaTra.Common.Domain.DateTime;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Common.Infra;
-using CalsaTra.Common.Infra.BugReports.BugSnag;
+using static CalsaTra.Common.Infra.BugReports.BugSnag;
 using CalsaTra.Common.Infra.Log;
 using CalsaTra.Common.Infra.Boot.Extensions;
 using CalsaTra.Common.Infra.Repository;
@@ -35,6 +35,7 @@ using CalsaTra.Service.Communication.NcpAdapter;
 using CalsaTra.Service.Communication.Onboarding;
 using CalsaTra.Service.Communication.Repository.EventsAdapters;
 using CalsaTra.Service.Communication.ServiceEvents;
+using CalsaTra.Service.Communication.Settings.Acknowledgement;
 using CalsaTra.Service.Communication.Settings.AlwaysOnVpn;
 using CalsaTra.Service.Communication.Settings.AutoConnect;
 using CalsaTra.Service.Communication.Settings.AutoStart;
@@ -80,9 +81,9 @@ namespace CalsaTra.Service.Boot
     public class ServiceModule : Module
     {
         private readonly CertificateInfo _fileSigningCertInfo = new CertificateInfo(
-            thumbprint: "6c8460c71705a019f5f78af957a57e55d564fb3a",
-            subject: "lorberel s.a.",
-            oid: "2.5.4.15"
+            certificateThumbprint: "6c8460c71705a019f5f78af957a57e55d564fb3a",
+            certificateName: "lorberel s.a.",
+            issuerOid: "2.5.4.15"
         );
 
         private readonly TimeSpan _willBeForcedIn = TimeSpan.FromHours(4);
@@ -128,11 +129,11 @@ namespace CalsaTra.Service.Boot
         private string LogPath => GetAppCommonDataPath("slog");
         private string DbPath => GetAppCommonDataPath(Path.Combine("Protected", "service_db"));
         /// <summary>
-        /// The database password is the SID of the account the service runs as. If the service is
-        /// moved to a different account, it will derive a different password and will not open an
-        /// existing database.
+        /// The database password is the SID (off Windows, the name) of the account the service runs
+        /// as. If the service is moved to a different account, it will derive a different password
+        /// and will not open an existing database.
         /// </summary>
-        private string DbPassword => WindowsIdentity.GetCurrent().User.Value;
+        private string DbPassword => OperatingSystem.IsWindows() ? WindowsIdentity.GetCurrent().User.Value : Environment.UserName;
 
         /// <summary>
         /// This rate is handed to Updates together with the 2-minute base timeout and the 30-minute
@@ -154,10 +155,9 @@ namespace CalsaTra.Service.Boot
             // limit is 26,214,400 bytes (25 MiB) with debug on and 3,145,728 bytes (3 MiB)
             // without. The retention limit is 16 with debug on and 8 without.
             builder.RegisterInstance(new SerilogInstanceProvider.Options(
-                path: LogPath,
-                fileSizeLimit: (_isValsaliaDebugEnabled ? 25 : 3) * 1024 * 1024,
-                retentionLimit: _isValsaliaDebugEnabled ? 16 : 8,
-                debugEnabled: _isValsaliaDebugEnabled
+                logPath: LogPath,
+                fileSizeLimitBytes: (_isValsaliaDebugEnabled ? 25 : 3) * 1024 * 1024,
+                retainedFileCountLimit: _isValsaliaDebugEnabled ? 16 : 8
             ));
 
             builder.RegisterType<SerilogInstanceProvider>().AsImplementedInterfaces().SingleInstance();
@@ -220,8 +220,8 @@ namespace CalsaTra.Service.Boot
             // The reconnection delays are listed in ascending order and begin with two zero
             // entries. The longest delay is three hours.
             builder.RegisterInstance(new AlwaysOnVpn.Options(
-                turnOffFor: TimeSpan.FromMinutes(3),
-                notResponsiveAppReconnectionGrowthRate: new[]
+                temporaryOffDuration: TimeSpan.FromMinutes(3),
+                denyIntervals: new[]
                 {
                     TimeSpan.Zero,
                     TimeSpan.Zero,
@@ -275,15 +275,15 @@ namespace CalsaTra.Service.Boot
             // The signing certificate details and the update channel are passed here. Updates
             // receives them as options.
             builder.RegisterInstance(new Service.Domain.Update.Updates.Options(
-                preventLoopingIfTriedAsRecentAs: _preventUpdateLoopingIfTriedAsRecentAs,
-                attemptTimeoutOnServiceStart: _updateOnServiceStartAttemptTimeout,
-                flareDownloadPath: FlareUpdateDownloadPath,
+                preventUpdateLoopingIfTriedAsRecentAs: _preventUpdateLoopingIfTriedAsRecentAs,
+                updateOnServiceStartAttemptTimeout: _updateOnServiceStartAttemptTimeout,
+                updateDownloadPath: FlareUpdateDownloadPath,
                 willBeForcedIn: _willBeForcedIn,
-                attemptTimeout: _updateAttemptTimeout,
-                updateAttemptTimeoutsGrowthMaxLimit: _maxUpdateAttemptTimeout,
-                checkForUpdatesOnListenersGoneAwayAfter: _updateOnListenersGoneDelay,
-                updateTimeoutGrowthRate: UpdateAttemptTimeoutsGrowthRate,
-                fileSigningCertificateInfo: _fileSigningCertInfo,
+                updateAttemptTimeout: _updateAttemptTimeout,
+                maxUpdateAttemptTimeout: _maxUpdateAttemptTimeout,
+                updateOnListenersGoneDelay: _updateOnListenersGoneDelay,
+                updateAttemptTimeoutsGrowthRate: UpdateAttemptTimeoutsGrowthRate,
+                installerFileCertificate: _fileSigningCertInfo,
                 updateChannel: GetUpdateChannel(),
                 checkForUpdatesPeriod: _checkForUpdatesPeriod,
                 installerSleepBeforeAppProcessKill: _installerSleepBeforeAppProcessKill
@@ -490,6 +490,10 @@ namespace CalsaTra.Service.Boot
                 .AsImplementedInterfaces()
                 .SingleInstance();
 
+            builder.RegisterType<DisabledVpnProtocolsChangedEventAdapter>()
+                .AsImplementedInterfaces()
+                .SingleInstance();
+
             builder.RegisterType<AutoConnectEventsAdapter>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
@@ -534,10 +538,6 @@ namespace CalsaTra.Service.Boot
                 .AsImplementedInterfaces()
                 .SingleInstance();
 
-            builder.RegisterType<AlwaysOnVpnEnabledChangedEventAdapter>()
-                .AsImplementedInterfaces()
-                .SingleInstance();
-
             builder.RegisterType<SmartAccessSettingChangedEventAdapter>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
@@ -563,6 +563,10 @@ namespace CalsaTra.Service.Boot
                 .SingleInstance();
 
             builder.RegisterType<RepositoryInaccessibleEventAdapter>()
+                .AsImplementedInterfaces()
+                .SingleInstance();
+
+            builder.RegisterType<NotAcknowledgedForceableSettingsChangedEventAdapter>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
 
@@ -653,9 +657,9 @@ namespace CalsaTra.Service.Boot
             // The options are registered whether or not ThreatProtect is supported. Only the
             // adapter that consumes them depends on platform support.
             builder.RegisterInstance(new ThreatProtectAdapter.Options(
-                workingPath: ThreatProtectWritablePath,
-                quarantinePath: ThreatProtectQuarantinePath,
-                executingPath: GetExecutingPath(string.Empty),
+                writablePath: ThreatProtectWritablePath,
+                quarantineFolder: ThreatProtectQuarantinePath,
+                appInstallationFolderToFindNativeLibraries: GetExecutingPath(string.Empty),
                 driverName: ThreatProtectDriverName,
                 driverAltitude: ThreatProtectDriverAltitude));
 
@@ -795,6 +799,10 @@ namespace CalsaTra.Service.Boot
                 .SingleInstance();
 
             builder.RegisterType<ForceDspCurrentStatusCheckListener>()
+                .AsImplementedInterfaces()
+                .SingleInstance();
+
+            builder.RegisterType<SettingsAcknowledgementCommandsListener>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
         }

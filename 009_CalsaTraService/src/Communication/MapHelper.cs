@@ -24,28 +24,28 @@ namespace CalsaTra.Service.Communication
         /// <summary>
         /// Contract to domain, used for MFA types that arrive in app commands.
         /// </summary>
-        public static Domain.Api.Models.MfaType Map(ServiceContracts.MfaShared.MfaType value)
+        public static CalsaTra.Domain.Api.Models.MfaType Map(ServiceContracts.MfaShared.MfaType value)
         {
             return value switch
             {
-                ServiceContracts.MfaShared.MfaType.Undefined => Domain.Api.Models.MfaType.Undefined,
-                ServiceContracts.MfaShared.MfaType.None => Domain.Api.Models.MfaType.None,
-                ServiceContracts.MfaShared.MfaType.Sms => Domain.Api.Models.MfaType.Sms,
-                ServiceContracts.MfaShared.MfaType.Totp => Domain.Api.Models.MfaType.Totp,
+                ServiceContracts.MfaShared.MfaType.Unknown => CalsaTra.Domain.Api.Models.MfaType.Unknown,
+                ServiceContracts.MfaShared.MfaType.Recovery => CalsaTra.Domain.Api.Models.MfaType.Recovery,
+                ServiceContracts.MfaShared.MfaType.Sms => CalsaTra.Domain.Api.Models.MfaType.Sms,
+                ServiceContracts.MfaShared.MfaType.Totp => CalsaTra.Domain.Api.Models.MfaType.Totp,
                 _ => throw new NotImplementedException($"Can't map {value} to {value.GetType()}.")
             };
         }
 
         /// <summary>
-        /// Only SetupMfa and DisableMfa are accepted. Any other contract value throws before the
+        /// Only EmailCode and Password are accepted. Any other contract value throws before the
         /// user call is made.
         /// </summary>
-        public static Domain.Api.Models.VerificationType Map(ServiceContracts.User.VerificationType value)
+        public static CalsaTra.Domain.Api.Models.VerificationType Map(ServiceContracts.User.VerificationType value)
         {
             return value switch
             {
-                ServiceContracts.User.VerificationType.SetupMfa => Domain.Api.Models.VerificationType.SetupMfa,
-                ServiceContracts.User.VerificationType.DisableMfa => Domain.Api.Models.VerificationType.DisableMfa,
+                ServiceContracts.User.VerificationType.EmailCode => CalsaTra.Domain.Api.Models.VerificationType.EmailCode,
+                ServiceContracts.User.VerificationType.Password => CalsaTra.Domain.Api.Models.VerificationType.Password,
 
                 _ => throw new NotImplementedException($"Can't map {value} to {value.GetType()}.")
             };
@@ -54,7 +54,7 @@ namespace CalsaTra.Service.Communication
         /// <summary>
         /// MaskedPhoneNumber is copied as given. The mapping does no masking of its own.
         /// </summary>
-        public static ServiceContracts.MfaShared.MfaConfigurationItem Map(Domain.Api.Models.MfaConfigurationItem i)
+        public static ServiceContracts.MfaShared.MfaConfigurationItem Map(CalsaTra.Domain.Api.Models.MfaConfigurationItem i)
         {
             return new ServiceContracts.MfaShared.MfaConfigurationItem
             {
@@ -64,14 +64,14 @@ namespace CalsaTra.Service.Communication
             };
         }
 
-        public static ServiceContracts.MfaShared.MfaType Map(Domain.Api.Models.MfaType value)
+        public static ServiceContracts.MfaShared.MfaType Map(CalsaTra.Domain.Api.Models.MfaType value)
         {
             return value switch
             {
-                Domain.Api.Models.MfaType.Undefined => ServiceContracts.MfaShared.MfaType.Undefined,
-                Domain.Api.Models.MfaType.None => ServiceContracts.MfaShared.MfaType.None,
-                Domain.Api.Models.MfaType.Sms => ServiceContracts.MfaShared.MfaType.Sms,
-                Domain.Api.Models.MfaType.Totp => ServiceContracts.MfaShared.MfaType.Totp,
+                CalsaTra.Domain.Api.Models.MfaType.Unknown => ServiceContracts.MfaShared.MfaType.Unknown,
+                CalsaTra.Domain.Api.Models.MfaType.Recovery => ServiceContracts.MfaShared.MfaType.Recovery,
+                CalsaTra.Domain.Api.Models.MfaType.Sms => ServiceContracts.MfaShared.MfaType.Sms,
+                CalsaTra.Domain.Api.Models.MfaType.Totp => ServiceContracts.MfaShared.MfaType.Totp,
 
                 _ => throw new NotImplementedException($"Could not map {value} to {value.GetType()}.")
             };
@@ -87,12 +87,12 @@ namespace CalsaTra.Service.Communication
         {
             return ex switch
             {
-                Domain.Exceptions.RemoteError.DeviceLimitReachedException => new ServiceContracts.LoginFlow.Exceptions.DeviceLimitReachedException(),
-                Domain.Exceptions.RemoteError.InvalidMultiFactorTokenException => new ServiceContracts.LoginFlow.Exceptions.InvalidMultiFactorTokenException(),
-                Domain.Exceptions.RemoteError.InvalidMultiFactorSetupTokenException => new ServiceContracts.User.Exceptions.InvalidMultiFactorSetupTokenException(),
-                Domain.Exceptions.RemoteError.InvalidPhoneNumberException => new ServiceContracts.User.Exceptions.InvalidPhoneNumberException(),
-                Domain.Exceptions.RemoteError.InvalidVerificationCodeException => new ServiceContracts.User.Exceptions.InvalidVerificationCodeException(),
-                Domain.Exceptions.RemoteError.RemoteErrorException re => new ServiceContracts.Exceptions.RemoteErrorException(re.ErrorCode, re),
+                CalsaTra.Domain.Exceptions.RemoteError.DeviceLimitReachedException => new ServiceContracts.LoginFlow.Exceptions.DeviceLimitReachedException(),
+                CalsaTra.Domain.Exceptions.RemoteError.InvalidMultiFactorTokenException => new ServiceContracts.LoginFlow.Exceptions.InvalidMultiFactorTokenException(),
+                CalsaTra.Domain.Exceptions.RemoteError.InvalidMultiFactorSetupTokenException => new ServiceContracts.User.Exceptions.InvalidMultiFactorSetupTokenException(),
+                CalsaTra.Domain.Exceptions.RemoteError.InvalidPhoneNumberException => new ServiceContracts.User.Exceptions.InvalidPhoneNumberException(),
+                CalsaTra.Domain.Exceptions.RemoteError.InvalidVerificationCodeException => new ServiceContracts.User.Exceptions.InvalidVerificationCodeException(),
+                CalsaTra.Domain.Exceptions.RemoteError.RemoteErrorException re => new ServiceContracts.Exceptions.RemoteErrorException(re.ErrorCode, re),
                 _ => new OtherDomainException(ex),
             };
         }
@@ -100,31 +100,31 @@ namespace CalsaTra.Service.Communication
         /// <summary>
         /// Domain protocol selection to contract selection, one to one. An unknown value throws.
         /// </summary>
-        public static ServiceContracts.Settings.VpnProtocolSettingSelection Map(Domain.Settings.Protocol.VpnProtocolSettingSelection value)
+        public static ServiceContracts.Settings.VpnProtocolSettingSelection Map(CalsaTra.Domain.Settings.Protocol.VpnProtocolSettingSelection value)
         {
             return value switch
             {
-                Domain.Settings.Protocol.VpnProtocolSettingSelection.Undefined => ServiceContracts.Settings.VpnProtocolSettingSelection.Undefined,
-                Domain.Settings.Protocol.VpnProtocolSettingSelection.Auto => ServiceContracts.Settings.VpnProtocolSettingSelection.Auto,
-                Domain.Settings.Protocol.VpnProtocolSettingSelection.ValsaLia => ServiceContracts.Settings.VpnProtocolSettingSelection.ValsaLia,
-                Domain.Settings.Protocol.VpnProtocolSettingSelection.Udp => ServiceContracts.Settings.VpnProtocolSettingSelection.Udp,
-                Domain.Settings.Protocol.VpnProtocolSettingSelection.Tcp => ServiceContracts.Settings.VpnProtocolSettingSelection.Tcp,
+                CalsaTra.Domain.Settings.Protocol.VpnProtocolSettingSelection.Unknown => ServiceContracts.Settings.VpnProtocolSettingSelection.Unknown,
+                CalsaTra.Domain.Settings.Protocol.VpnProtocolSettingSelection.Auto => ServiceContracts.Settings.VpnProtocolSettingSelection.Auto,
+                CalsaTra.Domain.Settings.Protocol.VpnProtocolSettingSelection.ValsaLia => ServiceContracts.Settings.VpnProtocolSettingSelection.ValsaLia,
+                CalsaTra.Domain.Settings.Protocol.VpnProtocolSettingSelection.OpenVpnUdp => ServiceContracts.Settings.VpnProtocolSettingSelection.OpenVpnUdp,
+                CalsaTra.Domain.Settings.Protocol.VpnProtocolSettingSelection.OpenVpnTcp => ServiceContracts.Settings.VpnProtocolSettingSelection.OpenVpnTcp,
 
                 _ => throw new NotImplementedException($"Could not map {value} to {value.GetType()}."),
             };
         }
 
         /// <summary>
-        /// Domain VPN technology to contract technology. Undefined is passed through, not rejected.
+        /// Domain VPN technology to contract technology. Unknown is passed through, not rejected.
         /// </summary>
-        public static ServiceContracts.Vpn.ServiceMessages.VpnTechnology Map(Domain.Api.Models.VpnTechnology value)
+        public static ServiceContracts.Vpn.ServiceMessages.VpnTechnology Map(CalsaTra.Domain.Api.Models.VpnTechnology value)
         {
             return value switch
             {
-                Domain.Api.Models.VpnTechnology.ValsaLia => ServiceContracts.Vpn.ServiceMessages.VpnTechnology.ValsaLia,
-                Domain.Api.Models.VpnTechnology.OpenVpn => ServiceContracts.Vpn.ServiceMessages.VpnTechnology.OpenVpn,
-                Domain.Api.Models.VpnTechnology.Auto => ServiceContracts.Vpn.ServiceMessages.VpnTechnology.Auto,
-                Domain.Api.Models.VpnTechnology.Undefined => ServiceContracts.Vpn.ServiceMessages.VpnTechnology.Undefined,
+                CalsaTra.Domain.Api.Models.VpnTechnology.ValsaLia => ServiceContracts.Vpn.ServiceMessages.VpnTechnology.ValsaLia,
+                CalsaTra.Domain.Api.Models.VpnTechnology.OpenUdp => ServiceContracts.Vpn.ServiceMessages.VpnTechnology.OpenUdp,
+                CalsaTra.Domain.Api.Models.VpnTechnology.OpenTcp => ServiceContracts.Vpn.ServiceMessages.VpnTechnology.OpenTcp,
+                CalsaTra.Domain.Api.Models.VpnTechnology.Unknown => ServiceContracts.Vpn.ServiceMessages.VpnTechnology.Unknown,
 
                 _ => throw new NotImplementedException($"Could not map {value} to {value.GetType()}."),
             };
@@ -134,7 +134,7 @@ namespace CalsaTra.Service.Communication
         /// Type goes through the GatewayType map, so a gateway with an unmapped type makes the
         /// whole conversion throw.
         /// </summary>
-        public static ServiceContracts.Gateways.Gateway Map(Domain.Api.Models.Gateway g)
+        public static ServiceContracts.Gateways.Gateway Map(CalsaTra.Domain.Api.Models.Gateway g)
         {
             return new ServiceContracts.Gateways.Gateway
             {
@@ -149,14 +149,14 @@ namespace CalsaTra.Service.Communication
         }
 
         /// <summary>
-        /// Only Server and Peer exist on the contract side.
+        /// Only Shared and Private exist on the contract side.
         /// </summary>
-        public static ServiceContracts.Gateways.GatewayType Map(Domain.Api.Models.GatewayType type)
+        public static ServiceContracts.Gateways.GatewayType Map(CalsaTra.Domain.Api.Models.GatewayType type)
         {
             return type switch
             {
-                Domain.Api.Models.GatewayType.Server => ServiceContracts.Gateways.GatewayType.Server,
-                Domain.Api.Models.GatewayType.Peer => ServiceContracts.Gateways.GatewayType.Peer,
+                CalsaTra.Domain.Api.Models.GatewayType.Shared => ServiceContracts.Gateways.GatewayType.Shared,
+                CalsaTra.Domain.Api.Models.GatewayType.Private => ServiceContracts.Gateways.GatewayType.Private,
                 _ => throw new NotImplementedException($"Could not map {type}, to {typeof(ServiceContracts.Gateways.GatewayType)}")
             };
         }

@@ -36,7 +36,11 @@ namespace CalsaTra.Service.DebugMocks
 
         private static void WaitForExit()
         {
-            InitializeConsole();
+            if (OperatingSystem.IsWindows())
+            {
+                InitializeConsole();
+            }
+
             Console.WriteLine("Service is started as console application. Press enter to exit.");
             Console.ReadLine();
         }

@@ -22,7 +22,8 @@ namespace CalsaTra.Service.Communication.FeatureFlags
             // collection.
             return Send(new ServiceContracts.FeatureFlags.FeatureFlagsChangedEvent
             {
-                Flags = e.Flags.Select(Map).ToArray()
+                Flags = e.Flags.Select(Map).ToArray(),
+                IsFetchedOnline = e.IsFetchedOnline
             });
         }
 
@@ -44,6 +45,16 @@ namespace CalsaTra.Service.Communication.FeatureFlags
                     return ServiceContracts.FeatureFlags.FeatureFlag.ShowScannerInNewApplicationUi;
                 case Common.Domain.FeatureFlags.FeatureFlag.ProfiledThreatProtection:
                     return ServiceContracts.FeatureFlags.FeatureFlag.ProfiledThreatProtection;
+                case Common.Domain.FeatureFlags.FeatureFlag.TermsOfServicePopup:
+                    return ServiceContracts.FeatureFlags.FeatureFlag.TermsOfServicePopup;
+                case Common.Domain.FeatureFlags.FeatureFlag.F6R9T2JW8M3C1P7B:
+                    return ServiceContracts.FeatureFlags.FeatureFlag.F6R9T2JW8M3C1P7B;
+                case Common.Domain.FeatureFlags.FeatureFlag.E2M6G9S4B1Y7Q3X5N:
+                    return ServiceContracts.FeatureFlags.FeatureFlag.E2M6G9S4B1Y7Q3X5N;
+                case Common.Domain.FeatureFlags.FeatureFlag.F8J1L5P7Z2K4W9T6R:
+                    return ServiceContracts.FeatureFlags.FeatureFlag.F8J1L5P7Z2K4W9T6R;
+                case Common.Domain.FeatureFlags.FeatureFlag.GD4ZHMT4PP741GFM:
+                    return ServiceContracts.FeatureFlags.FeatureFlag.GD4ZHMT4PP741GFM;
                 default:
                     throw new System.NotImplementedException($"Got unknown VpnState {flag}.");
             }

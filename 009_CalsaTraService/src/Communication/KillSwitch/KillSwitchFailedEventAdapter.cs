@@ -12,7 +12,7 @@ namespace CalsaTra.Service.Communication.KillSwitch
     /// Tells the app that the kill switch failed, including whether enabling failed and whether its
     /// file was missing.
     /// </summary>
-    public class KillSwitchFailedEventAdapter : ServiceMessageAdapterBase, IListen<Domain.KillSwitch.KillSwitchFailedEvent>
+    public class KillSwitchFailedEventAdapter : ServiceMessageAdapterBase, IListen<CalsaTra.Domain.KillSwitch.KillSwitchFailedEvent>
     {
         public KillSwitchFailedEventAdapter(IMessagingClient clientCommunication) : base(clientCommunication)
         {

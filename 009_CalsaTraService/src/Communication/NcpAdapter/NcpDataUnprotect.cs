@@ -30,5 +30,14 @@ namespace CalsaTra.Service.Communication.NcpAdapter
             _pipePublicName = pipePublicName;
             _log = log;
         }
+
+        /// <summary>
+        /// Decrypts with the key shared with the app process that serves the app pipe.
+        /// </summary>
+        public byte[] Unprotect(byte[] protectedBytes)
+        {
+            using var stream = _clientStreamPool.TryEnter(_pipePublicName);
+            return _keyStorage.WithSharedKey(stream.PipeConnected.Stream.ForeignProcessId.Value, key => _messageCipher.Decrypt(protectedBytes, key));
+        }
     }
 }

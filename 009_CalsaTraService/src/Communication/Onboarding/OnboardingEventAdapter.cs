@@ -30,8 +30,8 @@ namespace CalsaTra.Service.Communication.Onboarding
         {
             return e switch
             {
-                Domain.User.Events.PrivacyPolicyRequestedEvent => new ServiceContracts.User.ServiceMessages.PrivacyPolicyRequestedEvent(),
-                Domain.User.Events.TosRequestedEvent => new ServiceContracts.User.ServiceMessages.TosRequestedEvent(),
+                CalsaTra.Domain.User.Events.PrivacyPolicyRequestedEvent => new ServiceContracts.User.ServiceMessages.PrivacyPolicyRequestedEvent(),
+                CalsaTra.Domain.User.Events.TosRequestedEvent => new ServiceContracts.User.ServiceMessages.TosRequestedEvent(),
                 // Allows for graceful termination if Domain service contract was not updated in the meantime
                 _ => throw new System.NotImplementedException("Got unknown " + "OnboardingEvent" + " " + e.GetType().Name + ".")
             };

@@ -28,6 +28,16 @@ namespace CalsaTra.Service.Domain.OsUsers
         private readonly AsyncLock _refreshLock;
         private IReadOnlyDictionary<string, bool> _loggedInUsers;
 
+        public OsUsersLogin(ILoggedInSessions loggedInOsSessions, ISessionChanges sessionChanges, IMainThread mainThread, ILog log)
+        {
+            _loggedInOsSessions = loggedInOsSessions;
+            _sessionChanges = sessionChanges;
+            _mainThread = mainThread;
+            _getOsUsersSessionsRetry = new Retry().SetNumOfRetries(3).SetSleepInBetween(TimeSpan.FromSeconds(1)).WithLog(log.Warn);
+            _refreshLock = new AsyncLock();
+            _loggedInUsers = new Dictionary<string, bool>();
+        }
+
         public bool InitMustBeAwaitedBeforeAppStart => true;
         public event EventHandler FirstUserLoggedIn;
         public event EventHandler LastUserLoggedOut;

@@ -159,13 +159,13 @@ namespace CalsaTra.Service.Domain.Update
             _updateAdapter.OneShotCheckFailed += OnOneShotCheckFailed;
         }
 
-        public event EventHandler<(UpdateInfo updateInfo, TimeSpan? willBeForcedIn)> UpdateReady;
+        public event EventHandler<(UpdateInfo Info, TimeSpan? ReadyTime)> UpdateReady;
         public event EventHandler UpdateStarted
         {
             add => _updateAdapter.UpdateStarted += value;
             remove => _updateAdapter.UpdateStarted -= value;
         }
-        public event EventHandler<(UpdateInfo updateInfo, TimeSpan? willBeForcedIn)> UpdateReadyOnRequest;
+        public event EventHandler<(UpdateInfo Info, TimeSpan? ReadyTime)> UpdateReadyOnRequest;
         public event EventHandler NoUpdates;
         public event EventHandler UpdateFailed;
 
@@ -562,7 +562,7 @@ namespace CalsaTra.Service.Domain.Update
 
             public static bool IsSystemStopping()
             {
-                return GetSystemMetrics(SM_SHUTTINGDOWN) != 0;
+                return OperatingSystem.IsWindows() && GetSystemMetrics(SM_SHUTTINGDOWN) != 0;
             }
         }
 

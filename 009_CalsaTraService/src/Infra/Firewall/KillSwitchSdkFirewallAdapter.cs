@@ -1,7 +1,10 @@
 using DalnoTro.KillSwitchSdk;
 using CalsaTra.Common.Domain.Log;
-using CalsaTra.Service.Domain.Firewall.Firewall;
+using static CalsaTra.Service.Domain.Firewall.Firewall;
+using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using CalsaTra.Domain.Exceptions;
 
 namespace CalsaTra.Service.Infra.Firewall
 {
@@ -34,6 +37,24 @@ namespace CalsaTra.Service.Infra.Firewall
         public void StopBlockingTraffic()
         {
             SafeKillSwitchManagerAction(ksm => ksm.StopBlockingTraffic(), nameof(_killSwitchManager.StopBlockingTraffic));
+        }
+
+        /// <summary>
+        /// Any failure of the SDK becomes a KillSwitchException, marked when its Win32 error is a
+        /// missing file.
+        /// </summary>
+        private void SafeKillSwitchManagerAction(Action<KillSwitchManager> action, string methodForLog)
+        {
+            try
+            {
+                _log.Info($"Calling {nameof(KillSwitchManager)}.{methodForLog}");
+                action(_killSwitchManager);
+            }
+            catch (Exception e)
+            {
+                var isFileNotFound = (e as Win32Exception ?? e.InnerException as Win32Exception)?.NativeErrorCode == ERROR_FILE_NOT_FOUND;
+                throw new KillSwitchException($"{nameof(KillSwitchManager)}.{methodForLog} failed", e, isFileNotFound, _log.Error);
+            }
         }
     }
 }

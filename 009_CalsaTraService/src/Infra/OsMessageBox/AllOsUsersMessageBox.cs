@@ -59,6 +59,22 @@ namespace CalsaTra.Service.Infra.OsMessageBox
             _log = log;
         }
 
+        /// <summary>
+        /// Ids of the sessions of logged-on OS users; none when they cannot be read.
+        /// </summary>
+        private List<uint> GetOsUsersSessionIds(string message)
+        {
+            try
+            {
+                return SharedNativeMethods.NativeMethods.GetOsUsersSessions().Select(s => s.Id).ToList();
+            }
+            catch (Exception e)
+            {
+                _log.Error($"Could not get OS users sessions to show message: {message}", e);
+                return new List<uint>();
+            }
+        }
+
         private void MessageBoxShowBlocking(string message, uint sessionId)
         {
             try

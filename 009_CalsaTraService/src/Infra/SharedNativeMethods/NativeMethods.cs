@@ -150,6 +150,16 @@ namespace CalsaTra.Service.Infra.SharedNativeMethods
             WTSClientProtocolType = 0x10,
         }
 
+        /// <summary>
+        /// Values of the WTSClientProtocolType session information.
+        /// </summary>
+        private static class ClientProtocol
+        {
+            public const int Console = 0;
+            public const int Ica = 1;
+            public const int Rdp = 2;
+        }
+
         public enum WtsProtocolType
         {
             Unknown = -1,

@@ -56,7 +56,7 @@ namespace CalsaTra.Service.Infra.ThreatProtection
             _log = log;
         }
 
-        public event EventHandler<(DownloadInfo downloadInfo, bool isMalwareFound)>? FileScanned;
+        public event EventHandler<(DownloadInfo info, bool isMalware)>? FileScanned;
 
         public event EventHandler<ulong>? TokenError;
 
@@ -220,7 +220,8 @@ namespace CalsaTra.Service.Infra.ThreatProtection
                 _fp.Start();
                 _fp.AllowFileUpload(config.IsDeepScanEnabled);
                 SetMachineLearningEnabled(_fp, config.IsMachineLearningEnabled);
-                _fp.EnableScanner(Scanner.EverythingPossible);
+                _fp.EnableScanner(Scanner.Hash, true);
+                _fp.EnableScanner(Scanner.Pdf, true);
             }
             catch (Exception e)
             {
@@ -275,10 +276,10 @@ namespace CalsaTra.Service.Infra.ThreatProtection
                 case LogLevel.Error:
                     _log.Error(formattedMessage);
                     break;
-                case LogLevel.Warn:
+                case LogLevel.Warning:
                     _log.Warn(formattedMessage);
                     break;
-                case LogLevel.Info:
+                case LogLevel.Information:
                     _log.Info(formattedMessage);
                     break;
             }
@@ -286,8 +287,8 @@ namespace CalsaTra.Service.Infra.ThreatProtection
 
         private Action OnMalwareDetected(FileInfo info, List<ScanResult> scanResult)
         {
-            // Every detection is refused, whatever the scan results say.
-            return Action.Refuse;
+            // Every detection is quarantined, whatever the scan results say.
+            return Action.Quarantine;
         }
 
         private void OnScanEnd(FileInfo info, List<ScanResult> list)

@@ -87,6 +87,19 @@ namespace CalsaTra.Service.Infra.Update
         }
 
         /// <summary>
+        /// Hands the downloaded update of the channel to Flare's installer and reports it started.
+        /// </summary>
+        public void BeginUpdate(TimeSpan? installerSleepBeforeAppProcessKill, bool relaunchAppAfterUpdate,
+            UpdateChannel updateChannel, CertificateInfo installerFileCertificate)
+        {
+            _flareUpdater.InstallUpdateAsync(
+                Map(installerFileCertificate),
+                updateChannel.ToFlareString(),
+                MapArgsToInstallerCmdLineArgs(installerSleepBeforeAppProcessKill, relaunchAppAfterUpdate)).GetAwaiter().GetResult();
+            OnUpdateStarted();
+        }
+
+        /// <summary>
         /// Runs right away outside of the timer thread.
         /// Awaits an in-flight check first, since 'Flare.Net' is not safe to call
         /// from multiple threads and the client can only have one check in the pipeline at once.

@@ -21,6 +21,8 @@ namespace System.Runtime.CompilerServices
         /// </summary>
         public NullableAttribute(byte b) => NullableFlags = new[] { b };
         public NullableAttribute(byte[] b) => NullableFlags = b;
+
+        public readonly byte[] NullableFlags;
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Delegate | AttributeTargets.Method
@@ -32,5 +34,7 @@ namespace System.Runtime.CompilerServices
         /// Holds the default nullability flag for the annotated type or method.
         /// </summary>
         public NullableContextAttribute(byte b) => Flag = b;
+
+        public readonly byte Flag;
     }
 }

@@ -51,18 +51,18 @@ namespace CalsaTra.Service.Communication.LoginFlow.Listeners
             {
                 case CalsaTra.Domain.Api.Models.AuthenticationMethodType.Unknown: 
                     return AuthenticationMethodType.Unknown;
-                case CalsaTra.Domain.Api.Models.AuthenticationMethodType.Password: 
-                    return AuthenticationMethodType.Password;
                 case CalsaTra.Domain.Api.Models.AuthenticationMethodType.Google: 
                     return AuthenticationMethodType.Google;
-                case CalsaTra.Domain.Api.Models.AuthenticationMethodType.Microsoft: 
-                    return AuthenticationMethodType.Microsoft;
-                case CalsaTra.Domain.Api.Models.AuthenticationMethodType.Keycloak_DEPRECATED: 
-                    return AuthenticationMethodType.Keycloak_DEPRECATED;
+                case CalsaTra.Domain.Api.Models.AuthenticationMethodType.EmailPassword:
+                    return AuthenticationMethodType.EmailPassword;
+                case CalsaTra.Domain.Api.Models.AuthenticationMethodType.AzureAd:
+                    return AuthenticationMethodType.AzureAd;
                 case CalsaTra.Domain.Api.Models.AuthenticationMethodType.Okta: 
                     return AuthenticationMethodType.Okta;
-                case CalsaTra.Domain.Api.Models.AuthenticationMethodType.Saml:
-                    return AuthenticationMethodType.Saml;
+                case CalsaTra.Domain.Api.Models.AuthenticationMethodType.OneLogin:
+                    return AuthenticationMethodType.OneLogin;
+                case CalsaTra.Domain.Api.Models.AuthenticationMethodType.Jumpcloud:
+                    return AuthenticationMethodType.Jumpcloud;
                 default:
                     throw new System.NotImplementedException($"Can't map {t} to {typeof(AuthenticationMethodType)}.");
             }

@@ -61,9 +61,9 @@ namespace CalsaTra.Service.Communication.LoginFlow.Listeners
             SafelyRunOnMainThread(() => _exchangeToken.Set(cmd.ExchangeToken), nameof(SetExchangeToken));
 
         /// <summary>
-        /// syncForceLogout is false because this logout comes from the user through the app.
+        /// isRemoteInitiated is false because this logout comes from the user through the app.
         /// </summary>
-        public Task Logout(LogoutCmd _) => RunOnMainThread(() => _user.Logout(syncForceLogout: false),
+        public Task Logout(LogoutCmd _) => RunOnMainThread(() => _user.Logout(isRemoteInitiated: false),
             nameof(Logout));
 
         protected override void Subscribe(IMessagingServer messaging)
@@ -85,14 +85,14 @@ namespace CalsaTra.Service.Communication.LoginFlow.Listeners
             {
                 case CalsaTra.ServiceContracts.LoginFlow.AuthenticationProvider.Google:
                     return AuthenticationProvider.Google;
-                case CalsaTra.ServiceContracts.LoginFlow.AuthenticationProvider.Microsoft:
-                    return AuthenticationProvider.Microsoft;
+                case CalsaTra.ServiceContracts.LoginFlow.AuthenticationProvider.AzureAd:
+                    return AuthenticationProvider.AzureAd;
                 case CalsaTra.ServiceContracts.LoginFlow.AuthenticationProvider.Okta:
                     return AuthenticationProvider.Okta;
-                case CalsaTra.ServiceContracts.LoginFlow.AuthenticationProvider.Saml:
-                    return AuthenticationProvider.Saml;
-                case CalsaTra.ServiceContracts.LoginFlow.AuthenticationProvider.Keycloak_DEPRECATED:
-                    return AuthenticationProvider.Keycloak_DEPRECATED;
+                case CalsaTra.ServiceContracts.LoginFlow.AuthenticationProvider.OneLogin:
+                    return AuthenticationProvider.OneLogin;
+                case CalsaTra.ServiceContracts.LoginFlow.AuthenticationProvider.Jumpcloud:
+                    return AuthenticationProvider.Jumpcloud;
                 default:
                     throw new System.InvalidOperationException($"Can't map {authProvider} to {typeof(CalsaTra.ServiceContracts.LoginFlow.AuthenticationProvider)}.");
             }

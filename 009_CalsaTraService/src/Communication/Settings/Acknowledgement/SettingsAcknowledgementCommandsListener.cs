@@ -43,7 +43,7 @@ namespace CalsaTra.Service.Communication.Settings.Acknowledgement
             messaging.Subscribe<AcknowledgeSettingsChangeCmd>(Acknowledge);
         }
 
-        private Domain.Settings.IForceableSettingChangedEvent Unwrap(ForceableSettingWrapper fs)
+        private CalsaTra.Domain.Settings.IForceableSettingChangedEvent Unwrap(ForceableSettingWrapper fs)
         {
             // Dispatch is by the exact full type name of the contract type, so renaming or moving
             // a contract class breaks the match and ends in the throw below.
@@ -69,18 +69,18 @@ namespace CalsaTra.Service.Communication.Settings.Acknowledgement
             return typeof(T).FullName == fullName;
         }
 
-        private Domain.Settings.IForceableSettingChangedEvent ToDomain(IForceableSettingChangedEvent st)
+        private CalsaTra.Domain.Settings.IForceableSettingChangedEvent ToDomain(IForceableSettingChangedEvent st)
         {
             if (st is AlwaysOnVpnEnabledChangedEvent e)
-                return new Domain.Settings.AlwaysOnVpn.AlwaysOnVpnEnabledChangedEvent(e.NewValue.ConvertToOption(),
+                return new CalsaTra.Domain.Settings.AlwaysOnVpn.AlwaysOnVpnEnabledChangedEvent(e.NewValue.ConvertToOption(),
                     e.IsForced, false);
             if (st is LanAccessSettingChangedEvent e2)
-                return new Domain.Settings.LanAccess.LanAccessSettingChangedEvent(e2.NewValue.ConvertToOption(),
+                return new CalsaTra.Domain.Settings.LanAccess.LanAccessSettingChangedEvent(e2.NewValue.ConvertToOption(),
                     e2.IsForced, false);
             if (st is ThreatBlockSettingChangedEvent e3)
-                return new Domain.Settings.ThreatBlock.ThreatBlockSettingChangedEvent(e3.NewValue.ConvertToOption(), e3.IsForced, false);
+                return new CalsaTra.Domain.Settings.ThreatBlock.ThreatBlockSettingChangedEvent(e3.NewValue.ConvertToOption(), e3.IsForced, false);
             if (st is ThreatProtectSettingChangedEvent e4)
-                return new Domain.Settings.ThreatProtection.ThreatProtectSettingChangedEvent(e4.NewValue.ConvertToOption(), e4.IsForced, false);
+                return new CalsaTra.Domain.Settings.ThreatProtection.ThreatProtectSettingChangedEvent(e4.NewValue.ConvertToOption(), e4.IsForced, false);
 
             throw new NotImplementedException($"Tried to map not supported setting {st.GetType()}.");
         }

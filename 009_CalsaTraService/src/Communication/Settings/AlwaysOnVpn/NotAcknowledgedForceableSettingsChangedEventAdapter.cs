@@ -22,7 +22,7 @@ namespace CalsaTra.Service.Communication.Settings.AlwaysOnVpn
         public NotAcknowledgedForceableSettingsChangedEventAdapter(IMessagingClient messagingClient) 
             : base(messagingClient) { }
 
-        public Task Handle(Domain.Settings.Acknowledgement.NotAcknowledgedForceableSettingsChangedEvent e)
+        public Task Handle(CalsaTra.Domain.Settings.Acknowledgement.NotAcknowledgedForceableSettingsChangedEvent e)
         {
             // The order of NotAcknowledgedEvents is kept, and an empty list still sends a message
             // with an empty array.
@@ -37,7 +37,7 @@ namespace CalsaTra.Service.Communication.Settings.AlwaysOnVpn
         /// Each domain event becomes its contract counterpart with NewValue and IsForced copied;
         /// the two fields are all that cross to the app.
         /// </summary>
-        private ForceableSettingWrapper Wrap(Domain.Settings.IForceableSettingChangedEvent fs)
+        private ForceableSettingWrapper Wrap(CalsaTra.Domain.Settings.IForceableSettingChangedEvent fs)
         {
             if (fs is CalsaTra.Domain.Settings.AlwaysOnVpn.AlwaysOnVpnEnabledChangedEvent e)
                 return ForceableSettingWrapper.Wrap(new AlwaysOnVpnEnabledChangedEvent

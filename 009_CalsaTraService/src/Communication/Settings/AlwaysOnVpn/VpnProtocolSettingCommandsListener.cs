@@ -69,14 +69,14 @@ namespace CalsaTra.Service.Communication.Settings.AlwaysOnVpn
             {
                 case ServiceContracts.Settings.VpnProtocolSettingSelection.Unknown:
                     return VpnProtocolSettingSelection.Unknown;
-                case ServiceContracts.Settings.VpnProtocolSettingSelection.Stable:
-                    return VpnProtocolSettingSelection.Stable;
-                case ServiceContracts.Settings.VpnProtocolSettingSelection.Closed:
-                    return VpnProtocolSettingSelection.Closed;
-                case ServiceContracts.Settings.VpnProtocolSettingSelection.Fast:
-                    return VpnProtocolSettingSelection.Fast;
-                case ServiceContracts.Settings.VpnProtocolSettingSelection.Automatic:
-                    return VpnProtocolSettingSelection.Automatic;
+                case ServiceContracts.Settings.VpnProtocolSettingSelection.Auto:
+                    return VpnProtocolSettingSelection.Auto;
+                case ServiceContracts.Settings.VpnProtocolSettingSelection.OpenVpnUdp:
+                    return VpnProtocolSettingSelection.OpenVpnUdp;
+                case ServiceContracts.Settings.VpnProtocolSettingSelection.OpenVpnTcp:
+                    return VpnProtocolSettingSelection.OpenVpnTcp;
+                case ServiceContracts.Settings.VpnProtocolSettingSelection.ValsaLia:
+                    return VpnProtocolSettingSelection.ValsaLia;
                 default:
                     throw new NotImplementedException($"Got unknown {newVpnProtocolSetting.GetType()} {newVpnProtocolSetting}.");
             }
@@ -86,16 +86,16 @@ namespace CalsaTra.Service.Communication.Settings.AlwaysOnVpn
         /// Maps a domain conflict to its contract form for the reply. A value with no case throws,
         /// so a new conflict kind must be added here and in the reverse mapping.
         /// </summary>
-        private ServiceContracts.Settings.ProtocolChangeConflict Map(Domain.Settings.Protocol.ProtocolChangeConflict protocolChangeConflict)
+        private ServiceContracts.Settings.ProtocolChangeConflict Map(CalsaTra.Domain.Settings.Protocol.ProtocolChangeConflict protocolChangeConflict)
         {
             switch(protocolChangeConflict)
             {
-                case Domain.Settings.Protocol.ProtocolChangeConflict.NoConflict:
-                    return ServiceContracts.Settings.ProtocolChangeConflict.NoConflict;
-                case Domain.Settings.Protocol.ProtocolChangeConflict.BecomingInactive:
-                    return ServiceContracts.Settings.ProtocolChangeConflict.BecomingInactive;
-                case Domain.Settings.Protocol.ProtocolChangeConflict.BecomingStealthy:
-                    return ServiceContracts.Settings.ProtocolChangeConflict.BecomingStealthy;
+                case CalsaTra.Domain.Settings.Protocol.ProtocolChangeConflict.None:
+                    return ServiceContracts.Settings.ProtocolChangeConflict.None;
+                case CalsaTra.Domain.Settings.Protocol.ProtocolChangeConflict.CurrentlyConnected:
+                    return ServiceContracts.Settings.ProtocolChangeConflict.CurrentlyConnected;
+                case CalsaTra.Domain.Settings.Protocol.ProtocolChangeConflict.NoProtocolOnCurrentlyConnected:
+                    return ServiceContracts.Settings.ProtocolChangeConflict.NoProtocolOnCurrentlyConnected;
                 default:
                     throw new NotImplementedException($"Got unknown {protocolChangeConflict.GetType()} {protocolChangeConflict}.");
             }
@@ -105,16 +105,16 @@ namespace CalsaTra.Service.Communication.Settings.AlwaysOnVpn
         /// Reverse of the mapping above, used for the conflict that arrives with a set command.
         /// Both mappings must keep the same three cases.
         /// </summary>
-        private Domain.Settings.Protocol.ProtocolChangeConflict Map(ServiceContracts.Settings.ProtocolChangeConflict protocolChangeConflict)
+        private CalsaTra.Domain.Settings.Protocol.ProtocolChangeConflict Map(ServiceContracts.Settings.ProtocolChangeConflict protocolChangeConflict)
         {
             switch(protocolChangeConflict)
             {
-                case ServiceContracts.Settings.ProtocolChangeConflict.NoConflict:
-                    return Domain.Settings.Protocol.ProtocolChangeConflict.NoConflict;
-                case ServiceContracts.Settings.ProtocolChangeConflict.BecomingInactive:
-                    return Domain.Settings.Protocol.ProtocolChangeConflict.BecomingInactive;
-                case ServiceContracts.Settings.ProtocolChangeConflict.BecomingStealthy:
-                    return Domain.Settings.Protocol.ProtocolChangeConflict.BecomingStealthy;
+                case ServiceContracts.Settings.ProtocolChangeConflict.None:
+                    return CalsaTra.Domain.Settings.Protocol.ProtocolChangeConflict.None;
+                case ServiceContracts.Settings.ProtocolChangeConflict.CurrentlyConnected:
+                    return CalsaTra.Domain.Settings.Protocol.ProtocolChangeConflict.CurrentlyConnected;
+                case ServiceContracts.Settings.ProtocolChangeConflict.NoProtocolOnCurrentlyConnected:
+                    return CalsaTra.Domain.Settings.Protocol.ProtocolChangeConflict.NoProtocolOnCurrentlyConnected;
                 default:
                     throw new NotImplementedException($"Got unknown {protocolChangeConflict.GetType()} {protocolChangeConflict}.");
             }

@@ -33,7 +33,7 @@ namespace CalsaTra.Service.Communication.Settings.AutoConnect
             // yields a two-item SSID list.
             var message = new ServiceContracts.Settings.ServiceMessages.AutoConnectTrustedNetworksChangedEvent
             {
-                NewValue = e.NewValue.HasValue ? e.NewValue.Value.LocalNetworks.ToList() : (Option<System.Collections.Generic.List<string>>)Option<System.Collections.Generic.List<string>>.None,
+                NewValue = e.NewValue.HasValue ? (Option<System.Collections.Generic.List<string>>)e.NewValue.Value.LocalNetworks.ToList() : (Option<System.Collections.Generic.List<string>>)Option<System.Collections.Generic.List<string>>.None,
                 IsForced = e.IsForced,
                 RemoteWiFiSsids = e.NewValue.HasValue ? 
                     e.NewValue.Value.RemoteNetworks.Select(n => n.Ssid).ToList() : 
@@ -46,7 +46,8 @@ namespace CalsaTra.Service.Communication.Settings.AutoConnect
         {
             var message = new ServiceContracts.Settings.ServiceMessages.IsAppStartAutoConnectEnabledChangedEvent
             {
-                NewValue = e.NewValue
+                NewValue = e.NewValue,
+                IsForced = e.IsForced
             };
             return Send(message);
         }
@@ -55,7 +56,8 @@ namespace CalsaTra.Service.Communication.Settings.AutoConnect
         {
             var message = new ServiceContracts.Settings.ServiceMessages.IsWiFiAutoConnectEnabledChangedEvent
             {
-                NewValue = e.NewValue
+                NewValue = e.NewValue,
+                IsForced = e.IsForced
             };
             return Send(message);
         }

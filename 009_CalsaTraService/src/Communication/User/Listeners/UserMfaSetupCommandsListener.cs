@@ -17,13 +17,13 @@ namespace CalsaTra.Service.Communication.User.Listeners
     {
         private readonly IMfaEnableSmsApi _authMfaSmsApi;
         private readonly IMfaEnableTotpApi _authMfaTotpApi;
-        private readonly Domain.User.IUser _user;
+        private readonly CalsaTra.Domain.User.IUser _user;
         private readonly IUserVerification _userVerification;
 
         public UserMfaSetupCommandsListener(
             IMfaEnableSmsApi authMfaSmsApi,
             IMfaEnableTotpApi authMfaTotpApi,
-            Domain.User.IUser user,
+            CalsaTra.Domain.User.IUser user,
             IUserVerification userVerification,
             IMainThread mainThread,
             ILog log,

@@ -13,10 +13,10 @@ namespace CalsaTra.Service.Communication.User.Listeners
     /// </summary>
     public class UserRemoteSettingsCommandsListener : ExceptionLoggingContextualNcpListenerBase
     {
-        private readonly Domain.User.IUser _user;
+        private readonly CalsaTra.Domain.User.IUser _user;
 
         public UserRemoteSettingsCommandsListener(
-            Domain.User.IUser user, 
+            CalsaTra.Domain.User.IUser user, 
             IMainThread mainThread,
             ILog log, 
             IMessagingServer messagingServer) 

@@ -25,7 +25,7 @@ namespace CalsaTra.Service.Communication.Versioning.EventsAdapters
         }
 
         /// <summary>
-        /// Supported, Unsupported and EndOfLife map one to one. Any other value throws, so nothing
+        /// Supported, Warning and Critical map one to one. Any other value throws, so nothing
         /// is sent for it.
         /// </summary>
         private CalsaTra.ServiceContracts.AppVersioning.ServiceMessages.SupportabilityLevel Map(CalsaTra.Domain.Api.Models.SupportabilityLevel level)
@@ -33,8 +33,8 @@ namespace CalsaTra.Service.Communication.Versioning.EventsAdapters
             return level switch
             {
                 CalsaTra.Domain.Api.Models.SupportabilityLevel.Supported => CalsaTra.ServiceContracts.AppVersioning.ServiceMessages.SupportabilityLevel.Supported,
-                CalsaTra.Domain.Api.Models.SupportabilityLevel.Unsupported => CalsaTra.ServiceContracts.AppVersioning.ServiceMessages.SupportabilityLevel.Unsupported,
-                CalsaTra.Domain.Api.Models.SupportabilityLevel.EndOfLife => CalsaTra.ServiceContracts.AppVersioning.ServiceMessages.SupportabilityLevel.EndOfLife,
+                CalsaTra.Domain.Api.Models.SupportabilityLevel.Warning => CalsaTra.ServiceContracts.AppVersioning.ServiceMessages.SupportabilityLevel.Warning,
+                CalsaTra.Domain.Api.Models.SupportabilityLevel.Critical => CalsaTra.ServiceContracts.AppVersioning.ServiceMessages.SupportabilityLevel.Critical,
 
                 _ => throw new NotImplementedException($"Could not map {level}, to {typeof(CalsaTra.ServiceContracts.AppVersioning.ServiceMessages.SupportabilityLevel)}")
             };

@@ -13,19 +13,19 @@ namespace CalsaTra.Service.Communication.Vpn.EventsAdapters
     /// share one name, so the alias at the top picks the contract type.
     /// </summary>
     public class VpnStateChangedEventAdapter : ServiceMessageAdapterBase,
-        Common.Domain.Events.IListen<Domain.Vpn.Events.VpnStateChangedEvent>
+        Common.Domain.Events.IListen<CalsaTra.Domain.Vpn.Events.VpnStateChangedEvent>
     {
         public VpnStateChangedEventAdapter(IMessagingClient messagingClient) : base(messagingClient)
         {
         }
 
-        public Task Handle(Domain.Vpn.Events.VpnStateChangedEvent e) => Send(Map(e));
+        public Task Handle(CalsaTra.Domain.Vpn.Events.VpnStateChangedEvent e) => Send(Map(e));
 
         /// <summary>
         /// ConnectionInfo is sent as null when the domain event has none, so the app must accept a
         /// state with no connection details.
         /// </summary>
-        public static VpnStateChangedEvent Map(Domain.Vpn.Events.VpnStateChangedEvent e) => new VpnStateChangedEvent
+        public static VpnStateChangedEvent Map(CalsaTra.Domain.Vpn.Events.VpnStateChangedEvent e) => new VpnStateChangedEvent
         {
             ConnectionState = Map(e.State),
             ConnectionInfo = e.ConnectionInfo.HasValue
@@ -51,8 +51,8 @@ namespace CalsaTra.Service.Communication.Vpn.EventsAdapters
                     return VpnStateChangedEvent.State.Connected;
                 case VpnState.Disconnected:
                     return VpnStateChangedEvent.State.Disconnected;
-                case VpnState.Inactive:
-                    return VpnStateChangedEvent.State.Inactive;
+                case VpnState.Connecting:
+                    return VpnStateChangedEvent.State.Connecting;
                 default:
                     throw new NotImplementedException($"Got unknown VpnState {state}.");
             }

@@ -11,7 +11,7 @@ using CalsaTra.Common.Domain.Utils;
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.Vpn;
 using CalsaTra.Domain.Vpn.Models;
-using CalsaTra.Domain.Vpn.MultiProtocolServerVpn;
+using static CalsaTra.Domain.Vpn.MultiProtocolServerVpn;
 #pragma warning disable 67
 
 namespace CalsaTra.Service.Infra.Vpn.OpenVpn;
@@ -43,7 +43,7 @@ public class OpenVpnConnectionAdapter : IVpnProtocolAdapter
     public bool CanConnect(VpnTechnology vpnProtocol)
     {
         // Both technologies go through OpenVPN; they differ only in transport.
-        return vpnProtocol is VpnTechnology.StandardVPN or VpnTechnology.ValsaLia;
+        return vpnProtocol is VpnTechnology.OpenTcp or VpnTechnology.OpenUdp;
     }
 
     public Task Connect(ServerDetails server, ServiceCredentials serviceCredentials, DnsServers dnsServers)
@@ -90,8 +90,8 @@ public class OpenVpnConnectionAdapter : IVpnProtocolAdapter
     private OpenVpnConnectionConfig<ConnectionAttemptInfo> Map(ConnectionAttemptInfo connectionAttempt, ServiceCredentials serviceCredentials, DnsServers dnsServers)
     {
         // With no split tunnel type the SDK default mode is used; custom DNS is only passed as a
-        // flag telling whether any entry exists.
-        return new OpenVpnConnectionConfig<ConnectionAttemptInfo>(serviceCredentials.Username, serviceCredentials.Password, connectionAttempt.Ip.ToString(), Map(connectionAttempt.VpnProtocol), connectionAttempt, dnsServers.PrimaryDns, dnsServers.SecondaryDns, Map(connectionAttempt.SplitTunnelRoutesThroughVpn), Map(connectionAttempt.SplitTunnelingType) ?? default(SplitTunnelMode), connectionAttempt.CustomDns.Any());
+        // flag telling whether any DNS entry exists.
+        return new OpenVpnConnectionConfig<ConnectionAttemptInfo>(serviceCredentials.Username, serviceCredentials.Password, connectionAttempt.Ip.ToString(), Map(connectionAttempt.VpnProtocol), connectionAttempt, dnsServers.PrimaryDns, dnsServers.SecondaryDns, Map(connectionAttempt.SplitTunnelRoutesThroughVpn), Map(connectionAttempt.SplitTunnelingType) ?? default(SplitTunnelMode), dnsServers.PrimaryDns.HasValue || dnsServers.SecondaryDns.HasValue);
     }
 
     private static IEnumerable<(IPAddress address, byte prefixLength)> Map(IEnumerable<Route> routes) => routes?.Select(r => (r.Destination, r.NetMaskLength)).ToArray() ?? Array.Empty<(IPAddress, byte)>();
@@ -105,8 +105,8 @@ public class OpenVpnConnectionAdapter : IVpnProtocolAdapter
     {
         return protocol switch
         {
-            VpnTechnology.ValsaLia => TransportProtocol.Udp,
-            VpnTechnology.StandardVPN => TransportProtocol.Tcp,
+            VpnTechnology.OpenUdp => TransportProtocol.Udp,
+            VpnTechnology.OpenTcp => TransportProtocol.Tcp,
             _ => throw new NotImplementedException($"Got unknown TransportProtocol {protocol}.")
         };
     }
@@ -118,7 +118,7 @@ public class OpenVpnConnectionAdapter : IVpnProtocolAdapter
             case OpenVpnErrorType.Other:
                 return VpnError.Other;
             case OpenVpnErrorType.Auth:
-                return VpnError.Auth;
+                return VpnError.AuthenticationError;
             // Unknown error kinds are logged and reported as Other instead of failing.
             default:
                 _log.Info($"Got error of unexpected OpenVpnErrorType {type}. Mapping to Other.");
@@ -136,8 +136,8 @@ public class OpenVpnConnectionAdapter : IVpnProtocolAdapter
 
     private static SplitTunnelMode? Map(SplitTunnelingType? splitTunnelMode) => splitTunnelMode switch
     {
-        SplitTunnelingType.Inverse => SplitTunnelMode.Inverse,
-        SplitTunnelingType.Basic => SplitTunnelMode.Basic,
+        SplitTunnelingType.Exclude => SplitTunnelMode.Inverse,
+        SplitTunnelingType.Include => SplitTunnelMode.Basic,
         null => default(SplitTunnelMode?),
         _ => throw new NotImplementedException($"Got unknown SplitTunnelMode {splitTunnelMode}.")
     };

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.Vpn;
 using CalsaTra.Domain.Vpn.Models;
-using CalsaTra.Domain.Vpn.MultiProtocolServerVpn;
+using static CalsaTra.Domain.Vpn.MultiProtocolServerVpn;
 #pragma warning disable 67
 
 namespace CalsaTra.Service.Infra.Vpn.OpenVpn
@@ -18,7 +18,7 @@ namespace CalsaTra.Service.Infra.Vpn.OpenVpn
 
         public bool CanConnect(VpnTechnology vpnProtocol)
         {
-            return vpnProtocol is VpnTechnology.StandardVPN or VpnTechnology.ValsaLia;
+            return vpnProtocol is VpnTechnology.OpenTcp or VpnTechnology.OpenUdp;
         }
 
         public Task Connect(ServerDetails server, ServiceCredentials serviceCredentials, DnsServers dnsServers)

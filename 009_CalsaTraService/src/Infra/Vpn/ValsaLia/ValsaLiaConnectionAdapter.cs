@@ -1,4 +1,4 @@
-using CalsaTra.Domain.Vpn.MultiProtocolServerVpn;
+using static CalsaTra.Domain.Vpn.MultiProtocolServerVpn;
 using DalnoTro.ValsaLiaNetworkSdk;
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Common.Domain.Log;
@@ -123,7 +123,7 @@ namespace CalsaTra.Service.Infra.Vpn.ValsaLia
             {
                 StateChanged?.Invoke(
                     this,
-                    VpnStateEventArgs.EmulateState(Domain.Vpn.Models.VpnState.Disconnected, server.ConnectionAttempt));
+                    VpnStateEventArgs.EmulateState(CalsaTra.Domain.Vpn.Models.VpnState.Disconnected, server.ConnectionAttempt));
                 return;
             }
 
@@ -137,7 +137,7 @@ namespace CalsaTra.Service.Infra.Vpn.ValsaLia
             // while an earlier call is still in the queue.
             StateChanged?.Invoke(
                 this,
-                VpnStateEventArgs.EmulateState(Domain.Vpn.Models.VpnState.Connecting, server.ConnectionAttempt));
+                VpnStateEventArgs.EmulateState(CalsaTra.Domain.Vpn.Models.VpnState.Connecting, server.ConnectionAttempt));
 
             await _sdkCalls.Enqueue(() => _valsaLiaSdk.Connect(config));
         }
@@ -152,7 +152,7 @@ namespace CalsaTra.Service.Infra.Vpn.ValsaLia
             // has actually torn the tunnel down.
             StateChanged?.Invoke(
                 this,
-                VpnStateEventArgs.EmulateState(Domain.Vpn.Models.VpnState.Disconnected, null));
+                VpnStateEventArgs.EmulateState(CalsaTra.Domain.Vpn.Models.VpnState.Disconnected, null));
             await _sdkCalls.Enqueue(() => _valsaLiaSdk.Disconnect());
         }
 
@@ -161,7 +161,7 @@ namespace CalsaTra.Service.Infra.Vpn.ValsaLia
             if (_isSdkFailed)
             {
                 return VpnStateEventArgs.EmulateState(
-                    Domain.Vpn.Models.VpnState.Disconnected,
+                    CalsaTra.Domain.Vpn.Models.VpnState.Disconnected,
                     null);
             }
 
@@ -236,16 +236,16 @@ namespace CalsaTra.Service.Infra.Vpn.ValsaLia
         private static VpnStateEventArgs Map((ValsaLiaState state, Option<ConnectionAttemptInfo> tag) e)
             => new VpnStateEventArgs(Map(e.state), e.tag, e.state.InternalStateName);
 
-        private static Domain.Vpn.Models.VpnState Map(ValsaLiaState state)
+        private static CalsaTra.Domain.Vpn.Models.VpnState Map(ValsaLiaState state)
         {
             switch (state.ConnectionState)
             {
                 case DalnoTro.ValsaLiaNetworkSdk.ValsaLiaState.State.Connected:
-                    return Domain.Vpn.Models.VpnState.Connected;
+                    return CalsaTra.Domain.Vpn.Models.VpnState.Connected;
                 case DalnoTro.ValsaLiaNetworkSdk.ValsaLiaState.State.Connecting:
-                    return Domain.Vpn.Models.VpnState.Connecting;
+                    return CalsaTra.Domain.Vpn.Models.VpnState.Connecting;
                 case DalnoTro.ValsaLiaNetworkSdk.ValsaLiaState.State.Disconnected:
-                    return Domain.Vpn.Models.VpnState.Disconnected;
+                    return CalsaTra.Domain.Vpn.Models.VpnState.Disconnected;
                 // A state added to the SDK later throws here. Because this runs inside the
                 // main-queue callback, the throw happens on that queue.
                 default:
@@ -257,9 +257,9 @@ namespace CalsaTra.Service.Infra.Vpn.ValsaLia
         {
             switch (splitTunnelMode)
             {
-                case SplitTunnelingType.Inverse:
+                case SplitTunnelingType.Exclude:
                     return SplitTunnelMode.Inverse;
-                case SplitTunnelingType.Default:
+                case SplitTunnelingType.Include:
                     return SplitTunnelMode.Default;
             }
 
@@ -272,6 +272,6 @@ namespace CalsaTra.Service.Infra.Vpn.ValsaLia
         }
 
         private static VpnErrorEventArgs Map((int? errorCode, string errorMessage, Option<ConnectionAttemptInfo> tag) e)
-            => new VpnErrorEventArgs(VpnError.UnknownValsaLiaError, connectionAttemptInfo: e.tag);
+            => new VpnErrorEventArgs(VpnError.UnknownValsaLiaError, e.errorCode, e.errorMessage, e.tag);
     }
 }

@@ -1,7 +1,7 @@
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.Vpn;
 using CalsaTra.Domain.Vpn.Models;
-using CalsaTra.Domain.Vpn.MultiProtocolServerVpn;
+using static CalsaTra.Domain.Vpn.MultiProtocolServerVpn;
 using CalsaTra.Infrastructure.Vpn;
 using System;
 using System.Threading.Tasks;
@@ -46,7 +46,7 @@ namespace CalsaTra.Service.Infra.Vpn.ValsaLia
 
         private VpnStateEventArgs CreateDisconnectedState(ConnectionAttemptInfo connectionAttemptInfo = null)
             => new VpnStateEventArgs(
-                Domain.Vpn.Models.VpnState.Disconnected,
+                CalsaTra.Domain.Vpn.Models.VpnState.Disconnected,
                 (connectionAttemptInfo != null) ? Some(connectionAttemptInfo) : None<ConnectionAttemptInfo>(),
                 "PlatformNotSupported");
 

@@ -1,0 +1,9 @@
+using System;
+
+namespace CalsaTra.Service.Domain.Settings.LanAccess
+{
+    public interface ILanAccessSettingChangedNotifier
+    {
+        event EventHandler<LanAccessSettingData> SettingChanged;
+    }
+}
