@@ -8,6 +8,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Xml.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Backend;
@@ -510,6 +511,11 @@ open.MapPost("/v1/events", async (HttpContext ctx) =>
 });
 
 // For runs: publish a push message, read a data-file user's current TOTP code.
+// The update feed the service's updater reads (one <update> per entry of "updates" in the data file).
+open.MapGet("/win/latest/update.xml", () => Results.Text(new XElement("updates",
+    (store.Data["updates"]?.AsArray() ?? new JsonArray()).Select(u => new XElement("update", new XAttribute("product", "CalsaTra"),
+        new XAttribute("channel", (string)u["channel"]), new XAttribute("version", (string)u["version"]), new XAttribute("title", (string)u["title"])))).ToString(), "application/xml"));
+
 open.MapPost("/_admin/publish", async (HttpContext ctx) =>
 {
     var request = (await JsonNode.ParseAsync(ctx.Request.Body))!.AsObject();

@@ -5,7 +5,8 @@ set -euo pipefail
 CERT_DIR="${BACKEND_CERT_DIR:-/etc/calsatra-backend}"
 HOSTS=(auth.calsatra.example api.calsatra.example applytics.calsatra.example
        auth-test.calsatra.example api-test.calsatra.example applytics-test.calsatra.example
-       auth-pre-prod.calsatra.example api-pre-prod.calsatra.example tp.calsatra.example)
+       auth-pre-prod.calsatra.example api-pre-prod.calsatra.example tp.calsatra.example
+       downloads.calsatra.example)
 
 for host in "${HOSTS[@]}"; do
   if grep -Eq "^127\.0\.0\.1[[:space:]]+([^#]*[[:space:]])?${host//./\\.}([[:space:]]|$)" /etc/hosts; then
@@ -17,7 +18,11 @@ for host in "${HOSTS[@]}"; do
 done
 
 mkdir -p "$CERT_DIR"
-if [[ -s "$CERT_DIR/backend.crt" && -s "$CERT_DIR/backend.key" ]]; then
+covers_all() {
+  local names; names=$(openssl x509 -in "$CERT_DIR/backend.crt" -noout -ext subjectAltName 2>/dev/null) || return 1
+  for host in "${HOSTS[@]}"; do [[ "$names" == *"DNS:$host"* ]] || return 1; done
+}
+if [[ -s "$CERT_DIR/backend.crt" && -s "$CERT_DIR/backend.key" ]] && covers_all; then
   echo "certificate: keeping $CERT_DIR/backend.crt"
 else
   san=$(printf 'DNS:%s,' "${HOSTS[@]}")
