@@ -809,8 +809,7 @@ int NgWebProtectionStatsGetHourlyDetectedCount(int64_t from, int64_t to, stats_c
 }
 
 int NgGetBrowserList(char **out) {
-    static const char *names[] = { "firefox", "google-chrome", "chromium", "chromium-browser", "microsoft-edge",
-                                   "brave-browser", "opera", "vivaldi", NULL };
+    static const char *names[] = { "x-www-browser", "www-browser", "sensible-browser", NULL };
     const char *env = getenv("PATH");
     char full[PATH_MAX];
     buf b = { 0 };
