@@ -28,7 +28,7 @@ namespace CalsaTra.Domain.DeviceSecurityPosture.Checkers
             {
                 // Replaces the whole result object, so a concurrent GetResult sees either the old
                 // or the new country, never a mix.
-                _cachedResult = new ArrayElementCriteriaDspRuleValueResult<string>(e.NewValue.Country, Identifier);
+                return _cachedResult = new ArrayElementCriteriaDspRuleValueResult<string>(e.NewValue.Country, Identifier);
             });
         }
 
