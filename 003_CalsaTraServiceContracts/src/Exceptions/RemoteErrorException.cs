@@ -2,6 +2,9 @@ using System;
 
 namespace CalsaTra.ServiceContracts.Exceptions
 {
+    /// <summary>
+    /// An error the backend returned to the service, carrying its error code.
+    /// </summary>
     public class RemoteErrorException : ServerHandledException
     {
         /// <summary>

@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.KillSwitch
 {
+    /// <summary>
+    /// Tells the app the kill switch could not be turned on or off, with the error text.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class KillSwitchFailedEvent : IServiceMessage
     {

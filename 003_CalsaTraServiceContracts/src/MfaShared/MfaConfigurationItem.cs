@@ -2,6 +2,9 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace CalsaTra.ServiceContracts.MfaShared
 {
+    /// <summary>
+    /// One multi-factor method of the user and whether it is enabled.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class MfaConfigurationItem
     {

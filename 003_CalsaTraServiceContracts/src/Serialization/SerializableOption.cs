@@ -17,6 +17,9 @@ namespace CalsaTra.ServiceContracts.Serialization
             option.HasValue ? new SerializableOption<T> { HasValue = true, Value = option.Value } : None;
     }
 
+    /// <summary>
+    /// Converts between <see cref="Option{T}"/> and <see cref="SerializableOption{T}"/>.
+    /// </summary>
     public static class SerializableOptionExtensions
     {
         public static Option<T> ConvertToOption<T>(this SerializableOption<T> option) =>

@@ -6,11 +6,17 @@ using CalsaTra.Domain.DeviceSecurityPosture;
 
 namespace CalsaTra.Domain.Api
 {
+    /// <summary>
+    /// Fetches the device security posture rules, with an expiry that tells when to fetch again.
+    /// </summary>
     public interface IDspRulesApi
     {
         Task<Expiring<DspRulesResponse>> GetRules(CancellationToken cancellationToken = default);
     }
 
+    /// <summary>
+    /// Fetches the server's preliminary device security posture verdict for a device.
+    /// </summary>
     public interface IDspPreliminaryEvaluationApi
     {
         /// <summary>

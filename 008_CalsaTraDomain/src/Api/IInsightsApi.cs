@@ -5,6 +5,9 @@ using CalsaTra.Domain.Api.Models;
 
 namespace CalsaTra.Domain.Api
 {
+    /// <summary>
+    /// Looks up location and protection details for the current public IP, or for a VPN connection.
+    /// </summary>
     public interface IInsightsApi
     {
         Task<Expiring<IpInsight>> GetIpInsight(CancellationToken cancellationToken = default);

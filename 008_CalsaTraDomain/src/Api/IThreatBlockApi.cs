@@ -5,6 +5,9 @@ using CalsaTra.Domain.ThreatBlock;
 
 namespace CalsaTra.Domain.Api
 {
+    /// <summary>
+    /// Fetches the threat-blocking DNS configuration, with an expiry.
+    /// </summary>
     public interface IThreatBlockApi
     {
         Task<Expiring<ThreatBlockConfiguration>> GetThreatBlockDns(CancellationToken cancellation = default);

@@ -5,6 +5,9 @@ using CalsaTra.Domain.Api.Models;
 
 namespace CalsaTra.Domain.Organizations
 {
+    /// <summary>
+    /// Gives the sign-in methods an organisation offers.
+    /// </summary>
     public interface IOrganizations
     {
         Task<IEnumerable<AuthenticationMethodType>> GetAuthenticationMethods(string organizationId, CancellationToken cancellationToken = default);

@@ -9,6 +9,9 @@ namespace CalsaTra.Domain.Settings
     {
     }
 
+    /// <summary>
+    /// A user setting of type T that can be overwritten, optionally pinned locally.
+    /// </summary>
     public interface ISettingBase<in T> : ISettingBase
     {
         /// <summary>

@@ -1,5 +1,8 @@
 namespace CalsaTra.Domain.Settings
 {
+    /// <summary>
+    /// A change of a setting's value.
+    /// </summary>
     public interface ISettingChangedEvent
     {
         /// <summary>

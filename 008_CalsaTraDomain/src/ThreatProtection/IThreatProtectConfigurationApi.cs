@@ -5,6 +5,9 @@ using CalsaTra.Domain.ThreatProtection.Models;
 
 namespace CalsaTra.Domain.Api
 {
+    /// <summary>
+    /// Fetches the threat protection configuration, with an expiry.
+    /// </summary>
     public interface IThreatProtectConfigurationApi
     {
         Task<Expiring<ThreatProtectConfig>> GetConfiguration(CancellationToken cancellationToken = default);

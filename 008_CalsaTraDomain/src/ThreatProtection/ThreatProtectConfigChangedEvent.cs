@@ -2,6 +2,9 @@ using CalsaTra.Domain.ThreatProtection.Models;
 
 namespace CalsaTra.Domain.ThreatProtection
 {
+    /// <summary>
+    /// Carries the new threat protection configuration and whether it was fetched online.
+    /// </summary>
     public class ThreatProtectConfigChangedEvent
     {
         public ThreatProtectConfigChangedEvent(ThreatProtectConfig config, bool isFetchedOnline)

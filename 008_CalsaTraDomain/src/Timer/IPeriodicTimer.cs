@@ -3,6 +3,9 @@ using System.Threading.Tasks;
 
 namespace CalsaTra.Domain.Timer
 {
+    /// <summary>
+    /// Runs a function at a fixed interval until stopped.
+    /// </summary>
     public interface IPeriodicTimer
     {
         int CurrentIntervalMs { get; }

@@ -10,6 +10,9 @@ namespace CalsaTra.Domain.User
         byte[] SecretHash { get; }
     }
 
+    /// <summary>
+    /// Creates a new secret for each third-party sign-in.
+    /// </summary>
     public interface IOAuthSecretFactory
     {
         IOAuthSecret Create();

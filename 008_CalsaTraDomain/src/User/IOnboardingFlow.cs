@@ -2,6 +2,9 @@ using System.Threading.Tasks;
 
 namespace CalsaTra.Domain.User
 {
+    /// <summary>
+    /// Takes the user through the consents the organisation requires.
+    /// </summary>
     public interface IOnboardingFlow
     {
         /// <summary>

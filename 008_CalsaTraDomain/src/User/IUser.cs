@@ -6,6 +6,9 @@ using CalsaTra.Domain.Api.Models;
 
 namespace CalsaTra.Domain.User
 {
+    /// <summary>
+    /// Signs the user in and out, and manages the user's second-factor methods.
+    /// </summary>
     public interface IUser
     {
         Task Login(string organizationId, string userName, SecureString password, CancellationToken cancelToken = default);

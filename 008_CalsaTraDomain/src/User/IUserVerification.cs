@@ -2,6 +2,9 @@ using System.Threading.Tasks;
 
 namespace CalsaTra.Domain.User
 {
+    /// <summary>
+    /// Sends the user a one-time verification code.
+    /// </summary>
     public interface IUserVerification
     {
         /// <summary>

@@ -4,6 +4,9 @@ using CalsaTra.Domain.Vpn.Models;
 
 namespace CalsaTra.Domain.Vpn
 {
+    /// <summary>
+    /// Chooses the DNS servers for a connection, and signals when they must change at once.
+    /// </summary>
     public interface IDnsOrchestrator
     {
         event EventHandler ChangedUrgently;

@@ -6,6 +6,9 @@ using CalsaTra.Domain.Vpn.Models;
 
 namespace CalsaTra.Domain.Vpn
 {
+    /// <summary>
+    /// Reads network details of a VPN connection.
+    /// </summary>
     public interface INetworkInformation
     {
         /// <summary>

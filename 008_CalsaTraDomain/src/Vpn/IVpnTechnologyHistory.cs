@@ -4,6 +4,9 @@ using CalsaTra.Domain.Api.Models;
 
 namespace CalsaTra.Domain.Vpn
 {
+    /// <summary>
+    /// Recently used VPN technologies, oldest first, trimmed to a given size.
+    /// </summary>
     public interface IVpnTechnologyHistory
     {
         List<VpnTechnology> Technologies { get; }

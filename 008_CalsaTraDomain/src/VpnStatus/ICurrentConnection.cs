@@ -4,6 +4,9 @@ using CalsaTra.Domain.Vpn.Models;
 
 namespace CalsaTra.Domain.VpnStatus
 {
+    /// <summary>
+    /// The active connection attempt and its gateway, if any.
+    /// </summary>
     public interface ICurrentConnection
     {
         bool IsActive { get; }

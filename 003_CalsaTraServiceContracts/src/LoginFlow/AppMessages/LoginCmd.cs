@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.LoginFlow.AppMessages
 {
+    /// <summary>
+    /// Asks the service to sign the user in to the organization with user name and password.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class LoginCmd : IAppCommand
     {

@@ -4,6 +4,9 @@ using CalsaTra.ServiceContracts.MfaShared;
 
 namespace CalsaTra.ServiceContracts.LoginFlow.AppMessages
 {
+    /// <summary>
+    /// Hands the service the multi-factor code the user entered to finish signing in.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class LoginMfaCmd : IAppCommand
     {

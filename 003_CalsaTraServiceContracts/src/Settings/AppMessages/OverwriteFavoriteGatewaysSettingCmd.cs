@@ -4,6 +4,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.Settings.AppMessages
 {
+    /// <summary>
+    /// Asks the service to replace the favorite gateways with the given gateway identifiers.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class OverwriteFavoriteGatewaysSettingCmd : IAppCommand
     {

@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.Settings.AppMessages
 {
+    /// <summary>
+    /// Asks the service to remove a Wi-Fi network, by SSID, from the trusted networks.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class RemoveTrustedNetworkCmd : IAppCommand
     {

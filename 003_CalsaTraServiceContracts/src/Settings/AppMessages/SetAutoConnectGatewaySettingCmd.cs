@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.Settings.AppMessages
 {
+    /// <summary>
+    /// Asks the service to set or clear the gateway used for auto-connect.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class SetAutoConnectGatewaySettingCmd : IAppCommand
     {

@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.Settings.AppMessages
 {
+    /// <summary>
+    /// Asks the service to turn the auto-start setting on or off.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class SetIsAutoStartEnabledSettingCmd : IAppCommand
     {

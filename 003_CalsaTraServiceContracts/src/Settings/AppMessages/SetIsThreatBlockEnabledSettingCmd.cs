@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.Settings.AppMessages
 {
+    /// <summary>
+    /// Asks the service to turn the threat block setting on or off.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class SetIsThreatBlockEnabledSettingCmd : IAppCommand
     {

@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.Settings.AppMessages
 {
+    /// <summary>
+    /// Asks the service to set the Smart Access DNS name.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class SetSmartAccessDnsNameCmd : IAppCommand
     {

@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.Settings.AppMessages
 {
+    /// <summary>
+    /// Asks the service to change the VPN protocol setting.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class SetVpnProtocolSettingCmd : IAppCommand
     {

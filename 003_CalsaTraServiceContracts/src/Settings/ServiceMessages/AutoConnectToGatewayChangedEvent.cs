@@ -5,6 +5,9 @@ using CalsaTra.ServiceContracts.Serialization;
 
 namespace CalsaTra.ServiceContracts.Settings.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app the auto-connect gateway has changed and whether it is forced.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class AutoConnectToGatewayChangedEvent : IServiceMessage
     {

@@ -5,6 +5,9 @@ using CalsaTra.ServiceContracts.Serialization;
 
 namespace CalsaTra.ServiceContracts.Settings.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app the trusted networks have changed: the local list and the SSIDs set remotely.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class AutoConnectTrustedNetworksChangedEvent : IServiceMessage
     {

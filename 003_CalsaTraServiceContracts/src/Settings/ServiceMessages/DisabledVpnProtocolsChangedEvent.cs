@@ -5,6 +5,9 @@ using CalsaTra.ServiceContracts.Vpn.ServiceMessages;
 
 namespace CalsaTra.ServiceContracts.Settings.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app which VPN protocols are now disabled.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class DisabledVpnProtocolsChangedEvent : IServiceMessage
     {

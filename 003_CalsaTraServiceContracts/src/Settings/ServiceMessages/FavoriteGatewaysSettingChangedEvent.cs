@@ -5,6 +5,9 @@ using CalsaTra.ServiceContracts.Serialization;
 
 namespace CalsaTra.ServiceContracts.Settings.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app the favorite gateways have changed and whether they are forced.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class FavoriteGatewaysSettingChangedEvent : IServiceMessage
     {

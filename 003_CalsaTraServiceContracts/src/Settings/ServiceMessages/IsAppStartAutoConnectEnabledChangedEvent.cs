@@ -4,6 +4,9 @@ using CalsaTra.ServiceContracts.Serialization;
 
 namespace CalsaTra.ServiceContracts.Settings.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app the connect-on-app-start setting has changed and whether it is forced.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class IsAppStartAutoConnectEnabledChangedEvent : IServiceMessage
     {

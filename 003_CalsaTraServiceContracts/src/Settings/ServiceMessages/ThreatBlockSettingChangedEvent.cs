@@ -4,6 +4,9 @@ using CalsaTra.ServiceContracts.Serialization;
 
 namespace CalsaTra.ServiceContracts.Settings.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app the threat block setting has changed and whether it is forced.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class ThreatBlockSettingChangedEvent : IServiceMessage, IForceableSettingChangedEvent
     {

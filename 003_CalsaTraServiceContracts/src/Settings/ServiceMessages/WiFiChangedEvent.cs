@@ -4,6 +4,9 @@ using CalsaTra.ServiceContracts.Serialization;
 
 namespace CalsaTra.ServiceContracts.Settings.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app the current Wi-Fi network has changed and whether it is trusted.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class WiFiChangedEvent : IServiceMessage
     {

@@ -3,6 +3,9 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace CalsaTra.ServiceContracts.Update.Models
 {
+    /// <summary>
+    /// The title of an available update and how soon it will be forced, if it is.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class UpdateInfo
     {

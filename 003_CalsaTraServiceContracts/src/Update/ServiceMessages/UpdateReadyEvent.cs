@@ -4,6 +4,9 @@ using CalsaTra.ServiceContracts.Update.Models;
 
 namespace CalsaTra.ServiceContracts.Update.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app an update is ready to install.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class UpdateReadyEvent : IServiceMessage
     {

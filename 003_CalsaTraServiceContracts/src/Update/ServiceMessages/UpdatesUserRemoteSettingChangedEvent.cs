@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.Update.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app whether the remote settings enable automatic updates.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class UpdatesUserRemoteSettingChangedEvent : IServiceMessage
     {

@@ -4,6 +4,9 @@ using CalsaTra.ServiceContracts.MfaShared;
 
 namespace CalsaTra.ServiceContracts.User.AppMessages
 {
+    /// <summary>
+    /// Asks the service to turn off a multi-factor method, verified with an email code or password.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class DisableMfaMethodCmd : IAppCommand
     {

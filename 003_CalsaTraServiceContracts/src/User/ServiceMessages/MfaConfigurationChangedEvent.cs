@@ -4,6 +4,9 @@ using CalsaTra.ServiceContracts.MfaShared;
 
 namespace CalsaTra.ServiceContracts.User.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app the user's multi-factor methods have changed and if they were fetched online.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class MfaConfigurationChangedEvent : IServiceMessage
     {

@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.User.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app whether the user's VPN service is active.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class UserServicesChangedEvent : IServiceMessage
     {

@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.Vpn.AppMessages
 {
+    /// <summary>
+    /// Asks the service to connect the VPN to the given gateway.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class VpnConnectCmd : IAppCommand
     {

@@ -2,6 +2,9 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace CalsaTra.ServiceContracts.Vpn.ServiceMessages
 {
+    /// <summary>
+    /// The gateway and protocol of the current VPN connection.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class ConnectionInfo
     {

@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.Vpn.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app the local address of the VPN adapter has changed.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class LocalVpnIpChangedEvent : IServiceMessage
     {

@@ -3,6 +3,9 @@ using CalsaTra.ServiceContracts.Messaging;
 
 namespace CalsaTra.ServiceContracts.Vpn.ServiceMessages
 {
+    /// <summary>
+    /// Tells the app the VPN connection state has changed, with the connection details.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class VpnStateChangedEvent : IServiceMessage
     {

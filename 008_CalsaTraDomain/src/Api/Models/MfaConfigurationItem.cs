@@ -2,6 +2,9 @@ using System;
 
 namespace CalsaTra.Domain.Api.Models
 {
+    /// <summary>
+    /// A second-factor method of the user: its type, whether it is on, and the masked phone number.
+    /// </summary>
     public class MfaConfigurationItem
     {
         public bool Enabled { get; set; }

@@ -3,6 +3,9 @@ using System.Net;
 
 namespace CalsaTra.Domain.Api.Models
 {
+    /// <summary>
+    /// A route as destination address and prefix length, written as "address/length".
+    /// </summary>
     public class Route
     {
         public Route()

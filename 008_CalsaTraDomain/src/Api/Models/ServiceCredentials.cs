@@ -11,6 +11,9 @@ namespace CalsaTra.Domain.Api.Models
         public B2BSecureString Password { get; set; }
     }
 
+    /// <summary>
+    /// Comparisons of service credentials.
+    /// </summary>
     public static class ServiceCredentialsExtensions
     {
         /// <summary>

@@ -1,5 +1,8 @@
 namespace CalsaTra.Domain.Api.Models
 {
+    /// <summary>
+    /// The smart access DNS name of a device and its fully qualified form.
+    /// </summary>
     public class SmartAccessInfo
     {
         public string SmartAccessName { get; set; }

@@ -71,6 +71,9 @@ namespace CalsaTra.Domain.Api.Models
         }
     }
 
+    /// <summary>
+    /// An on/off value the organisation sets centrally.
+    /// </summary>
     public class BoolSetting : ForceableSetting
     {
         public bool Enabled { get; set; }

@@ -1,5 +1,8 @@
 namespace CalsaTra.Domain.Api.Models
 {
+    /// <summary>
+    /// Profile of the signed-in user: identifier, e-mail, and whether the terms must be shown.
+    /// </summary>
     public class UserInfo
     {
         public UserInfo()

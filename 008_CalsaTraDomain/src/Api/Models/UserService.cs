@@ -2,6 +2,9 @@ using System;
 
 namespace CalsaTra.Domain.Api.Models
 {
+    /// <summary>
+    /// A service of the user with its expiry.
+    /// </summary>
     public class UserService
     {
         public DateTime? ExpiresAt { get; set; }

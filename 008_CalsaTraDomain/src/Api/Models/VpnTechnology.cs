@@ -1,5 +1,8 @@
 namespace CalsaTra.Domain.Api.Models
 {
+    /// <summary>
+    /// VPN protocols a connection can use.
+    /// </summary>
     public enum VpnTechnology
     {
         /// <summary>

@@ -2,6 +2,9 @@ using CalsaTra.Domain.Settings.Protocol;
 
 namespace CalsaTra.Domain.Api.Models
 {
+    /// <summary>
+    /// Labels for VPN technologies.
+    /// </summary>
     public static class VpnTechnologyExtensions
     {
         /// <summary>

@@ -1,5 +1,8 @@
 namespace CalsaTra.Domain.DeviceSecurityPosture.CheckResults
 {
+    /// <summary>
+    /// Result of a yes/no check, such as whether a file exists, with the value found.
+    /// </summary>
     public class BoolCriteriaDspRuleValueResult : BoolCriteriaDspRuleResult
     {
         public BoolCriteriaDspRuleValueResult(bool value, string identifier) : base(identifier)

@@ -1,5 +1,8 @@
 namespace CalsaTra.Domain.Settings.LanAccess
 {
+    /// <summary>
+    /// Write access to the LAN access setting.
+    /// </summary>
     public interface ILanAccessSetting : ISettingBase<bool>
     {
     }

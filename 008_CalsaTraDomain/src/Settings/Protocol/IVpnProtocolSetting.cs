@@ -2,6 +2,9 @@ using System.Threading.Tasks;
 
 namespace CalsaTra.Domain.Settings.Protocol
 {
+    /// <summary>
+    /// Changes the selected VPN protocol, given how the change affects the current connection.
+    /// </summary>
     public interface IVpnProtocolSetting
     {
         /// <summary>

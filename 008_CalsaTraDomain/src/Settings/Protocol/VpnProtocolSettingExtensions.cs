@@ -26,6 +26,10 @@ namespace CalsaTra.Domain.Settings.Protocol
             }
         }
 
+        /// <summary>
+        /// The reverse of ToVpnTechnology, but it never throws: any technology without a selection of
+        /// its own, such as Unknown, gives Unknown.
+        /// </summary>
         public static VpnProtocolSettingSelection ToVpnProtocolSettingSelection(this VpnTechnology t)
         {
             switch (t)

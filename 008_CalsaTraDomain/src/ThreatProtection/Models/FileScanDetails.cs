@@ -1,5 +1,8 @@
 namespace CalsaTra.Domain.ThreatProtection.Models
 {
+    /// <summary>
+    /// Outcome of scanning one file: error code, name, size, scan duration and any malware found.
+    /// </summary>
     public class FileScanDetails
     {
         public FileScanDetails(uint error, string filename, ulong fileSize, uint scanDuration, string malwareName)

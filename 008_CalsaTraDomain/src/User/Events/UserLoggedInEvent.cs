@@ -2,6 +2,9 @@ using System;
 
 namespace CalsaTra.Domain.User.Events
 {
+    /// <summary>
+    /// Carries the organisation the user logged in to and whether the login went online.
+    /// </summary>
     public class UserLoggedInEvent
     {
         public UserLoggedInEvent(string organizationId, bool isLoginOnline)

@@ -5,6 +5,9 @@ using CalsaTra.Domain.Api.Models;
 
 namespace CalsaTra.Domain.User.Events
 {
+    /// <summary>
+    /// Carries the user's services and whether the VPN service is active.
+    /// </summary>
     public class UserServicesChangedEvent
     {
         /// <summary>

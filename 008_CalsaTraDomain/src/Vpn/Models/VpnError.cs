@@ -1,5 +1,8 @@
 namespace CalsaTra.Domain.Vpn.Models
 {
+    /// <summary>
+    /// Kinds of VPN error the app tells apart.
+    /// </summary>
     public enum VpnError
     {
         Other,

@@ -2,6 +2,9 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace CalsaTra.ServiceContracts.Settings.ServiceMessages.SmartAccess
 {
+    /// <summary>
+    /// The Smart Access name and its fully qualified domain name.
+    /// </summary>
     [ExcludeFromCodeCoverage]
     public class SmartAccessInfo
     {
