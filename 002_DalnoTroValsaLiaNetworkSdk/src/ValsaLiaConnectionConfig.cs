@@ -4,6 +4,9 @@ using DalnoTro.Utils;
 
 namespace DalnoTro.ValsaLiaNetworkSdk;
 
+/// <summary>
+/// What Connect needs of a tunnel; the tunnel sets no DNS servers or client address, so those are not kept.
+/// </summary>
 public class ValsaLiaConnectionConfig<T>
 {
     public ValsaLiaConnectionConfig(
@@ -21,11 +24,7 @@ public class ValsaLiaConnectionConfig<T>
         ServerIp = serverIp;
         ServerPublicKey = serverPublicKey;
         ClientPrivateKey = clientPrivateKey;
-        ClientPublicKey = clientPublicKey;
         Tag = tag;
-        PrimaryDns = primaryDns;
-        SecondaryDns = secondaryDns;
-        ClientVpnIp = clientVpnIp;
         SplitTunnelRoutes = splitTunnelRoutes;
         SplitTunnelMode = splitTunnelMode;
     }
@@ -33,11 +32,7 @@ public class ValsaLiaConnectionConfig<T>
     public string ServerIp { get; }
     public string ServerPublicKey { get; }
     public string ClientPrivateKey { get; }
-    public string ClientPublicKey { get; }
     public T Tag { get; }
-    public Option<IPAddress> PrimaryDns { get; }
-    public Option<IPAddress> SecondaryDns { get; }
-    public Option<IPAddress> ClientVpnIp { get; }
     public IEnumerable<(IPAddress address, byte netMask)> SplitTunnelRoutes { get; }
     public SplitTunnelMode SplitTunnelMode { get; }
 }

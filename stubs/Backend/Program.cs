@@ -510,19 +510,18 @@ open.MapPost("/v1/events", async (HttpContext ctx) =>
     return Empty();
 });
 
-// For runs: publish a push message, read a data-file user's current TOTP code.
 // The update feed the service's updater reads (one <update> per entry of "updates" in the data file).
 open.MapGet("/win/latest/update.xml", () => Results.Text(new XElement("updates",
     (store.Data["updates"]?.AsArray() ?? new JsonArray()).Select(u => new XElement("update", new XAttribute("product", "CalsaTra"),
         new XAttribute("channel", (string)u["channel"]), new XAttribute("version", (string)u["version"]), new XAttribute("title", (string)u["title"])))).ToString(), "application/xml"));
 
+// For runs: publish a push message, read a data-file user's current TOTP code.
 open.MapPost("/_admin/publish", async (HttpContext ctx) =>
 {
     var request = (await JsonNode.ParseAsync(ctx.Request.Body))!.AsObject();
-    var payload = request["payload"]?.ToJsonString()
-        ?? new JsonObject { ["message"] = new JsonObject { ["data"] = new JsonObject {
-            ["event"] = new JsonObject { ["type"] = Str(request, "event") },
-            ["metadata"] = new JsonObject { ["message_id"] = Guid.NewGuid().ToString() } } } }.ToJsonString();
+    var payload = new JsonObject { ["message"] = new JsonObject { ["data"] = new JsonObject {
+        ["event"] = new JsonObject { ["type"] = Str(request, "event") },
+        ["metadata"] = new JsonObject { ["message_id"] = Guid.NewGuid().ToString() } } } }.ToJsonString();
     await broker.InjectApplicationMessage(new InjectedMqttApplicationMessage(new MqttApplicationMessageBuilder()
         .WithTopic(Str(request, "topic")).WithPayload(Encoding.UTF8.GetBytes(payload))
         .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtLeastOnce).Build()) { SenderClientId = "backend" });

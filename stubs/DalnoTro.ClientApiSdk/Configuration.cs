@@ -8,12 +8,9 @@ namespace DalnoTro.ClientApiSdk
     {
         public Configuration(string clientId, string authUrl, string apiUrl)
         {
-            ClientId = clientId;
             BaseAuthUrl = authUrl;
             BaseApiUrl = apiUrl;
         }
-
-        public string ClientId { get; }
 
         public string BaseAuthUrl { get; }
 

@@ -1,12 +1,9 @@
 // Stand-in for the maker's DalnoTro.ClientApiSdk library: only the members this repository calls.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Runtime.InteropServices;
 using System.Security;
-using System.Text;
 
 namespace DalnoTro.ClientApiSdk
 {
@@ -14,20 +11,12 @@ namespace DalnoTro.ClientApiSdk
     /// A form body whose secret fields are read out of their SecureStrings only while the body is
     /// encoded.
     /// </summary>
-    public class FormUrlEncodedContentWithSecureString : ByteArrayContent
+    public class FormUrlEncodedContentWithSecureString : FormUrlEncodedContent
     {
         public FormUrlEncodedContentWithSecureString(Dictionary<string, SecureString> secureFields, Dictionary<string, string> plainFields)
-            : base(Encode(secureFields, plainFields))
+            : base((plainFields ?? new Dictionary<string, string>())
+                .Concat((secureFields ?? new Dictionary<string, SecureString>()).Select(kv => KeyValuePair.Create(kv.Key, Reveal(kv.Value)))))
         {
-            Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
-        }
-
-        private static byte[] Encode(Dictionary<string, SecureString> secureFields, Dictionary<string, string> plainFields)
-        {
-            var fields = (plainFields ?? new Dictionary<string, string>())
-                .Concat((secureFields ?? new Dictionary<string, SecureString>()).Select(kv => KeyValuePair.Create(kv.Key, Reveal(kv.Value))));
-            return Encoding.UTF8.GetBytes(string.Join("&",
-                fields.Select(kv => Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value ?? string.Empty))));
         }
 
         private static string Reveal(SecureString value)

@@ -1,4 +1,4 @@
-// Stand-in for the maker's DalnoTro.KillSwitchSdk library: only the members this repository calls; it records what it would block and sets no firewall rule.
+// Stand-in for the maker's DalnoTro.KillSwitchSdk library: only the members this repository calls; it logs what it would block and sets no firewall rule.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,8 +11,8 @@ namespace DalnoTro.KillSwitchSdk;
 /// </summary>
 public class KillSwitchManager
 {
+    private readonly string[] _vpnAdapterNames;
     private readonly Action<string> _log;
-    private readonly object _lock = new();
 
     /// <param name="tapAdapterName">The OpenVPN TAP adapter.</param>
     /// <param name="secondAdapterName">Another VPN adapter, or null when there is none.</param>
@@ -20,40 +20,17 @@ public class KillSwitchManager
     /// <param name="log">Receives a line for every change.</param>
     public KillSwitchManager(string tapAdapterName, string secondAdapterName, string valsaLiaAdapterName, Action<string> log)
     {
-        VpnAdapterNames = new[] { tapAdapterName, secondAdapterName, valsaLiaAdapterName }.Where(n => n != null).ToArray();
+        _vpnAdapterNames = new[] { tapAdapterName, secondAdapterName, valsaLiaAdapterName }.Where(n => n != null).ToArray();
         _log = log;
     }
 
-    /// <summary>The adapters whose traffic is never blocked.</summary>
-    public IReadOnlyList<string> VpnAdapterNames { get; }
-
-    public bool IsBlocking { get; private set; }
-
-    public IReadOnlyList<string> WhitelistedApps { get; private set; } = Array.Empty<string>();
-
-    public bool IsLanAccessEnabled { get; private set; }
-
     public void BlockNonVpnTraffic(List<string> whitelistedApps, bool isLanAccessEnabled)
     {
-        lock (_lock)
-        {
-            WhitelistedApps = (whitelistedApps ?? new List<string>()).ToArray();
-            IsLanAccessEnabled = isLanAccessEnabled;
-            IsBlocking = true;
-        }
-
-        _log?.Invoke($"Blocking traffic outside {string.Join(", ", VpnAdapterNames)}; allowed apps: {string.Join(", ", WhitelistedApps)}; LAN access: {isLanAccessEnabled}.");
+        _log?.Invoke($"Blocking traffic outside {string.Join(", ", _vpnAdapterNames)}; allowed apps: {string.Join(", ", whitelistedApps ?? new List<string>())}; LAN access: {isLanAccessEnabled}.");
     }
 
     public void StopBlockingTraffic()
     {
-        lock (_lock)
-        {
-            IsBlocking = false;
-            WhitelistedApps = Array.Empty<string>();
-            IsLanAccessEnabled = false;
-        }
-
         _log?.Invoke("Stopped blocking traffic.");
     }
 }

@@ -6,7 +6,8 @@ using DalnoTro.Utils;
 namespace DalnoTro.OpenVPNNetworkSdk;
 
 /// <summary>
-/// One connection: credentials, server, transport, DNS, split tunnel routes and the caller's tag.
+/// One connection: credentials, server, transport, DNS, split tunnel routes and the caller's tag;
+/// the server, the transport and the tag are what the manager reads.
 /// </summary>
 public class OpenVpnConnectionConfig<T>
 {
@@ -14,35 +15,14 @@ public class OpenVpnConnectionConfig<T>
         T connectionAttempt, Option<IPAddress> dns1, Option<IPAddress> dns2, IEnumerable<(IPAddress address, byte prefixLength)> routes,
         SplitTunnelMode splitTunnelMode, bool hasCustomDns)
     {
-        User = user;
-        Password = password;
         ServerIp = serverIp;
         Protocol = protocol;
         ConnectionAttempt = connectionAttempt;
-        Dns1 = dns1;
-        Dns2 = dns2;
-        Routes = routes;
-        SplitTunnelMode = splitTunnelMode;
-        HasCustomDns = hasCustomDns;
     }
-
-    public string User { get; }
-
-    public string Password { get; }
 
     public string ServerIp { get; }
 
     public TransportProtocol Protocol { get; }
 
     public T ConnectionAttempt { get; }
-
-    public Option<IPAddress> Dns1 { get; }
-
-    public Option<IPAddress> Dns2 { get; }
-
-    public IEnumerable<(IPAddress address, byte prefixLength)> Routes { get; }
-
-    public SplitTunnelMode SplitTunnelMode { get; }
-
-    public bool HasCustomDns { get; }
 }

@@ -1,13 +1,10 @@
 // Stand-in for the maker's DalnoTro.Utils library: only the members this repository calls.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Reflection;
-using System.Threading.Tasks;
 
 namespace DalnoTro.Utils
 {
@@ -64,33 +61,5 @@ namespace DalnoTro.Utils
     public static class HttpClientFactory
     {
         public static HttpClient Create(Uri baseAddress) => new HttpClient { BaseAddress = baseAddress };
-    }
-
-    public enum Win32ErrorCode
-    {
-        ERROR_CANCELLED = 1223
-    }
-
-    public class WinProcess
-    {
-        /// <summary>Runs the file elevated and returns its exit code; ERROR_CANCELLED when elevation is declined.</summary>
-        public async Task<int> RunProcessAsAdmin(string file, string args)
-        {
-            try
-            {
-                using var process = Process.Start(new ProcessStartInfo(file, args)
-                {
-                    UseShellExecute = true,
-                    Verb = "runas",
-                    WindowStyle = ProcessWindowStyle.Hidden
-                });
-                await process!.WaitForExitAsync().ConfigureAwait(false);
-                return process.ExitCode;
-            }
-            catch (Win32Exception ex) when (ex.NativeErrorCode == (int)Win32ErrorCode.ERROR_CANCELLED)
-            {
-                return ex.NativeErrorCode;
-            }
-        }
     }
 }

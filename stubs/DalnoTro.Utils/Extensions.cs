@@ -11,9 +11,9 @@ namespace DalnoTro.Utils
     [AttributeUsage(AttributeTargets.Field)]
     public class StringValueAttribute : Attribute
     {
-        public StringValueAttribute(string value) => Value = value;
-
-        public string Value { get; }
+        public StringValueAttribute(string value)
+        {
+        }
     }
 
     public static class IEnumerableExtensions
@@ -54,14 +54,6 @@ namespace DalnoTro.Utils
     public static class DateTimeExtensions
     {
         public static long ToUnixTimeMilliseconds(this DateTime dateTime) => new DateTimeOffset(dateTime).ToUnixTimeMilliseconds();
-    }
-
-    public static class TimeSpanExtensions
-    {
-        public static TimeSpan RoundToNearest(this TimeSpan value, TimeSpan unit) =>
-            TimeSpan.FromTicks((long)Math.Round(value.Ticks / (double)unit.Ticks) * unit.Ticks);
-
-        public static TimeSpan Min(this TimeSpan value, TimeSpan other) => value <= other ? value : other;
     }
 
     public static class StringExtensions

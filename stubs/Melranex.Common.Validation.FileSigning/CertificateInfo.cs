@@ -2,20 +2,11 @@
 namespace Melranex.Common.Validation.FileSigning;
 
 /// <summary>
-/// The certificate a downloaded file must be signed with.
+/// The certificate a downloaded file must be signed with; the updater stand-in checks no signature.
 /// </summary>
 public class CertificateInfo
 {
     public CertificateInfo(string thumbprint, string name, string issuerOid)
     {
-        Thumbprint = thumbprint;
-        Name = name;
-        IssuerOid = issuerOid;
     }
-
-    public string Thumbprint { get; }
-
-    public string Name { get; }
-
-    public string IssuerOid { get; }
 }

@@ -22,7 +22,7 @@ namespace SimpleWifi.Win32
     /// </summary>
     public class WlanClient
     {
-        public const string FileVariable = "CALSATRA_WIFI_FILE";
+        private const string FileVariable = "CALSATRA_WIFI_FILE";
 
         public WlanClient()
         {

@@ -8,8 +8,9 @@ namespace CalsaTra.Common.Domain.Tests
 {
     internal class RecordingLog : ILog
     {
+        public string Context { get; private set; }
         public ConcurrentQueue<string> Lines { get; } = new ConcurrentQueue<string>();
-        public void Init(string context) => Lines.Enqueue($"init {context}");
+        public void Init(string context) => Context = context;
         public void Info(string message = null, Exception exception = null) => Lines.Enqueue($"info {message}");
         public void Warn(string message = null, Exception exception = null) => Lines.Enqueue($"warn {message}");
         public void Error(string message = null, Exception exception = null) => Lines.Enqueue($"error {message}");

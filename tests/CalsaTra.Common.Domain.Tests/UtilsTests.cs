@@ -10,18 +10,19 @@ namespace CalsaTra.Common.Domain.Tests
             new DictionaryWithFallback<string>(new Dictionary<string, string> { ["gw1"] = "Frankfurt", ["gw2"] = "Vilnius" });
 
         [Theory]
-        [InlineData(null)]
-        [InlineData("")]
-        [InlineData("gw3")]
-        public void DictionaryWithFallback_MissingIdIsNone(string id)
+        [InlineData("gw2", "Vilnius")]
+        [InlineData(null, null)]
+        [InlineData("", null)]
+        [InlineData("gw3", null)]
+        public void DictionaryWithFallback_GetByIdFindsOrIsNone(string id, string expected)
         {
-            Assert.False(_dictionary.GetById(id).HasValue);
+            var found = _dictionary.GetById(id);
+            Assert.Equal(expected, found.HasValue ? found.Value : null);
         }
 
         [Fact]
-        public void DictionaryWithFallback_FindsByIdAndPredicate()
+        public void DictionaryWithFallback_FindsByPredicate()
         {
-            Assert.Equal("Vilnius", _dictionary.GetById("gw2").Value);
             Assert.Equal("Frankfurt", _dictionary.FirstOrDefault(v => v.StartsWith("F")).Value);
             Assert.False(_dictionary.FirstOrDefault(v => v == "Oslo").HasValue);
             Assert.True(new DictionaryWithFallback<string>().IsEmpty);

@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DalnoTro.Utils;
+using CalsaTra.Common.Domain.DateTime;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Common.Domain.MainThread;
 using CalsaTra.Common.Domain.Repository;
+using CalsaTra.Domain.AutoConnect;
 using CalsaTra.Domain.Timer;
 
 namespace CalsaTra.Domain.Tests
@@ -30,16 +32,21 @@ namespace CalsaTra.Domain.Tests
         public Task Dispose() => Task.CompletedTask;
     }
 
+    public class Clock : IDateTime
+    {
+        public DateTime Now { get; set; } = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+    }
+
     /// <summary>A timer that fires only when the test says so.</summary>
     public class ManualTimer : ITimer
     {
-        public Func<Task> Scheduled;
-        public TimeSpan? Interval;
-        public void ScheduleOnce(TimeSpan interval, Func<Task> task) { Interval = interval; Scheduled = task; }
+        private Func<Task> _scheduled;
+        public TimeSpan? Due { get; private set; }
+        public void ScheduleOnce(TimeSpan interval, Func<Task> task) => (Due, _scheduled) = (interval, task);
         public void ScheduleOnce(TimeSpan interval, Action action) => ScheduleOnce(interval, () => SyncTask.Run(action));
-        public void ScheduleWithBigDelay(Func<Task> task) { Interval = null; Scheduled = task; }
-        public void Stop() => Scheduled = null;
-        public Task Fire() { var f = Scheduled; Scheduled = null; return f?.Invoke() ?? Task.CompletedTask; }
+        public void ScheduleWithBigDelay(Func<Task> task) => ScheduleOnce(TimeSpan.FromMinutes(60), task);
+        public void Stop() => (Due, _scheduled) = (null, null);
+        public Task Fire() { var f = _scheduled; Stop(); return f?.Invoke() ?? Task.CompletedTask; }
     }
 
     /// <summary>The service's database, kept in memory.</summary>
@@ -63,6 +70,13 @@ namespace CalsaTra.Domain.Tests
             return changed;
         }
         public Task Dispose() => Task.CompletedTask;
+    }
+
+    /// <summary>Counts the connections the code asks for.</summary>
+    public class Connection : IAutomaticConnection
+    {
+        public int Ensured;
+        public Task EnsureConnection() { Ensured++; return Task.CompletedTask; }
     }
 
     /// <summary>Collects the messages of one type that the broker delivers.</summary>

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using CalsaTra.Domain.AlwaysOnVpn;
 using CalsaTra.Domain.AlwaysOnVpn.Events;
 using CalsaTra.Domain.Api.Models;
-using CalsaTra.Domain.AutoConnect;
 using CalsaTra.Domain.Repository;
 using CalsaTra.Domain.Settings.AlwaysOnVpn;
 using CalsaTra.Domain.Settings.AppStartAutoConnect;
@@ -40,12 +39,6 @@ namespace CalsaTra.Domain.Tests
 
             await events.Publish(KillSwitch(isEnforced: false, enabled: false));
             Assert.Equal("True/False", Last());
-        }
-
-        private class Connection : IAutomaticConnection
-        {
-            public int Ensured;
-            public Task EnsureConnection() { Ensured++; return Task.CompletedTask; }
         }
 
         /// <summary>

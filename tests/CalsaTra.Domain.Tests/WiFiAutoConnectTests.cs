@@ -15,12 +15,6 @@ namespace CalsaTra.Domain.Tests
 {
     public class WiFiAutoConnectTests
     {
-        private class Connection : IAutomaticConnection
-        {
-            public int Ensured;
-            public Task EnsureConnection() { Ensured++; return Task.CompletedTask; }
-        }
-
         /// <summary>
         /// The organisation trusts "Office" only with enterprise security (its own vocabulary); the
         /// device reports security in the device vocabulary.

@@ -11,10 +11,7 @@ using DalnoTro.ClientApiSdk.Extensions.Authentication;
 using DalnoTro.ClientApiSdk.Extensions.Custom;
 using DalnoTro.ClientApiSdk.Extensions.Exceptions;
 using DalnoTro.ClientApiSdk.Extensions.TokensStorage;
-using DalnoTro.Utils;
-using CalsaTra.Common.Domain.DateTime;
 using CalsaTra.Common.Domain.Events;
-using CalsaTra.Common.Domain.Log;
 using CalsaTra.Common.Domain.Os;
 using CalsaTra.Common.Domain.Repository;
 using CalsaTra.Domain.DeviceId;
@@ -25,21 +22,6 @@ using CalsaTra.Infrastructure.Api.Models;
 
 namespace CalsaTra.Infrastructure.Tests
 {
-    public class NullLog : ILog
-    {
-        public void Init(string context) { }
-        public void Info(string message = null, Exception exception = null) { }
-        public void Warn(string message = null, Exception exception = null) { }
-        public void Error(string message = null, Exception exception = null) { }
-        public void Fatal(string message = null, Exception exception = null) { }
-        public Task Dispose() => Task.CompletedTask;
-    }
-
-    public class Clock : IDateTime
-    {
-        public DateTime Now { get; set; } = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
-    }
-
     public class Device : IOsInfo, IDeviceId
     {
         public string FriendlyName => "Test OS";
@@ -58,29 +40,6 @@ namespace CalsaTra.Infrastructure.Tests
         public void Subscribe(IListen subscriber) { }
         public void Unsubscribe(IListen subscriber) { }
         public List<object> Snapshot() { lock (Published) return Published.ToList(); }
-    }
-
-    /// <summary>The service's database, kept in memory.</summary>
-    public class MemoryRepository : IRepository
-    {
-        private readonly Dictionary<(Type, string), object> _items = new();
-        public event EventHandler<string> RepositoryInaccessible;
-        public event EventHandler RepositoryDeleted;
-        public Task<Option<T>> Get<T>(string id) where T : class
-            => Task.FromResult(_items.TryGetValue((typeof(T), id), out var v) ? (Option<T>)(T)v : Option<T>.None);
-        public Task<bool> Delete<T>(string id) where T : class => Task.FromResult(_items.Remove((typeof(T), id)));
-        public Task Overwrite<T>(string id, Option<T> newValue) where T : class
-        {
-            if (newValue.HasValue) _items[(typeof(T), id)] = newValue.Value; else _items.Remove((typeof(T), id));
-            return Task.CompletedTask;
-        }
-        public async Task<bool> Modify<T>(string id, Func<Option<T>, (Option<T>, bool)> modifyFunc) where T : class
-        {
-            var (value, changed) = modifyFunc(await Get<T>(id));
-            if (changed) await Overwrite(id, value);
-            return changed;
-        }
-        public Task Dispose() => Task.CompletedTask;
     }
 
     public record Sent(string Method, string Uri, string Body, HttpRequestMessage Request);

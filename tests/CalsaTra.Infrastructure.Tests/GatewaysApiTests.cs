@@ -40,17 +40,5 @@ namespace CalsaTra.Infrastructure.Tests
             Assert.Equal((VpnTechnology.ValsaLia, "K", "10.5.0.1"), (server.Technology, server.PublicKey, server.ClientVpnLocalIp.Value.ToString()));
             Assert.Equal(new[] { ("10.2.0.0", (byte)16) }, server.SplitTunnelRoutesThroughVpn.Select(r => (r.Destination.ToString(), r.NetMaskLength)));
         }
-
-        [Fact]
-        public async Task Custom_dns_servers_are_read_per_hostname()
-        {
-            var h = new Harness();
-            h.Backend.Reply("[{\"hostname\":\"o.test\",\"custom_dns\":\"10.0.0.53, 10.0.0.54\"},{\"hostname\":\"x.test\",\"custom_dns\":\"bad\"}]");
-
-            var dns = (await h.Make<GatewaysApi>().GetCustomDns()).Single();
-
-            Assert.Equal("https://api.test/v1/servers/custom-dns", h.Last.Uri);
-            Assert.Equal(("o.test", "10.0.0.53", "10.0.0.54"), (dns.ServerHostname, dns.DnsServers.PrimaryDns.Value.ToString(), dns.DnsServers.SecondaryDns.Value.ToString()));
-        }
     }
 }

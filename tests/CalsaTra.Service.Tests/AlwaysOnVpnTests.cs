@@ -1,24 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Autofac;
 using CalsaTra.Common.Domain.DateTime;
 using CalsaTra.Common.Domain.Events;
-using CalsaTra.Common.Infra.Boot.Modules;
-using CalsaTra.Common.Infra.BugReports;
-using CalsaTra.Common.Infra.Log;
-using CalsaTra.Common.Infra.Repository;
 using CalsaTra.Domain.AlwaysOnVpn;
-using CalsaTra.Domain.Boot;
 using CalsaTra.Domain.Settings.AlwaysOnVpn;
 using CalsaTra.Domain.Timer;
 using CalsaTra.Domain.User.Events;
 using CalsaTra.Domain.Vpn.Events;
 using CalsaTra.Domain.Vpn.Models;
-using CalsaTra.Service.Boot;
 using CalsaTra.Service.Domain.Firewall;
 using CalsaTra.Service.Domain.OsUsers;
 using DalnoTro.Utils;
@@ -35,36 +27,27 @@ namespace CalsaTra.Service.Tests
         /// </summary>
         private sealed class AlwaysOnVpnService : IDisposable
         {
-            private readonly string _folder = Path.Combine(Path.GetTempPath(), "CalsaTra.AlwaysOnVpnTests-" + Guid.NewGuid().ToString("N"));
-            private readonly IContainer _container;
-            private readonly FakeClock _clock = new FakeClock();
-
-            static AlwaysOnVpnService()
-            {
-                try { BugSnag.Init("WindowsService"); } catch (InvalidOperationException) { }
-            }
+            private readonly ServiceContainer _service;
+            private readonly Clock _clock = new Clock();
 
             public AlwaysOnVpnService()
             {
-                var builder = new ContainerBuilder();
-                builder.RegisterModule(new EventAggregationAutoSubscriptionModule()).RegisterModule(new LogWireModule()).RegisterModule(new DomainModule(false)).RegisterModule(new InfrastructureModule()).RegisterModule(new ServiceModule());
-                typeof(Program).GetMethod("RegisterOsUsersInterfaces", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, new object[] { builder });
-                builder.RegisterInstance(new LiteDbRepository.Options(Path.Combine(_folder, "service_db"), "password"));
-                builder.RegisterInstance(new SerilogInstanceProvider.Options(Path.Combine(_folder, "slog"), null, null));
-                builder.RegisterInstance(_clock).As<IDateTime>();
-                builder.RegisterInstance(Timer).As<ITimer>();
-                builder.RegisterInstance(Firewall).As<Firewall.IFirewallAdapter>();
-                builder.RegisterInstance(OsUsers).As<IOsUsersLogin>();
-                _container = builder.Build();
+                _service = new ServiceContainer(builder =>
+                {
+                    builder.RegisterInstance(_clock).As<IDateTime>();
+                    builder.RegisterInstance(Timer).As<ITimer>();
+                    builder.RegisterInstance(Firewall).As<Firewall.IFirewallAdapter>();
+                    builder.RegisterInstance(OsUsers).As<IOsUsersLogin>();
+                });
 
-                TemporaryOff = _container.Resolve<IAlwaysOnVpnTemporaryOff>();
+                TemporaryOff = _service.Container.Resolve<IAlwaysOnVpnTemporaryOff>();
                 Vpn = (IListen<VpnStateChangedEvent>)TemporaryOff;
                 Login = (IListen<UserRepositoryReadyEvent>)TemporaryOff;
-                Setting = _container.Resolve<IEnumerable<IListen<AlwaysOnVpnEnabledChangedEvent>>>().OfType<DomainAlwaysOnVpn>().Single();
+                Setting = _service.Container.Resolve<IEnumerable<IListen<AlwaysOnVpnEnabledChangedEvent>>>().OfType<DomainAlwaysOnVpn>().Single();
                 OsUsers.FirstUserLoggedIn += Raise.Event();
             }
 
-            public FakeTimer Timer { get; } = new FakeTimer();
+            public ManualTimer Timer { get; } = new ManualTimer();
             public FakeFirewall Firewall { get; } = new FakeFirewall();
             public IOsUsersLogin OsUsers { get; } = Substitute.For<IOsUsersLogin>();
             public IAlwaysOnVpnTemporaryOff TemporaryOff { get; }
@@ -107,16 +90,7 @@ namespace CalsaTra.Service.Tests
                 }
             }
 
-            public void Dispose()
-            {
-                _container.Dispose();
-                try { Directory.Delete(_folder, true); } catch (IOException) { }
-            }
-        }
-
-        private sealed class FakeClock : IDateTime
-        {
-            public DateTime Now { get; set; } = new DateTime(2024, 1, 1, 12, 0, 0);
+            public void Dispose() => _service.Dispose();
         }
 
         private sealed class FakeFirewall : Firewall.IFirewallAdapter
@@ -124,25 +98,6 @@ namespace CalsaTra.Service.Tests
             public bool Blocked { get; private set; }
             public void BlockNonVpnTraffic(bool isLanAccessEnabled) => Blocked = true;
             public void StopBlockingTraffic() => Blocked = false;
-        }
-
-        private sealed class FakeTimer : ITimer
-        {
-            private Func<Task> _task;
-
-            public TimeSpan? Due { get; private set; }
-
-            public void ScheduleOnce(TimeSpan interval, Func<Task> task) => (Due, _task) = (interval, task);
-            public void ScheduleOnce(TimeSpan interval, Action action) => ScheduleOnce(interval, () => SyncTask.Run(action));
-            public void ScheduleWithBigDelay(Func<Task> task) => ScheduleOnce(TimeSpan.FromMinutes(60), task);
-            public void Stop() => (Due, _task) = (null, null);
-
-            public void Fire()
-            {
-                var task = _task;
-                Stop();
-                task();
-            }
         }
 
         [Fact]

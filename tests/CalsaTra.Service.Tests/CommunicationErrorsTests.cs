@@ -44,15 +44,6 @@ namespace CalsaTra.Service.Tests
         }
     }
 
-    internal sealed class InlineMainThread : IMainThread
-    {
-        public Task InvokeAsync(Action action) { action(); return Task.CompletedTask; }
-        public Task<T> InvokeAsync<T>(Func<T> func) => Task.FromResult(func());
-        public Task InvokeAsync(Func<Task> func) => func();
-        public Task<R> InvokeAsync<R>(Func<Task<R>> func) => func();
-        public void ScheduleInEventQueue(Action action) => action();
-    }
-
     internal static class Comm
     {
         public static readonly IMainThread MainThread = new InlineMainThread();

@@ -172,7 +172,6 @@ namespace CalsaTra.Service.Tests
             var smartAccess = new SmartAccessSettingChangedEventAdapter(client);
 
             await new FavoriteGatewaysSettingChangedEventAdapter(client).Handle(new FavoriteGatewaysSettingChangedEvent(new List<string> { "gw-1" }, false));
-            await new VpnProtocolSettingChangedEventAdapter(client).Handle(new VpnProtocolSettingChangedEvent(Option<DomainSelection>.None));
             await smartAccess.Handle(new SmartAccessDnsNameChangedEvent(new SmartAccessInfo { SmartAccessName = "laptop", SmartAccessFqdn = "laptop.org.example" }, true));
             await smartAccess.Handle(new UserCentralizedSettingsChangedEvent(new UserCentralizedSettings { SmartAccess = new BoolSetting { Enabled = true } }, true));
             await new WiFiChangedEventAdapter(client).Handle(new CurrentWiFiStatusChangedEvent("home", true));
@@ -181,15 +180,14 @@ namespace CalsaTra.Service.Tests
             await new DisabledVpnProtocolsChangedEventAdapter(client).Handle(new DisabledVpnProtocolsChangedEvent(new[] { VpnTechnology.OpenTcp, VpnTechnology.ValsaLia }));
 
             Assert.Equal("gw-1", Assert.IsType<Msg.FavoriteGatewaysSettingChangedEvent>(client.Sent[0]).NewValue.Value.Single());
-            Assert.False(Assert.IsType<Msg.VpnProtocolSettingChangedEvent>(client.Sent[1]).NewValue.HasValue);
-            var dns = Assert.IsType<Msg.SmartAccess.SmartAccessDnsNameChangedEvent>(client.Sent[2]);
+            var dns = Assert.IsType<Msg.SmartAccess.SmartAccessDnsNameChangedEvent>(client.Sent[1]);
             Assert.Equal(("laptop", "laptop.org.example", true), (dns.NewValue.Value.SmartAccessName, dns.NewValue.Value.SmartAccessFqdn, dns.IsForced));
-            Assert.True(Assert.IsType<Msg.SmartAccess.SmartAccessRemoteSettingChangedEvent>(client.Sent[3]).SmartAccessEnabled);
-            var wifi = Assert.IsType<Msg.WiFiChangedEvent>(client.Sent[4]);
+            Assert.True(Assert.IsType<Msg.SmartAccess.SmartAccessRemoteSettingChangedEvent>(client.Sent[2]).SmartAccessEnabled);
+            var wifi = Assert.IsType<Msg.WiFiChangedEvent>(client.Sent[3]);
             Assert.Equal(("home", true), (wifi.NewValue.Value, wifi.IsTrusted));
-            var trusted = Assert.IsType<Msg.AutoConnectTrustedNetworksChangedEvent>(client.Sent[5]);
+            var trusted = Assert.IsType<Msg.AutoConnectTrustedNetworksChangedEvent>(client.Sent[4]);
             Assert.Equal(("home", "office"), (trusted.NewValue.Value.Single(), trusted.RemoteWiFiSsids.Single()));
-            Assert.Equal(new[] { "OpenTcp", "ValsaLia" }, Assert.IsType<Msg.DisabledVpnProtocolsChangedEvent>(client.Sent[6]).NewValue.Select(t => t.ToString()));
+            Assert.Equal(new[] { "OpenTcp", "ValsaLia" }, Assert.IsType<Msg.DisabledVpnProtocolsChangedEvent>(client.Sent[5]).NewValue.Select(t => t.ToString()));
         }
 
         [Fact]
@@ -200,8 +198,11 @@ namespace CalsaTra.Service.Tests
 
             foreach (var selection in Enum.GetValues<DomainSelection>())
                 await adapter.Handle(new VpnProtocolSettingChangedEvent(selection, true));
+            await adapter.Handle(new VpnProtocolSettingChangedEvent(Option<DomainSelection>.None));
 
-            Assert.Equal(Enum.GetNames<DomainSelection>(), client.Sent.Cast<Msg.VpnProtocolSettingChangedEvent>().Select(m => m.NewValue.Value.ToString()));
+            var sent = client.Sent.Cast<Msg.VpnProtocolSettingChangedEvent>().ToList();
+            Assert.Equal(Enum.GetNames<DomainSelection>(), sent.SkipLast(1).Select(m => m.NewValue.Value.ToString()));
+            Assert.False(sent.Last().NewValue.HasValue);
         }
 
         [Theory]

@@ -229,13 +229,17 @@ namespace CalsaTra.Service.Tests
             var client = container.Resolve<IMessagingClient>();
             _ = new AppStartedEventMapper(events, server);
 
+            await client.Send(new Contract.Settings.ServiceMessages.IsKillSwitchEnabledChangedEvent { IsForced = false });
             await client.Send(new Contract.Gateways.InitialGatewaysLoadFailedEvent());
+            await client.Send(new Contract.Settings.ServiceMessages.IsKillSwitchEnabledChangedEvent { IsForced = true });
             await client.Send(new Contract.AppLifecycle.ServiceStartedEvent());
             await server.Command(new Contract.AppLifecycle.AppStartedEvent());
 
-            for (var i = 0; i < 100 && pipe.Sent.Count < 3; i++)
+            for (var i = 0; i < 100 && pipe.Sent.Count < 6; i++)
                 await Task.Delay(20);
-            Assert.Equal(new[] { "InitialGatewaysLoadFailedEvent", "ServiceStartedEvent", "InitialGatewaysLoadFailedEvent" }, pipe.Sent.Select(m => m.GetType().Name));
+            Assert.Equal(new[] { "IsKillSwitchEnabledChangedEvent", "InitialGatewaysLoadFailedEvent", "IsKillSwitchEnabledChangedEvent", "ServiceStartedEvent",
+                "InitialGatewaysLoadFailedEvent", "IsKillSwitchEnabledChangedEvent" }, pipe.Sent.Select(m => m.GetType().Name));
+            Assert.True(((Contract.Settings.ServiceMessages.IsKillSwitchEnabledChangedEvent)pipe.Sent[5]).IsForced);
         }
     }
 }

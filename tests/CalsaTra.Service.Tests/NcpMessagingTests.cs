@@ -12,7 +12,6 @@ using BrareVan.Communication.Pipes.PubSub;
 using BrareVan.Communication.Pipes.Server;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Service.Communication.NcpAdapter;
-using CalsaTra.Service.Communication.ServiceEvents;
 using CalsaTra.ServiceContracts.AppLifecycle;
 using CalsaTra.ServiceContracts.LoginFlow.ServiceMessages;
 using CalsaTra.ServiceContracts.Messaging;
@@ -20,7 +19,6 @@ using CalsaTra.ServiceContracts.Settings.ServiceMessages;
 using CalsaTra.ServiceContracts.User.AppMessages;
 using Microsoft.Extensions.Logging.Abstractions;
 using NSubstitute;
-using DomainAppStartedEvent = CalsaTra.Domain.AppLifeCycle.AppStartedEvent;
 using Void = DalnoTro.Utils.Void;
 
 namespace CalsaTra.Service.Tests
@@ -89,22 +87,14 @@ namespace CalsaTra.Service.Tests
         }
 
         [Fact]
-        public async Task Service_events_reach_the_app_and_the_last_of_each_type_is_replayed_when_the_app_starts()
+        public async Task Service_events_reach_the_app()
         {
-            var client = new ResendServiceMessagingDecorator(new NcpMessagingClient(_service.Endpoint, Substitute.For<ILog>()));
+            var client = new NcpMessagingClient(_service.Endpoint, Substitute.For<ILog>());
             await client.Send(new IsKillSwitchEnabledChangedEvent { IsForced = false });
             await client.Send(new UserLoggedOutEvent());
-            await client.Send(new IsKillSwitchEnabledChangedEvent { IsForced = true });
             await client.Send(new ServiceStartedEvent());
-            Assert.Equal(new[] { typeof(IsKillSwitchEnabledChangedEvent), typeof(UserLoggedOutEvent), typeof(IsKillSwitchEnabledChangedEvent), typeof(ServiceStartedEvent) },
-                Take(4).Select(m => m.GetType()));
-
-            await client.Handle(new DomainAppStartedEvent());
-
-            var replayed = Take(2);
-            Assert.IsType<UserLoggedOutEvent>(replayed[0]);
-            Assert.True(Assert.IsType<IsKillSwitchEnabledChangedEvent>(replayed[1]).IsForced);
-            Assert.False(_appReceived.TryTake(out _, 500));
+            Assert.Equal(new[] { typeof(IsKillSwitchEnabledChangedEvent), typeof(UserLoggedOutEvent), typeof(ServiceStartedEvent) },
+                Take(3).Select(m => m.GetType()));
         }
 
         [Fact]

@@ -37,13 +37,15 @@ namespace CalsaTra.Service.Tests
             try { BugSnag.Init("WindowsService"); } catch (InvalidOperationException) { }
         }
 
-        public ServiceContainer()
+        /// <param name="replace">Registrations that replace the program's own, made last.</param>
+        public ServiceContainer(Action<ContainerBuilder> replace = null)
         {
             var builder = new ContainerBuilder();
             builder.RegisterModule(new EventAggregationAutoSubscriptionModule()).RegisterModule(new LogWireModule()).RegisterModule(new DomainModule(false)).RegisterModule(new InfrastructureModule()).RegisterModule(new ServiceModule());
             typeof(Program).GetMethod("RegisterOsUsersInterfaces", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, new object[] { builder });
             builder.RegisterInstance(new LiteDbRepository.Options(Path.Combine(_folder, "service_db"), "password"));
             builder.RegisterInstance(new SerilogInstanceProvider.Options(Path.Combine(_folder, "slog"), null, null));
+            replace?.Invoke(builder);
             Container = builder.Build();
         }
 

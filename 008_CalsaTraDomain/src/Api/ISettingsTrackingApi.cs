@@ -6,11 +6,15 @@ using CalsaTra.Domain.Settings.Tracking;
 namespace CalsaTra.Domain.Api
 {
     /// <summary>
-    /// Sends device setting changes to the backend, all at once or one at a time.
+    /// Reports setting changes; the timestamp is Unix time in milliseconds.
     /// </summary>
     public interface ISettingsTrackingApi
     {
-        Task SendAll(IEnumerable<SettingChangedTrackingInfo> settings, string deviceId, long unixTimeMs, CancellationToken cancellationToken = default);
-        Task SendSingle(SettingChangedTrackingInfo setting, string deviceId, long unixTimeMs, CancellationToken cancellationToken = default);
+        /// <summary>
+        /// Sends a batch of setting changes sharing one device id and timestamp.
+        /// </summary>
+        Task SendAll(IEnumerable<SettingChangedTrackingInfo> settings, string deviceId, long unixUpdatedAtMs, CancellationToken cancellationToken = default);
+
+        Task SendSingle(SettingChangedTrackingInfo setting, string deviceId, long unixUpdatedAtMs, CancellationToken cancellationToken = default);
     }
 }

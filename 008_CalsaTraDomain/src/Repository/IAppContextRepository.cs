@@ -13,8 +13,6 @@ namespace CalsaTra.Domain.Repository
 
         Task<Option<T>> Get<T>() where T : class;
 
-        Task<bool> Exists<T>() where T : class;
-
         Task Overwrite<T>(Option<T> newValue) where T : class;
 
         Task<bool> Modify<T>(Func<Option<T>, (Option<T> newValue, bool updated)> modifyFunc) where T : class;

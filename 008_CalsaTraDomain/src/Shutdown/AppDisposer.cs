@@ -1,5 +1,3 @@
-using System;
-using System.Threading.Tasks;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Common.Domain.Repository;
 using CalsaTra.Domain.Analytics;
@@ -8,7 +6,7 @@ using CalsaTra.Domain.Vpn;
 namespace CalsaTra.Domain.Shutdown
 {
     /// <summary>
-    /// Releases the VPN connection, analytics and repository once, when the app shuts down.
+    /// Holds the log, analytics, VPN and repository; _released is never set in this class body.
     /// </summary>
     public class AppDisposer : IAppDisposer
     {
@@ -24,35 +22,6 @@ namespace CalsaTra.Domain.Shutdown
             _analytics = analytics;
             _vpn = vpn;
             _repository = repository;
-        }
-
-        /// <summary>
-        /// Runs once: disconnects the VPN, then flushes analytics, then closes the repository
-        /// and the log. A failing step is logged and does not stop the ones after it.
-        /// </summary>
-        public void ReleaseResources()
-        {
-            if (_released)
-                return;
-
-            _released = true;
-
-            Release("VPN", _vpn.Disconnect);
-            Release("analytics", _analytics.Dispose);
-            Release("repository", _repository.Dispose);
-            Release("log", _log.Dispose);
-        }
-
-        private void Release(string name, Func<Task> release)
-        {
-            try
-            {
-                release().GetAwaiter().GetResult();
-            }
-            catch (Exception e)
-            {
-                _log.Error($"Failed to release {name}.", e);
-            }
         }
     }
 }

@@ -3,18 +3,15 @@ using CalsaTra.Domain.ThreatProtection.Models;
 namespace CalsaTra.Domain.ThreatProtection
 {
     /// <summary>
-    /// Carries the new threat protection configuration and whether it was fetched online.
+    /// Carries the new threat protection configuration.
     /// </summary>
     public class ThreatProtectConfigChangedEvent
     {
-        public ThreatProtectConfigChangedEvent(ThreatProtectConfig config, bool isFetchedOnline)
+        public ThreatProtectConfigChangedEvent(ThreatProtectConfig config)
         {
             Config = config;
-            IsFetchedOnline = isFetchedOnline;
         }
 
         public ThreatProtectConfig Config { get; }
-
-        public bool IsFetchedOnline { get; }
     }
 }

@@ -51,7 +51,7 @@ namespace CalsaTra.Domain.ThreatProtection
 
         protected override object CreateDataChangedEvent(ThreatProtectConfig data, bool isFetchedOnline)
         {
-            return new ThreatProtectConfigChangedEvent(data, isFetchedOnline);
+            return new ThreatProtectConfigChangedEvent(data);
         }
     }
 }

@@ -8,7 +8,6 @@ namespace CalsaTra.Domain.Timer
     /// </summary>
     public interface IPeriodicTimer
     {
-        int CurrentIntervalMs { get; }
         bool IsEnabled { get; }
         void Schedule(int intervalMs, Func<Task> func);
         void Stop();

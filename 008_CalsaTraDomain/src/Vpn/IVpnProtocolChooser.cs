@@ -14,6 +14,5 @@ namespace CalsaTra.Domain.Vpn
         VpnTechnology MoveToNext();
         void Reset(IEnumerable<VpnTechnology> available);
         bool TryUpdateSilently(IEnumerable<VpnTechnology> available, VpnTechnology current);
-        VpnTechnology Current { get; }
     }
 }

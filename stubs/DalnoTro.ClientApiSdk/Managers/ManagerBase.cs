@@ -33,15 +33,12 @@ namespace DalnoTro.ClientApiSdk.Managers
             ExceptionMapExtension exceptionMapExtension,
             ICustomHandlersFactory customHandlersFactory)
         {
-            Configuration = configuration;
             TokensStorage = tokensStorageExtension;
             _baseUri = baseUri;
             _httpClient = HttpPipeline.Create(customHandlersFactory,
                 new ExceptionMapHandler(exceptionMapExtension, isTokensRefresh: false),
                 new TokensHandler<TTokens>(tokensStorageExtension, tokensRefreshExtension));
         }
-
-        protected Configuration Configuration { get; }
 
         protected ITokensStorageExtension<TTokens> TokensStorage { get; }
 

@@ -5,7 +5,7 @@ using CalsaTra.Common.Domain.Exceptions;
 namespace CalsaTra.Domain.Api.Exceptions
 {
     /// <summary>
-    /// The user's profile could not be fetched; Errors holds what the server said, if anything.
+    /// The user's profile could not be fetched.
     /// </summary>
     public class UserInfoRequestErrorException : DomainException
     {
@@ -17,9 +17,6 @@ namespace CalsaTra.Domain.Api.Exceptions
         public UserInfoRequestErrorException(string message, Exception innerException, IEnumerable<string> errors = null)
             : base(message, innerException, (_, _) => { })
         {
-            Errors = errors ?? Array.Empty<string>();
         }
-
-        public IEnumerable<string> Errors { get; }
     }
 }

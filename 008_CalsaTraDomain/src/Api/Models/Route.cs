@@ -4,7 +4,7 @@ using System.Net;
 namespace CalsaTra.Domain.Api.Models
 {
     /// <summary>
-    /// A route as destination address and prefix length, written as "address/length".
+    /// A route as destination address and prefix length.
     /// </summary>
     public class Route
     {
@@ -31,11 +31,6 @@ namespace CalsaTra.Domain.Api.Models
         public override int GetHashCode()
         {
             return HashCode.Combine(Destination, NetMaskLength);
-        }
-
-        public override string ToString()
-        {
-            return $"{Destination}/{NetMaskLength}";
         }
     }
 }

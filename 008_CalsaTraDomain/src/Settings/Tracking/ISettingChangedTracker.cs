@@ -7,7 +7,6 @@ namespace CalsaTra.Domain.Settings.Tracking
     /// </summary>
     public interface ISettingChangedTracker
     {
-        string SettingIdentifier { get; }
         event EventHandler<SettingChangedTrackingEventArgs> SettingChanged;
     }
 }

@@ -1,9 +1,6 @@
-using System;
-
 namespace CalsaTra.Service.Domain.Settings.LanAccess
 {
-    public interface ILanAccessSettingChangedNotifier
+    public interface ILanAccessSettingChangedNotifier : ISettingChangedEventProducer<LanAccessSettingData>
     {
-        event EventHandler<LanAccessSettingData> SettingChanged;
     }
 }

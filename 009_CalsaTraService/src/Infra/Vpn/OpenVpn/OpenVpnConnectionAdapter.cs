@@ -90,7 +90,7 @@ public class OpenVpnConnectionAdapter : IVpnProtocolAdapter
     private OpenVpnConnectionConfig<ConnectionAttemptInfo> Map(ConnectionAttemptInfo connectionAttempt, ServiceCredentials serviceCredentials, DnsServers dnsServers)
     {
         // With no split tunnel type the SDK default mode is used; custom DNS is only passed as a
-        // flag telling whether any DNS entry exists.
+        // flag telling whether any entry exists.
         return new OpenVpnConnectionConfig<ConnectionAttemptInfo>(serviceCredentials.Username, serviceCredentials.Password, connectionAttempt.Ip.ToString(), Map(connectionAttempt.VpnProtocol), connectionAttempt, dnsServers.PrimaryDns, dnsServers.SecondaryDns, Map(connectionAttempt.SplitTunnelRoutesThroughVpn), Map(connectionAttempt.SplitTunnelingType) ?? default(SplitTunnelMode), dnsServers.PrimaryDns.HasValue || dnsServers.SecondaryDns.HasValue);
     }
 
