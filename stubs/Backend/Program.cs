@@ -54,7 +54,16 @@ await broker.StartAsync();
 
 var builder = WebApplication.CreateBuilder(args);
 builder.Logging.ClearProviders().AddSimpleConsole().SetMinimumLevel(LogLevel.Warning);
-builder.WebHost.ConfigureKestrel(k => k.ListenAnyIP(httpsPort, l => l.UseHttps(cert)));
+// The VPN servers' side of the ValsaLia tunnels: each server's client address (127.x.y.2, on loopback)
+// has the server's own tunnel address (last byte 1) answer on port 4444.
+var tunnelClientIps = store.Orgs.SelectMany(o => Items(o, "gateways")).SelectMany(g => Items(g, "servers"))
+    .Select(s => Str(s, "valsalia_local_ip")).Where(ip => ip != null).Distinct().ToList();
+string TunnelServerIp(string clientIp) => clientIp[..(clientIp.LastIndexOf('.') + 1)] + "1";
+builder.WebHost.ConfigureKestrel(k =>
+{
+    k.ListenAnyIP(httpsPort, l => l.UseHttps(cert));
+    foreach (var ip in tunnelClientIps) k.Listen(System.Net.IPAddress.Parse(TunnelServerIp(ip)), 4444);
+});
 builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower);
 var app = builder.Build();
 // Requests are handled one at a time, so the store needs no other locking.
@@ -64,7 +73,7 @@ app.Use(async (ctx, next) =>
     try { await next(ctx); } finally { store.Gate.Release(); }
     Log($"{ctx.Request.Method} {ctx.Request.Host}{ctx.Request.Path}{ctx.Request.QueryString} -> {ctx.Response.StatusCode}");
 });
-Log($"backend stand-in: https on {httpsPort}, mqtts on {mqttPort}, data {store.Orgs.Count()} organisation(s)");
+Log($"backend stand-in: https on {httpsPort}, mqtts on {mqttPort}, tunnel servers {string.Join(", ", tunnelClientIps.Select(TunnelServerIp))} on 4444, data {store.Orgs.Count()} organisation(s)");
 
 IResult Error(int status, int code, string message, params (string Key, string Value)[] extra)
 {
@@ -515,7 +524,13 @@ open.MapGet("/win/latest/update.xml", () => Results.Text(new XElement("updates",
     (store.Data["updates"]?.AsArray() ?? new JsonArray()).Select(u => new XElement("update", new XAttribute("product", "CalsaTra"),
         new XAttribute("channel", (string)u["channel"]), new XAttribute("version", (string)u["version"]), new XAttribute("title", (string)u["title"])))).ToString(), "application/xml"));
 
-// For runs: publish a push message, read a data-file user's current TOTP code.
+// A tunnel's server address tells the client its address on the tunnel.
+open.MapGet("/ip", (HttpContext ctx) =>
+    tunnelClientIps.FirstOrDefault(ip => TunnelServerIp(ip) == ctx.Connection.LocalIpAddress?.ToString()) is { } ip
+        ? Results.Json(new { dynamic_ip = ip })
+        : Results.NotFound()).RequireHost("*:4444");
+
+// For runs: publish a push message, change feature flags, read a data-file user's current TOTP code.
 open.MapPost("/_admin/publish", async (HttpContext ctx) =>
 {
     var request = (await JsonNode.ParseAsync(ctx.Request.Body))!.AsObject();
@@ -526,6 +541,16 @@ open.MapPost("/_admin/publish", async (HttpContext ctx) =>
         .WithTopic(Str(request, "topic")).WithPayload(Encoding.UTF8.GetBytes(payload))
         .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtLeastOnce).Build()) { SenderClientId = "backend" });
     return Results.Json(new { topic = Str(request, "topic"), payload = JsonNode.Parse(payload) });
+});
+
+// Replaces an organisation's feature flags (without one, the public flags), for a push to have refetched.
+open.MapPut("/_admin/feature-flags", async (HttpContext ctx, string organization = null) =>
+{
+    var flags = await JsonNode.ParseAsync(ctx.Request.Body);
+    if (organization == null) store.Data["feature_flags"]!["public"] = flags;
+    else if (store.Org(organization) is { } org) org["feature_flags"] = flags;
+    else return Error(404, 1001, "Organization not found");
+    return Empty();
 });
 
 open.MapGet("/_admin/totp/{email}", (string email) =>

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MQTTnet;
 using MQTTnet.Server;
+using CalsaTra.Common.Domain.FeatureFlags;
 using CalsaTra.Domain.Api;
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.Api.Models.DeviceSecurityPosture;
@@ -76,7 +77,6 @@ namespace CalsaTra.Infrastructure.Tests
         [InlineData("dsp_events", "lorberel_teams.device_security_posture.rules.updated", typeof(ExpireDataCmd<DspRulesResponse>))]
         [InlineData("dsp_events", "lorberel_teams.device_security_posture.device.confirmed", "ForceSend")]
         [InlineData("threat_protection", "calsatra.threat_protection.settings_changed", typeof(ExpireDataCmd<ThreatProtectConfig>))]
-        [InlineData("settings_events", "calsatra.feature-flags.updated", typeof(ExpireDataCmd<FeatureFlagsPublic>), typeof(ExpireDataCmd<FeatureFlagsPrivate>))]
         [InlineData("device_events", "calsatra.device_events.logout", "Logout(True)")]
         public async Task A_pushed_event_is_acknowledged_and_expires_the_data_it_names(string topic, string eventType, params object[] expected)
         {
@@ -94,6 +94,42 @@ namespace CalsaTra.Infrastructure.Tests
 
             Assert.Equal(expected, recorder.Snapshot().Select(m => m as string ?? (object)m.GetType()));
             Assert.Equal(new[] { "{\"message_id\":\"m-7\"}" }, _acknowledged);
+        }
+
+        private class FlagsApi : FeatureFlagsPublic.IFeatureFlagsApi
+        {
+            public FeatureFlag[] Flags = { FeatureFlag.TermsOfServicePopup };
+            public Task<Expiring<PublicFeatureFlagsDto>> GetPublic(CancellationToken cancellationToken = default) =>
+                Task.FromResult(new Expiring<PublicFeatureFlagsDto> { ExpiresIn = TimeSpan.FromHours(1), Data = new PublicFeatureFlagsDto { Flags = Flags.ToList() } });
+        }
+
+        [Fact]
+        public async Task A_feature_flags_push_has_the_flags_refetched()
+        {
+            var events = Broker.Create();
+            var api = new FlagsApi();
+            var refreshTimer = new ManualTimer();
+            var flags = new FeatureFlagsPublic(api, events, refreshTimer, new CalsaTra.Domain.Repository.AppContextRepository(new MemoryRepository()), new NullLog(), new Clock());
+            events.Subscribe(flags);
+            var changes = new Recorder<FeatureFlagsChangedEvent>(events);
+            var privateExpired = new Recorder<ExpireDataCmd<PrivateFeatureFlagsDto>>(events);
+            await flags.Handle(new CalsaTra.Domain.User.Events.UserLoggedOutEvent());
+            await refreshTimer.Fire();
+            var recorder = new Recorder();
+            var service = new MqttNotificationsService("", new NullLog(), events, recorder, recorder, recorder);
+            await service.StartListening(new NotificationTokens { Endpoint = $"mqtt://127.0.0.1:{_port}", Username = "u", Password = "p" }, "app-user-1", default);
+
+            api.Flags = new[] { FeatureFlag.TermsOfServicePopup, FeatureFlag.NcpValsaLia };
+            using var backend = new MqttClientFactory().CreateMqttClient();
+            await backend.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", _port).Build());
+            await backend.PublishStringAsync("settings_events", "{\"message\":{\"data\":{\"event\":{\"type\":\"calsatra.feature-flags.updated\"}}}}");
+            for (var i = 0; i < 100 && refreshTimer.Due != TimeSpan.FromMilliseconds(10); i++)
+                await Task.Delay(50);
+            await refreshTimer.Fire();
+            await service.Stop();
+
+            Assert.Equal(new[] { "TermsOfServicePopup", "TermsOfServicePopup,NcpValsaLia" }, changes.Got.Select(c => string.Join(",", c.Flags)));
+            Assert.Single(privateExpired.Got);
         }
     }
 }

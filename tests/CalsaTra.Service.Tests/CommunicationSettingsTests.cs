@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Autofac;
 using CalsaTra.Common.Domain.Events;
+using CalsaTra.Common.Domain.MainThread;
 using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.Settings;
 using CalsaTra.Domain.Settings.Acknowledgement;
@@ -163,6 +165,27 @@ namespace CalsaTra.Service.Tests
             Assert.True(sent.NewValue.HasValue);
             Assert.True(sent.NewValue.Value);
             Assert.True(sent.IsForced, name);
+        }
+
+        /// <summary>
+        /// Joined as the program joins it, the auto-start setting hears the organisation's settings: from
+        /// then on its changes go out, and a forced auto-launch wins.
+        /// </summary>
+        [Fact]
+        public async Task AutoStartChangesGoOutOnceCentralizedSettingsArrive()
+        {
+            using var service = new ServiceContainer(b => b.RegisterInstance(Comm.MainThread).As<IMainThread>());
+            var events = service.Container.Resolve<IEvents>();
+            var setting = service.Container.Resolve<IIsAutoStartEnabledSetting>();
+            var changes = new Recorder<AutoStartEnabledChangedEvent>(events);
+            Task Arrive(bool isEnforced) => events.Publish(new UserCentralizedSettingsChangedEvent(
+                new UserCentralizedSettings { AutoLaunch = new BoolSetting { IsEnforced = isEnforced, Enabled = true } }, true));
+
+            await Arrive(isEnforced: false);
+            await setting.Overwrite(false);
+            await Arrive(isEnforced: true);
+
+            Assert.Equal(new[] { "True/False", "False/False", "True/True" }, changes.Got.Select(c => $"{c.NewValue.Value}/{c.IsForced}"));
         }
 
         [Fact]

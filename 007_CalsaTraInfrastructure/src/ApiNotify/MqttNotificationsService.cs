@@ -280,8 +280,8 @@ namespace CalsaTra.Infrastructure.ApiNotify
 
 				if (Interlocked.CompareExchange(ref _featureFlagsChanged, 0, 1) == 1)
 				{
-					_events.PublishAndForget(new ExpireDataCmd<FeatureFlagsPublic>());
-					_events.PublishAndForget(new ExpireDataCmd<FeatureFlagsPrivate>());
+					_events.PublishAndForget(new ExpireDataCmd<PublicFeatureFlagsDto>());
+					_events.PublishAndForget(new ExpireDataCmd<PrivateFeatureFlagsDto>());
 				}
 			});
 

@@ -15,7 +15,8 @@ namespace CalsaTra.Domain.Settings
     /// Setting stored in the app context repository whose value an organization can force through
     /// centralized settings.
     /// </summary>
-    public abstract class AppContextForceableSettingBase<TExternal, TInternal> : SettingBase<TExternal, TInternal>
+    public abstract class AppContextForceableSettingBase<TExternal, TInternal> : SettingBase<TExternal, TInternal>,
+        IListen<UserCentralizedSettingsChangedEvent>
     {
         private readonly ILog _log;
 
