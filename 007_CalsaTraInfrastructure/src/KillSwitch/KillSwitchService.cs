@@ -2,7 +2,7 @@ namespace CalsaTra.Infrastructure.KillSwitch
 {
     using System.Threading.Tasks;
     using CalsaTra.Common.Domain.Log;
-    using CalsaTra.Domain.Events;
+    using CalsaTra.Common.Domain.Events;
     using CalsaTra.Domain.KillSwitch;
     using CalsaTra.Infrastructure.ServiceChannel;
 
@@ -10,10 +10,10 @@ namespace CalsaTra.Infrastructure.KillSwitch
     /// One-way channel adapter: each call only asks the background service to change traffic
     /// blocking and returns no result.
     /// </summary>
-    public class KillSwitchService : ServiceChannelOneWay<ServiceContracts.KillSwitch.IKillSwitchService>, IKillSwitchService
+    public class KillSwitchService : ServiceChannelOneWay<ServiceContracts.KillSwitch.IKillSwitchService>, KillSwitch.IKillSwitchAdapter
     {
-        public KillSwitchService(IEvents events, ILog log, IInprocChannelFactory chanelFactory)
-            : base(events, log, chanelFactory, "CalsaTra/KillSwitchService")
+        public KillSwitchService(IEvents events, ILog log, IInprocChannelFactory chanelFactory, ISharedDelayQueue sharedDelayQueue)
+            : base(events, log, chanelFactory, "CalsaTra/KillSwitchService", sharedDelayQueue)
         {
         }
 
@@ -21,12 +21,12 @@ namespace CalsaTra.Infrastructure.KillSwitch
         {
             // The endpoint name passed to the base constructor must match the one the background
             // service listens on.
-            return Invoke(c => SafeInvoke(c.BlockNonVpnTraffic));
+            return Invoke(c => c.BlockNonVpnTraffic());
         }
 
         public Task StopBlockingTraffic()
         {
-            return Invoke(c => SafeInvoke(c.StopBlockingTraffic));
+            return Invoke(c => c.StopBlockingTraffic());
         }
     }
 }

@@ -3,7 +3,7 @@ using System.ServiceModel;
 using System.Threading.Tasks;
 using CalsaTra.Common.Domain.Exceptions;
 using CalsaTra.Common.Domain.Log;
-using CalsaTra.Domain.Events;
+using CalsaTra.Common.Domain.Events;
 using CalsaTra.Domain.Service;
 using DalnoTro.Utils;
 using Void = DalnoTro.Utils.Void;

@@ -1,5 +1,5 @@
 using CalsaTra.Common.Domain.Log;
-using CalsaTra.Domain.Events;
+using CalsaTra.Common.Domain.Events;
 using ServiceChannel_SharedDelayQueue = CalsaTra.Infrastructure.ServiceChannel.ServiceChannelBase.ISharedDelayQueue;
 
 namespace CalsaTra.Infrastructure.ServiceChannel

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Threading.Channels;
 using CalsaTra.Common.Domain.Log;
-using CalsaTra.Domain.ServiceChannel;
 
 #nullable enable
 namespace CalsaTra.Infrastructure.ServiceChannel

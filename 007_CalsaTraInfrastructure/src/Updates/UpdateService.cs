@@ -4,7 +4,7 @@ namespace CalsaTra.Infrastructure.Updates
     using System.ServiceModel;
     using System.Threading.Tasks;
     using CalsaTra.Common.Domain.Log;
-    using CalsaTra.Domain.Events;
+    using CalsaTra.Common.Domain.Events;
     using CalsaTra.Infrastructure.ServiceChannel;
     using CalsaTra.ServiceContracts.Update;
     using CalsaTra.ServiceContracts.Update.Models;
@@ -16,8 +16,8 @@ namespace CalsaTra.Infrastructure.Updates
     [CallbackBehavior(UseSynchronizationContext = false)]
     public class UpdateService : ServiceChannelWithCallback<IUpdateService>, IUpdateEventsCallback, Domain.Updates.IUpdateService
     {
-        public UpdateService(IEvents events, ILog log, IInprocChannelFactory chanelFactory)
-            : base(events, log, chanelFactory, "CalsaTra/UpdateService")
+        public UpdateService(IEvents events, ILog log, IInprocChannelFactory chanelFactory, ISharedDelayQueue sharedDelayQueue)
+            : base(events, log, chanelFactory, "CalsaTra/UpdateService", sharedDelayQueue)
         {
         }
 

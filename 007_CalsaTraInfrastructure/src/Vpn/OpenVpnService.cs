@@ -1,7 +1,7 @@
 using System;
 using System.ServiceModel;
 using System.Threading.Tasks;
-using CalsaTra.Domain.Events;
+using CalsaTra.Common.Domain.Events;
 using CalsaTra.Infrastructure.ServiceChannel;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.ServiceContracts.Vpn.Models;

@@ -2,11 +2,9 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using CalsaTra.Common.Domain.Boot;
-using CalsaTra.Common.Domain.Login;
 using CalsaTra.Common.Domain.Log;
-using CalsaTra.Domain.AppInfo;
 using CalsaTra.Domain.Exceptions;
-using CalsaTra.Domain.Events;
+using CalsaTra.Common.Domain.Events;
 using CalsaTra.Domain.Repository;
 using DalnoTro.Utils;
 
@@ -54,7 +52,7 @@ namespace CalsaTra.Domain.Settings
             }
         }
 
-        protected override async Task<bool> UpdateInDb(Option<TInternal> newValue)
+        protected override async Task<bool> UpdateInDb(Option<TInternal> newValue, bool isForcedLocally = false)
         {
             // Overwrite replaces the whole stored value, including an empty option.
             await _repository.Overwrite(newValue);

@@ -1,4 +1,5 @@
 using CalsaTra.Common.Domain.Log;
+using CalsaTra.Service.Communication;
 using CalsaTra.ServiceContracts.Update;
 using CalsaTra.ServiceContracts.Update.Models;
 

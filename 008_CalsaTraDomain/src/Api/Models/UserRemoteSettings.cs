@@ -5,5 +5,14 @@ namespace CalsaTra.Domain.Api.Models
     /// </summary>
     public class UserRemoteSettings
     {
+        public bool AutoUpdatesEnabled { get; set; }
+        public bool ForceAutoUpdates { get; set; }
+        public bool ForceMfa { get; set; }
+        public bool ForceThreatBlock { get; set; }
+        public bool DeviceSecurityPosture { get; set; }
+        public bool IsSmartAccessEnabled { get; set; }
+        public bool ForceAlwaysOnVpn { get; set; }
+        public bool ForceThreatProtect { get; set; }
+        public bool ForceLanAccessAllowed { get; set; }
     }
 }

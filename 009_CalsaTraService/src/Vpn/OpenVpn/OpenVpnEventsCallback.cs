@@ -1,6 +1,7 @@
 using System.Linq.Expressions;
 using DalnoTro.OpenVPNNetworkSdk;
 using CalsaTra.Common.Domain.Log;
+using CalsaTra.Service.Communication;
 using CalsaTra.ServiceContracts.Vpn.Models;
 using CalsaTra.ServiceContracts.Vpn.OpenVpn;
 

@@ -1,6 +1,7 @@
 using System.ServiceModel;
 using System.Threading.Tasks;
 using DalnoTro.Utils;
+using CalsaTra.Service.Domain.Vpn;
 using CalsaTra.ServiceContracts;
 using CalsaTra.ServiceContracts.Vpn.Models;
 using CalsaTra.ServiceContracts.Vpn.ValsaLia;
@@ -45,12 +46,12 @@ namespace CalsaTra.Service.Vpn.ValsaLia
             PostDisconnectedStateAsync();
         }
 
-        public (VpnConnection connection, string initiatorWindowsUsername) GetCurrentConnection()
+        public (VpnConnection CurrentConnection, string LastInitiatorWindowsUsername) GetCurrentConnection()
         {
             return (CreateDisconnectedState(), _actionsInitiatorContext.LastInitiatorWindowsUsername);
         }
 
-        public (string publicKey, string privateKey) GenerateKeys()
+        public (string PublicKey, string PrivateKey) GenerateKeys()
         {
             // Empty keys stand for no key material being available.
             return (string.Empty, string.Empty);

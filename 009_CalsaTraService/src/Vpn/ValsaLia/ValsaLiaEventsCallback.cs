@@ -1,4 +1,5 @@
 using CalsaTra.Common.Domain.Log;
+using CalsaTra.Service.Communication;
 using CalsaTra.ServiceContracts.Vpn.Models;
 using CalsaTra.ServiceContracts.Vpn.ValsaLia;
 

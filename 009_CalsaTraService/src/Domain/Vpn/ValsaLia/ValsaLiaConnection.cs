@@ -60,7 +60,7 @@ namespace CalsaTra.Service.Domain.Vpn.ValsaLia
         /// <summary>
         /// Passes straight to the adapter. It neither records an initiator nor raises events.
         /// </summary>
-        public (string privateKey, string publicKey) GenerateKeys() => _valsaLiaConnectionAdapter.GenerateKeys();
+        public (string PrivateKey, string PublicKey) GenerateKeys() => _valsaLiaConnectionAdapter.GenerateKeys();
 
         public interface IValsaLiaConnectionAdapter : IVpnConnectionAdapterBase<ValsaLiaConnectionConfig, ValsaLiaError>
         {
