@@ -56,6 +56,13 @@ namespace DalnoTro.Utils
         public static long ToUnixTimeMilliseconds(this DateTime dateTime) => new DateTimeOffset(dateTime).ToUnixTimeMilliseconds();
     }
 
+    public static class TimeSpanExtensions
+    {
+        /// <summary>The nearest whole multiple of <paramref name="interval"/>; halves round away from zero.</summary>
+        public static TimeSpan RoundToNearest(this TimeSpan value, TimeSpan interval) =>
+            TimeSpan.FromTicks((long)Math.Round(value.Ticks / (double)interval.Ticks, MidpointRounding.AwayFromZero) * interval.Ticks);
+    }
+
     public static class StringExtensions
     {
         public static void EnsureDirectoryExists(this string path) => Directory.CreateDirectory(path);

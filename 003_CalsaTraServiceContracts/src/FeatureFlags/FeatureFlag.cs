@@ -21,6 +21,13 @@ namespace CalsaTra.ServiceContracts.FeatureFlags
         ShowNewMeshnetFeatures,
         ShowNewApplicationUi,
         ShowScannerInNewApplicationUi,
-        ProfiledThreatProtection
+        ProfiledThreatProtection,
+        DspFirewallPrecheck,
+        PlanEditing,
+        SupportLevelBasedOnVersion,
+        TosUpdated,
+        ValidateCredentialsFirstOnLogin,
+        NoInternetReminder,
+        DeprecateSms2fa
     }
 }

@@ -15,6 +15,13 @@ namespace CalsaTra.Common.Domain.FeatureFlags
 		ShowNewMeshnetFeatures,
 		ShowNewApplicationUi,
 		ShowScannerInNewApplicationUi,
-		ProfiledThreatProtection
+		ProfiledThreatProtection,
+		DspFirewallPrecheck,
+		PlanEditing,
+		SupportLevelBasedOnVersion,
+		TosUpdated,
+		ValidateCredentialsFirstOnLogin,
+		NoInternetReminder,
+		DeprecateSms2fa
     }
 }

@@ -10,6 +10,8 @@ namespace CalsaTra.AttachedProperties
     /// </summary>
     public static class Accessibility
     {
+        private const string LabeledWith = nameof(LabeledWith);
+
         /// <summary>
         /// Setting this to an element copies that element's Text into the target's
         /// AutomationProperties.Name, so screen readers read the label.

@@ -97,7 +97,7 @@ internal static class AppSingleInstance
             AccessControlType.Allow));
         // New EventWaitHandle will have a ‘Local\’ prefix implicitly.
         // Allowing the client grab the handle in order to signal server
-        return new EventWaitHandle(
+        return EventWaitHandleAcl.Create(
             initialState: false,
             mode: EventResetMode.AutoReset,
             name: eventName,

@@ -1,14 +1,35 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
 using Autofac;
 using Caliburn.Micro;
+using DalnoTro.Utils;
+using CalsaTra.Boot.DbMigrationToService;
+using CalsaTra.Boot.Modules;
+using CalsaTra.Common.Domain.Boot;
+using CalsaTra.Common.Domain.Events;
+using CalsaTra.Common.Infra.Boot.Modules;
 using CalsaTra.Common.Infra.Boot.Native;
+using CalsaTra.Common.Infra.BugReports;
+using CalsaTra.Domain2.LoginFlow;
+using CalsaTra.Domain2.Shutdown;
+using CalsaTra.Localization;
+using CalsaTra.Shell;
+using ILog = CalsaTra.Common.Domain.Log.ILog;
 
 namespace CalsaTra.Boot;
 
 public class AutofacBootstrapper : BootstrapperBase
 {
     protected static IContainer Container { get; private set; }
+
+    public AutofacBootstrapper()
+    {
+        Initialize();
+    }
 
     protected sealed override void Configure()
     {
@@ -52,10 +73,58 @@ public class AutofacBootstrapper : BootstrapperBase
 
     protected virtual void ConfigureContainer(ContainerBuilder builder)
     {
+        builder.RegisterModule(new EventAggregationAutoSubscriptionModule())
+            .RegisterModule(new LogWireModule())
+            .RegisterModule(new InfrastructureModule())
+            .RegisterModule(new UiModule());
+        builder.RegisterType<WindowManager>().As<IWindowManager>().SingleInstance();
+        builder.Register(_ => EntryAssemblyInfo.Version);
+    }
+
+    /// <summary>
+    /// A second copy hands its sign-in token to the first one and exits; the first one starts its
+    /// pipe server and opens the loading window.
+    /// </summary>
+    protected override async void OnStartup(object sender, StartupEventArgs e)
+    {
+        BugSnag.Init();
+
+        var log = Resolve<ILog>();
+        log.Init(nameof(AutofacBootstrapper));
+        if (!AppSingleInstance.EnsureSingleInstance(
+                ex => log.Error(exception: ex),
+                Resolve<IMfaTokenNotifier>(),
+                out var failedBecauseAnotherUser))
+        {
+            log.Info($"Another copy is running (held by another user: {failedBecauseAnotherUser})");
+            Application.Current.Shutdown();
+            return;
+        }
+
+        var events = Resolve<IEvents>();
+        AppSingleInstance.BringToFront += (_, _) => events.Publish(new ShowAppCmd());
+
+        var culture = await Resolve<ICulture>().GetCurrentCulture();
+        CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentUICulture = culture;
+
+        Resolve<IEnumerable<INeedToBeResolved>>();
+        Resolve<IEnumerable<IListen>>();
+        var inits = Resolve<IEnumerable<IInitAsync>>().ToList();
+        inits.Where(i => !i.InitMustBeAwaitedBeforeAppStart).ToList().ForEach(i => i.Init());
+        await Task.WhenAll(inits.Where(i => i.InitMustBeAwaitedBeforeAppStart).Select(i => i.Init()));
+
+        await events.Publish(new GoToLoadingCmd());
+        Resolve<IDbMigrateToService>().NotifyReady();
     }
 
     protected override void OnExit(object sender, EventArgs e)
     {
+        if (Container != null)
+        {
+            Resolve<IAppShutdownNotifier>().NotifyAndWait();
+            Resolve<IAppDisposer>().ReleaseResources();
+        }
+
         // Container may be null if Configure never ran.
         Container?.Dispose();
     }

@@ -5,6 +5,7 @@ using System.Windows;
 using Caliburn.Micro;
 using JetBrains.Annotations;
 using CalsaTra.Common.Domain.Log;
+using ILog = CalsaTra.Common.Domain.Log.ILog;
 using CalsaTra.General;
 using CalsaTra.Loading;
 using DalnoTro.Utils;

@@ -9,6 +9,7 @@ namespace CalsaTra.Dialogs
         /// </summary>
         public NotAcknowledgedOrganizationSettingsChangeDialogView()
         {
+            InitializeComponent();
         }
     }
 }

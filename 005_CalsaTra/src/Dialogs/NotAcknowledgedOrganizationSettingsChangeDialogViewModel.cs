@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Domain.Analytics;
-using CalsaTra.Domain.Events;
-using CalsaTra.Domain.Organizations;
-using CalsaTra.Domain.Settings;
+using CalsaTra.Common.Domain.Events;
+using CalsaTra.Domain2.Settings.Acknowledgement;
 using CalsaTra.General;
 using CalsaTra.General.Screens;
 

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Windows;
 using Caliburn.Micro;
 using Microsoft.Xaml.Behaviors;
+using DependencyPropertyHelper = Caliburn.Micro.DependencyPropertyHelper;
+using TriggerBase = Microsoft.Xaml.Behaviors.TriggerBase;
 
 namespace CalsaTra.General
 {

@@ -40,6 +40,7 @@ using System.Threading.Tasks;
 
 using VpnState = CalsaTra.Main.VpnStates.VpnState;
 using VpnConnectionState = CalsaTra.Domain2.Vpn.Models.VpnState;
+using ILog = CalsaTra.Common.Domain.Log.ILog;
 
 namespace CalsaTra.Main
 {
@@ -455,20 +456,19 @@ namespace CalsaTra.Main
             Log.Info("User: Close main window -> Shutdown");
             if (await base.CanCloseAsync(cancellationToken))
             {
-                // The accept and cancel labels are swapped: the accept button reads Cancel and
-                // reopens the app, while the cancel-labelled button quits through the shutdown
-                // callback.
+                // The quit button shuts the app down through the shutdown callback; Cancel
+                // reopens the app.
                 await _dialogs.Show<GeneralDialogViewModel>(new GeneralDialogViewModel(
-                    titleResolver: () => Texts.ConfirmQuit,
-                    descriptionResolver: () => Texts.ConfirmQuitDescription,
-                    cancelButtonResolver: () => Texts.ButtonQuitApp,
-                    acceptButtonResolver: () => Texts.ButtonCancel,
-                    acceptCallbackAsync: () => SyncTask.Run(() =>
+                    title: () => Texts.ConfirmQuit,
+                    description: () => Texts.ConfirmQuitDescription,
+                    primaryButtonText: () => Texts.ButtonQuitApp,
+                    secondaryButtonText: () => Texts.ButtonCancel,
+                    primaryButtonAction: () => SyncTask.Run(() =>
                     {
                         _shutdown.Shutdown("Main window close");
                     }),
-                    cancelCallbackAsync: () => Events.Publish(new ShowAppCmd()),
-                    showDialogCancelButton: false));
+                    secondaryButtonAction: () => Events.Publish(new ShowAppCmd()),
+                    isCloseButtonHidden: true));
                 // Always vetoes the close. Quitting happens only through the shutdown callback,
                 // and ForceClose bypasses this path through _isForceClosing.
                 return false;
@@ -596,7 +596,7 @@ namespace CalsaTra.Main
         {
             // A null value falls back to an empty SmartAccessInfo, so the cached DNS name becomes
             // its default instead of throwing.
-            return UpdateSmartAccessInfo(() => _smartAccessDnsName = e.NewValue.IfNull(new SmartAccessInfo()).SmartAccessFqdn);
+            return UpdateSmartAccessInfo(() => _smartAccessDnsName = e.NewValue.IfNull(new SmartAccessInfo(null, null)).SmartAccessFqdn);
         }
 
         public Task Handle(SmartAccessRemoteSettingChangedEvent e)
@@ -608,7 +608,7 @@ namespace CalsaTra.Main
         {
             return SyncTask.Run(() =>
             {
-                _isAppVersionExpiring = e.Level != NotificationLevel.None;
+                _isAppVersionExpiring = e.Level != SupportabilityLevel.Supported;
                 NotifyOfPropertyChange(() => HasNotAcknowledgedAppVersionWarning);
             });
         }

@@ -8,8 +8,11 @@ public enum MfaScreenType
 {
     SetupChooseMethod,
     SetupSmsPhoneNumber,
+    SetupSmsVerify,
     SetupAppIntro,
+    SetupAppScanCode,
     SetupAppVerify,
+    SetupRecoveryCodes,
 
     LoginRecoveryCode,
     LoginApp,

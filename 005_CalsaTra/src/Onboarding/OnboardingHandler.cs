@@ -31,13 +31,13 @@ public class OnboardingHandler :
     {
         await _dialogs.Show(new GeneralDialogViewModel(
             title: () => Texts.AgreeTos,
-            body: () => Texts.AgreeTosDescription,
-            confirmButtonText: () => Texts.ButtonAgreeAndContinue,
-            cancelButtonText: () => Texts.ButtonDisagree,
-            confirmCallback: () => SyncTask.Run(()=> _onboarding.CompleteTos(true)),
-            cancelCallback: () => SyncTask.Run(()=> _onboarding.CompleteTos(false)),
-            contentInformationLinkCallback: () => SyncTask.Run(()=> _events.PublishAndForget(new GoToTosCmd())),
-            closable: true
+            description: () => Texts.AgreeTosDescription,
+            primaryButtonText: () => Texts.ButtonAgreeAndContinue,
+            secondaryButtonText: () => Texts.ButtonDisagree,
+            primaryButtonAction: () => SyncTask.Run(()=> _onboarding.CompleteTos(true)),
+            secondaryButtonAction: () => SyncTask.Run(()=> _onboarding.CompleteTos(false)),
+            descriptionUriAction: () => SyncTask.Run(()=> _events.PublishAndForget(new GoToTosCmd())),
+            isCloseButtonHidden: false
         ));
     }
 
@@ -48,23 +48,22 @@ public class OnboardingHandler :
     {
         await _dialogs.Show(new GeneralDialogViewModel(
             title: () => Texts.AgreePrivacyPolicy,
-            body: () => Texts.AgreePrivacyPolicyDescription,
-            confirmButtonText: () => Texts.ButtonAgreeAndContinue,
-            confirmCallback: () => SyncTask.Run(() =>
+            description: () => Texts.AgreePrivacyPolicyDescription,
+            primaryButtonText: () => Texts.ButtonAgreeAndContinue,
+            primaryButtonAction: () => SyncTask.Run(() =>
             {
                 _onboarding.CompletePrivacyPolicy(true);
             }),
-            cancelCallback: () => SyncTask.Run(() =>
+            secondaryButtonAction: () => SyncTask.Run(() =>
             {
                 //effectively same behaviour as closing the dialog.
                 _onboarding.CompletePrivacyPolicy(true);
             }),
-            contentInformationLinkCallback: () => SyncTask.Run(() =>
+            descriptionUriAction: () => SyncTask.Run(() =>
             {
                 _events.PublishAndForget(new GoToPrivacyPolicyCmd());
             }),
-            closable: false,
-            synchronizationEnabled: true
+            isCloseButtonHidden: true
         ));
     }
 }

@@ -47,7 +47,7 @@ namespace CalsaTra.Repository
             return _repository.Overwrite(ConstantId, newValue);
         }
 
-        public Task<bool> Modify<T>(Func<Option<T>, (Option<T> NewValue, bool WasValueModified)> modifyFunc)
+        public Task<bool> Modify<T>(Func<Option<T>, (Option<T>, bool)> modifyFunc)
             where T : class
         {
             return _repository.Modify(ConstantId, modifyFunc);

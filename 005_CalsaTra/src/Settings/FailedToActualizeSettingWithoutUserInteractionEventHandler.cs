@@ -26,7 +26,7 @@ namespace CalsaTra.Settings
         {
             await _dialogs.ShowErrorDefaultDescription(
                 GetErrorTitle(e.FailedAction),
-                exceptionToString: e.ExceptionToString);
+                errorDescription: e.ExceptionToString);
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace CalsaTra.Settings
         /// </summary>
         private Expression<Func<string>> GetErrorTitle(FailedActionType type)
         {
-            return type == FailedActionType.AutoStart
+            return type == FailedActionType.IsAutoStartEnabledSetting
                 ? () => Texts.ErrorAccessingAutoStart
                 : () => Texts.ErrorFailedToApplySomeSetting;
         }

@@ -4,20 +4,14 @@ using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using DalnoTro.Utils;
-using CalsaTra.AppServices.Domain.Boot;
-using CalsaTra.AppServices.Domain.Events;
-using CalsaTra.AppServices.Domain.Log;
-using CalsaTra.AppServices.Domain.MainThread;
 using CalsaTra.Common.Domain.Boot;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Exceptions;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Common.Domain.MainThread;
-using CalsaTra.Common.Infra.Appservices.Logger;
 using CalsaTra.Dialogs;
 using CalsaTra.Domain.Analytics;
 using CalsaTra.Domain.Analytics.Requests;
-using CalsaTra.Domain.XPlatform;
 using CalsaTra.Domain2.AppVersioning;
 using CalsaTra.Domain2.Settings.AlwaysOnVpn;
 using CalsaTra.Domain2.Settings.AutoStart;
@@ -254,8 +248,8 @@ namespace CalsaTra.Settings
                             () => Texts.LanguageChangedDialogDescription,
                             primaryButtonText: () => Texts.ButtonRestart,
                             secondaryButtonText: () => Texts.ButtonDoLater,
-                            primaryButtonCommand: () => _culture.ApplyCulture(value),
-                            secondaryButtonCommand: () => SyncTask.Run(() => Set(ref _selectedLanguage, oldValue))));
+                            primaryButtonAction: () => _culture.ApplyCulture(value),
+                            secondaryButtonAction: () => SyncTask.Run(() => Set(ref _selectedLanguage, oldValue))));
                     });
                 }
             }
@@ -296,7 +290,7 @@ namespace CalsaTra.Settings
             }
             catch (DomainException e)
             {
-                await _dialogs.ShowErrorDefaultDescription(() => Texts.ErrorAccessingAutoStart, error: e);
+                await _dialogs.ShowErrorDefaultDescription(() => Texts.ErrorAccessingAutoStart, ex: e);
             }
             finally
             {
@@ -322,8 +316,8 @@ namespace CalsaTra.Settings
                     () => Texts.ReconnectNeededDescription,
                     primaryButtonText: () => Texts.ButtonOk,
                     secondaryButtonText: () => Texts.ButtonCancel,
-                    primaryButtonCommand: async () => await _threatBlockSetting.Overwrite(!IsThreatBlockEnabled),
-                    secondaryButtonCommand: () => SyncTask.Run(() => NotifyOfPropertyChange(() => IsThreatBlockEnabled))));
+                    primaryButtonAction: async () => await _threatBlockSetting.Overwrite(!IsThreatBlockEnabled),
+                    secondaryButtonAction: () => SyncTask.Run(() => NotifyOfPropertyChange(() => IsThreatBlockEnabled))));
             }
             else
             {
@@ -349,8 +343,8 @@ namespace CalsaTra.Settings
                     () => Texts.SettingsAlwaysOnVpnEnablingDialogDescription,
                     primaryButtonText: () => Texts.ButtonEnable,
                     secondaryButtonText: () => Texts.ButtonMaybeLater,
-                    primaryButtonCommand: () => SetAlwaysOnVpnInSettings(true),
-                    secondaryButtonCommand: () => SyncTask.Run(() => NotifyOfPropertyChange(() => IsAlwaysOnVpnEnabled))));
+                    primaryButtonAction: () => SetAlwaysOnVpnInSettings(true),
+                    secondaryButtonAction: () => SyncTask.Run(() => NotifyOfPropertyChange(() => IsAlwaysOnVpnEnabled))));
             }
         }
 
@@ -371,7 +365,7 @@ namespace CalsaTra.Settings
             }
             catch (DomainException e)
             {
-                await _dialogs.ShowErrorDefaultDescription(() => "Setting not saved", error: e);
+                await _dialogs.ShowErrorDefaultDescription(() => "Setting not saved", ex: e);
             }
             finally
             {
@@ -388,7 +382,7 @@ namespace CalsaTra.Settings
             }
             catch (DomainException e)
             {
-                await _dialogs.ShowErrorDefaultDescription(() => "Setting not saved", error: e);
+                await _dialogs.ShowErrorDefaultDescription(() => "Setting not saved", ex: e);
             }
             finally
             {
@@ -458,7 +452,7 @@ namespace CalsaTra.Settings
         /// <summary>
         /// Any encouragement level other than NoEncouragement marks the version as expiring.
         /// </summary>
-        public Task Handle(AppSupportabilityInfoChangedEvent e) => SyncTask.Run(() => IsExpiringVersion = e.Level != AppSupportabilityInfo.EncouragementToUpdateLevel.NoEncouragement);
+        public Task Handle(AppSupportabilityInfoChangedEvent e) => SyncTask.Run(() => IsExpiringVersion = e.Level != SupportabilityLevel.Supported);
 
         public Task Handle(AutoStartEnabledChangedEvent e)
         {

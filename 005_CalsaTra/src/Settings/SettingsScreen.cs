@@ -1,5 +1,3 @@
-using CalsaTra.AppServices.Domain.Events;
-using CalsaTra.AppServices.Domain.Log;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Domain.Analytics;

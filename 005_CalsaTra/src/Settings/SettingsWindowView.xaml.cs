@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Threading;
 using CalsaTra.Common.Domain.Log;
-using CalsaTra.Common.Infra.Appservices.Logger;
 using CalsaTra.General.Screens;
 
 namespace CalsaTra.Settings

@@ -60,7 +60,7 @@ namespace CalsaTra.Settings
 
       // failFast is false, so a failing handler of this command does not stop the window from
       // closing.
-      await Events.Publish(new Shell.GoToMainCmd(), failFast: false);
+      await Events.Publish(new Shell.GoToMainCmd(), ignoreExceptions: true);
 
       return true;
     }

@@ -62,8 +62,8 @@ public class SmartAccessSettingsViewModel : SettingsScreen,
   public async void SetDnsName()
   {
     await _dialogs.Show(new InputDialogViewModel(
-      confirmButtonText: () => Texts.ButtonSave,
-      onInputConfirmed: async inputText =>
+      primaryButtonText: () => Texts.ButtonSave,
+      primaryButtonAction: async inputText =>
       {
         try
         {
@@ -83,10 +83,10 @@ public class SmartAccessSettingsViewModel : SettingsScreen,
       title: String.IsNullOrEmpty(_smartAccessInfo?.SmartAccessName)
         ? (Expression<Func<string>>)(() => Texts.SmartAccessSetDeviceNameTitle)
         : (Expression<Func<string>>)(() => Texts.SmartAccessChangeDeviceNameTitle),
-      message: () => Texts.SmartAccessSettingsDeviceNameLabel,
-      initialValue: SmartAccessInfo?.SmartAccessName?.ToLower(),
-      validate: text => IsValidDnsName(text) ? string.Empty : Texts.SmartAccessInvalidDnsError,
-      convert: i => i?.ToLower()
+      inputLabel: () => Texts.SmartAccessSettingsDeviceNameLabel,
+      inputInitialValue: SmartAccessInfo?.SmartAccessName?.ToLower(),
+      clientValidationCheck: text => IsValidDnsName(text) ? string.Empty : Texts.SmartAccessInvalidDnsError,
+      inputFormat: i => i?.ToLower()
     ));
   }
 

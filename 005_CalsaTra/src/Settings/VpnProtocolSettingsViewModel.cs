@@ -8,6 +8,7 @@ using Caliburn.Micro;
 using DalnoTro.Utils;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
+using ILog = CalsaTra.Common.Domain.Log.ILog;
 using CalsaTra.Dialogs;
 using CalsaTra.Domain.Analytics;
 using CalsaTra.Domain.Analytics.Requests;
@@ -172,28 +173,28 @@ namespace CalsaTra.Settings
             new GeneralDialogViewModel(
                 title: () => Texts.ErrorSelectingProtocolTitle,
                 description: () => Texts.ErrorSomethingWentWrongWhileSettingProtocolDescription,
-                primaryButtonContent: () => Texts.ButtonTryAgain,
-                primaryAction: () => SelectProtocol(protocol)));
+                primaryButtonText: () => Texts.ButtonTryAgain,
+                primaryButtonAction: () => SelectProtocol(protocol)));
 
         private Task ShowUnsupportedConflictDialog(ProtocolChangeConflict conflict) => _dialogs.ShowErrorDefaultDescription(
             () => Texts.ErrorSelectingProtocolTitle,
-            exception: new ArgumentException($"Unsupported ProtocolChangeVpnConnectionConflict {conflict}"));
+            ex: new ArgumentException($"Unsupported ProtocolChangeVpnConnectionConflict {conflict}"));
 
         private Task ShowNoProtocolOnCurrentServerDialog(Func<Task> action) => _dialogs.Show<GeneralDialogViewModel>(
             new GeneralDialogViewModel(
                 title: () => Texts.NoServersWithThisProtocol,
                 description: () => Texts.ErrorNoServersInGatewayForNewProtocolDescription,
-                primaryButtonContent: () => Texts.DialogsDefaultButtonText,
-                secondaryButtonContent: () => Texts.ButtonCancel,
-                primaryAction: action));
+                primaryButtonText: () => Texts.DialogsDefaultButtonText,
+                secondaryButtonText: () => Texts.ButtonCancel,
+                primaryButtonAction: action));
 
         private Task ShowReconnectNeededDialog(Func<Task> action) => _dialogs.Show<GeneralDialogViewModel>(
             new GeneralDialogViewModel(
                 title: () => Texts.ReconnectNeededTitle,
                 description: () => Texts.ReconnectNeededVpnProtocolChangeDescription,
-                primaryButtonContent: () => Texts.ButtonOk,
-                secondaryButtonContent: () => Texts.ButtonCancel,
-                primaryAction: action));
+                primaryButtonText: () => Texts.ButtonOk,
+                secondaryButtonText: () => Texts.ButtonCancel,
+                primaryButtonAction: action));
 
         /// <summary>
         /// Auto and Unknown are never listed. Enum order is kept, except that ValsaLia moves to the

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Dialogs;
-using CalsaTra.Dialogs.Responses;
 using CalsaTra.Domain.Analytics;
 using CalsaTra.Domain2.AlwaysOnVpn;
 using CalsaTra.Domain2.Shutdown;
@@ -91,9 +90,9 @@ namespace CalsaTra.Authentication.NoInternetAccess
                 new GeneralDialogViewModel(
                     () => Texts.ConfirmCloseApp,
                     description: () => Texts.ConfirmCloseAppDescription,
-                    yes: () => Texts.ButtonYes,
-                    no: () => Texts.ButtonCancel,
-                    onYes: () => Run(() => _shutdown.Shutdown("NoInternetAccess window close"))
+                    primaryButtonText: () => Texts.ButtonYes,
+                    secondaryButtonText: () => Texts.ButtonCancel,
+                    primaryButtonAction: () => Run(() => _shutdown.Shutdown("NoInternetAccess window close"))
                 )
             );
 

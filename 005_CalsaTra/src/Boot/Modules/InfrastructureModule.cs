@@ -68,8 +68,7 @@ internal class InfrastructureModule : Autofac.Module
 		builder.RegisterInstance(new SerilogInstanceProvider.Options(
 			logPath: LogPath,
 			fileSizeLimitBytes: 3 * 1024 * 1024,
-			retainedFileCountLimit: 7,
-			promoteStandardOutputToError: false)) ;
+			retainedFileCountLimit: 7)) ;
 		builder.RegisterType<SerilogInstanceProvider>().AsImplementedInterfaces().SingleInstance();
 		builder.RegisterType<SerilogAdapter>().AsImplementedInterfaces();
 

@@ -20,7 +20,8 @@ using CalsaTra.AppVersioning;
 using CalsaTra.Browser;
 using CalsaTra.Common.Domain.DateTime;
 using CalsaTra.Common.Domain.Log;
-using CalsaTra.Common.Infra.BugReports.BugSnag;
+using ILog = CalsaTra.Common.Domain.Log.ILog;
+using static CalsaTra.Common.Infra.BugReports.BugSnag;
 using CalsaTra.Common.Infra.Boot.Extensions;
 using CalsaTra.Dialogs;
 using CalsaTra.Dialogs.EventsHandlers;
@@ -185,6 +186,10 @@ namespace CalsaTra.Boot.Modules
                 .AsImplementedInterfaces()
                 .SingleInstance();
 
+            builder.RegisterType<NotAcknowledgedForceableSettingsChangedHandler>()
+                .AsImplementedInterfaces()
+                .SingleInstance();
+
             builder.RegisterType<ThreatProtectNotifyHandler>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
@@ -322,6 +327,9 @@ namespace CalsaTra.Boot.Modules
             builder.RegisterType<VpnStateNotifyEventMapper>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
+            builder.RegisterType<NotAcknowledgedForceableSettingsChangedEvenMapper>()
+                .AsImplementedInterfaces()
+                .SingleInstance();
             builder.RegisterType<GatewaysChangedEventMapper>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
@@ -446,6 +454,10 @@ namespace CalsaTra.Boot.Modules
                 .AsImplementedInterfaces()
                 .SingleInstance();
 
+            builder.RegisterType<Infra.LoginFlow.Organization.OrganizationsAdapter>()
+                .AsImplementedInterfaces()
+                .SingleInstance();
+
             builder.RegisterType<ServiceChannelSharedDelayQueue>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
@@ -459,6 +471,10 @@ namespace CalsaTra.Boot.Modules
                 .SingleInstance();
 
             builder.RegisterType<SettingsAdapter>()
+                .AsImplementedInterfaces()
+                .SingleInstance();
+
+            builder.RegisterType<SettingsAcknowledgementAdapter>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
 

@@ -71,23 +71,22 @@ namespace CalsaTra.Dialogs.EventsHandlers
 
             await _dialogs.Show(_currentlyOpenDialog = new GeneralDialogViewModel(
                 () => Resources.Texts.NewAppVersionAvailable,
-                positiveButtonText: () => Resources.Texts.ButtonUpdateNow,
-                negativeButtonText: isLastCall ? null : () => Resources.Texts.ButtonRemindMeLater,
+                primaryButtonText: () => Resources.Texts.ButtonUpdateNow,
+                secondaryButtonText: isLastCall ? null : () => Resources.Texts.ButtonRemindMeLater,
                 description: leftUntilForced.HasValue
                     ? (isLastCall
                         ? () => Resources.Texts.NewAppVersionAvailableLastCallDescription
                         : () => Resources.Texts.NewAppVersionAvailableForcedDescription)
                     : () => Resources.Texts.NewAppVersionAvailableOptionalDescription,
-                descriptionT0: title,
-                positiveAction: async () =>
+                descriptionStringFormatParams: new object[] { title },
+                primaryButtonAction: async () =>
                 {
                     // Cleared before the update starts so that a later NoUpdatesEvent does not try
                     // to close a dialog that has already been answered.
                     _currentlyOpenDialog = null;
                     await _update.StartUpdate();
                 },
-                negativeAction: () => SyncTask.Run(() => _currentlyOpenDialog = null),
-                isNegativeDestructive: isLastCall,
+                secondaryButtonAction: () => SyncTask.Run(() => _currentlyOpenDialog = null),
                 countdownVm: leftUntilForced is null
                     ? null
                     : new CountdownViewModel(
@@ -118,8 +117,8 @@ namespace CalsaTra.Dialogs.EventsHandlers
         {
             _notifications.Show(
                 () => Resources.Texts.NewAppVersionAvailableForcedNotificationMessage,
-                titleT0: () => Resources.Texts.NewAppVersionAvailableForcedNotificationTitle,
-                description: leftUntilForced.RoundToNearest(TimeSpan.FromSeconds(1)));
+                title: () => Resources.Texts.NewAppVersionAvailableForcedNotificationTitle,
+                messageStringFormatParams: new object[] { leftUntilForced.RoundToNearest(TimeSpan.FromSeconds(1)) });
         }
     }
 }

@@ -24,9 +24,8 @@ namespace CalsaTra.Dialogs.EventsHandlers
         {
             if (await _dialogs.Show(new GeneralDialogViewModel(
                 () => Resources.Texts.ErrorUpdateFailed,
-                positiveButtonText: () => Resources.Texts.ButtonTryAgain,
-                negativeButtonText: () => Resources.Texts.ButtonCancel,
-                isPositiveDestructive: true)) == true)
+                primaryButtonText: () => Resources.Texts.ButtonTryAgain,
+                secondaryButtonText: () => Resources.Texts.ButtonCancel)) == true)
             {
                 // Retrying runs a fresh update check instead of restarting the update directly.
                 await _updates.CheckForUpdate();

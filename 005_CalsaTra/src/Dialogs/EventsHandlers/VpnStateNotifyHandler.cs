@@ -47,25 +47,25 @@ namespace CalsaTra.Dialogs.EventsHandlers
                     case VpnState.Disconnected:
                         _notification.Show(
                             () => Resources.Texts.NotificationDisconnectedMessage,
-                            titleT0: () => Resources.Texts.NotificationDisconnectedTitle,
-                            description: connectionName,
-                            iconUri: "/CalsaTra;component/Styles/LogoIcons/logo-disconnected.ico");
+                            title: () => Resources.Texts.NotificationDisconnectedTitle,
+                            messageStringFormatParams: new object[] { connectionName },
+                            customIconRelativePath: "/CalsaTra;component/Styles/LogoIcons/logo-disconnected.ico");
                         break;
 
                     case VpnState.Connecting:
                         _notification.Show(
                             () => Resources.Texts.NotificationConnectingMessage,
-                            titleT0: () => Resources.Texts.NotificationConnectingTitle,
-                            description: connectionName,
-                            iconUri: "/CalsaTra;component/Styles/LogoIcons/logo-connecting.ico");
+                            title: () => Resources.Texts.NotificationConnectingTitle,
+                            messageStringFormatParams: new object[] { connectionName },
+                            customIconRelativePath: "/CalsaTra;component/Styles/LogoIcons/logo-connecting.ico");
                         break;
 
                     case VpnState.Connected:
                         _notification.Show(
                             () => Resources.Texts.NotificationConnectedMessage,
-                            titleT0: () => Resources.Texts.NotificationConnectedTitle,
-                            description: connectionName,
-                            iconUri: "/CalsaTra;component/Styles/LogoIcons/logo-connected.ico");
+                            title: () => Resources.Texts.NotificationConnectedTitle,
+                            messageStringFormatParams: new object[] { connectionName },
+                            customIconRelativePath: "/CalsaTra;component/Styles/LogoIcons/logo-connected.ico");
                         break;
                 }
             });

@@ -4,6 +4,7 @@ using System.Windows;
 using Caliburn.Micro;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
+using ILog = CalsaTra.Common.Domain.Log.ILog;
 using CalsaTra.General.Helpers;
 
 namespace CalsaTra.General.Screens

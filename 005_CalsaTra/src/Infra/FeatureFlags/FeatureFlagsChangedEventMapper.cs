@@ -5,7 +5,7 @@ using CalsaTra.Domain2.FeatureFlags;
 using CalsaTra.Infra.EventsFromService;
 using DomainFlag = CalsaTra.Common.Domain.FeatureFlags.FeatureFlag;
 using ServiceFlag = CalsaTra.ServiceContracts.FeatureFlags.FeatureFlag;
-using ServiceContracts = CalsaTra.ServiceContracts.FeatureFlags.FeatureFlagsChangedEvent;
+using ServiceEvent = CalsaTra.ServiceContracts.FeatureFlags.FeatureFlagsChangedEvent;
 using DomainEvent = CalsaTra.Domain2.FeatureFlags.FeatureFlagsChangedEvent;
 
 namespace CalsaTra.Infra.FeatureFlags
@@ -14,14 +14,14 @@ namespace CalsaTra.Infra.FeatureFlags
     /// Publishes the service's feature flag list as an app event and keeps the flag telling whether
     /// it was fetched online.
     /// </summary>
-    public class FeatureFlagsChangedEventMapper : EventMapperBase<ServiceContracts, DomainEvent>
+    public class FeatureFlagsChangedEventMapper : EventMapperBase<ServiceEvent, DomainEvent>
     {
         public FeatureFlagsChangedEventMapper(IEvents events, IMessagingServer serviceEvents) :
             base(events, serviceEvents)
         {
         }
 
-        protected override DomainEvent Make(ServiceContracts source) =>
+        protected override DomainEvent Make(ServiceEvent source) =>
             new DomainEvent(source.Flags.Select(Map), source.IsFetchedOnline);
 
         /// <summary>
@@ -35,6 +35,8 @@ namespace CalsaTra.Infra.FeatureFlags
             ServiceFlag.SupportLevelBasedOnVersion => DomainFlag.SupportLevelBasedOnVersion,
             ServiceFlag.TosUpdated => DomainFlag.TosUpdated,
             ServiceFlag.ValidateCredentialsFirstOnLogin => DomainFlag.ValidateCredentialsFirstOnLogin,
+            ServiceFlag.NoInternetReminder => DomainFlag.NoInternetReminder,
+            ServiceFlag.DeprecateSms2fa => DomainFlag.DeprecateSms2fa,
             _ => throw new NotImplementedException($"Got unknown VpnState {flag}.")
         };
     }

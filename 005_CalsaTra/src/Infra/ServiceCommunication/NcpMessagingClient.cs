@@ -147,11 +147,11 @@ namespace CalsaTra.Infra.ServiceCommunication
             // message; an unknown name becomes UnknownCommunicationException.
             return GetInnerExceptionName(ex) switch
             {
-                nameof(ServiceContracts.Exceptions.InvalidMultiFactorTokenException) => new InvalidMultiFactorTokenException(ex.Message, ex),
-                nameof(ServiceContracts.Exceptions.DeviceLimitReachedException) => new DeviceLimitReachedException(ex.Message, ex),
-                nameof(ServiceContracts.Exceptions.InvalidPhoneNumberException) => new InvalidPhoneNumberException(ex.Message, ex),
-                nameof(ServiceContracts.Exceptions.InvalidVerificationCodeException) => new InvalidVerificationCodeException(ex.Message, ex),
-                nameof(ServiceContracts.Exceptions.InvalidMultiFactorSetupTokenException) => new InvalidMultiFactorSetupTokenException(ex.Message, ex),
+                nameof(ServiceContracts.LoginFlow.Exceptions.InvalidMultiFactorTokenException) => new InvalidMultiFactorTokenException(ex.Message, ex),
+                nameof(ServiceContracts.LoginFlow.Exceptions.DeviceLimitReachedException) => new DeviceLimitReachedException(ex.Message, ex),
+                nameof(ServiceContracts.User.Exceptions.InvalidPhoneNumberException) => new InvalidPhoneNumberException(ex.Message, ex),
+                nameof(ServiceContracts.User.Exceptions.InvalidVerificationCodeException) => new InvalidVerificationCodeException(ex.Message, ex),
+                nameof(ServiceContracts.User.Exceptions.InvalidMultiFactorSetupTokenException) => new InvalidMultiFactorSetupTokenException(ex.Message, ex),
                 nameof(ServiceContracts.Exceptions.RemoteErrorException) => new RemoteErrorException(ex.Message, ex, ParseCode<ServiceContracts.Exceptions.RemoteErrorException, int?>(ex, rex => rex.ErrorCode)),
                 nameof(ServiceContracts.Exceptions.OtherDomainException) => new OtherDomainException(ex.Message, ex),
                 _ => new UnknownCommunicationException()

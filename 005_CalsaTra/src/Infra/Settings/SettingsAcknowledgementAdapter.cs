@@ -6,6 +6,7 @@ using CalsaTra.Infra.ServiceCommunication;
 using CalsaTra.ServiceContracts.Serialization;
 using CalsaTra.ServiceContracts.Settings;
 using CalsaTra.ServiceContracts.Settings.AppMessages;
+using IForceableSettingChangedEvent = CalsaTra.Domain2.Settings.Acknowledgement.IForceableSettingChangedEvent;
 
 namespace CalsaTra.Infra.Settings
 {

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using CalsaTra.Domain2.Updates.Updates;
+using static CalsaTra.Domain2.Updates.Updates;
 using CalsaTra.Infra.ServiceCommunication;
 using CalsaTra.ServiceContracts.Update.AppMessages;
 

@@ -8,7 +8,6 @@ using CalsaTra.Common.Domain.Log;
 using Texts = CalsaTra.Resources.Texts;
 using CalsaTra.Domain2.Vpn;
 using CalsaTra.Domain2.Vpn.Models;
-using CalsaTra.Main.MenuBar;
 
 namespace CalsaTra.Main.VpnStates
 {

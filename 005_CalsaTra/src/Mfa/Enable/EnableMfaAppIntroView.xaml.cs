@@ -5,4 +5,8 @@ namespace CalsaTra.Mfa.Enable;
 
 public partial class EnableMfaAppIntroView : UserControl
 {
+    public EnableMfaAppIntroView()
+    {
+        InitializeComponent();
+    }
 }

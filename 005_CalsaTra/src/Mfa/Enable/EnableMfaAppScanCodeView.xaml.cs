@@ -5,4 +5,8 @@ namespace CalsaTra.Mfa.Enable;
 
 public partial class EnableMfaAppScanCodeView : UserControl
 {
+    public EnableMfaAppScanCodeView()
+    {
+        InitializeComponent();
+    }
 }

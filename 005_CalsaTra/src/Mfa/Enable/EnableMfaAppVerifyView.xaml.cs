@@ -5,4 +5,8 @@ namespace CalsaTra.Mfa.Enable;
 
 public partial class EnableMfaAppVerifyView : UserControl
 {
+    public EnableMfaAppVerifyView()
+    {
+        InitializeComponent();
+    }
 }

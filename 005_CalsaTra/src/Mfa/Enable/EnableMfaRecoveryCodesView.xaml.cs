@@ -5,4 +5,8 @@ namespace CalsaTra.Mfa.Enable;
 
 public partial class EnableMfaRecoveryCodesView : UserControl
 {
+    public EnableMfaRecoveryCodesView()
+    {
+        InitializeComponent();
+    }
 }

@@ -151,7 +151,7 @@ public class EnableMfaSmsVerifyViewModel : EnableMfaBaseVerifyViewModel, IListen
         catch (InvalidMultiFactorSetupTokenException)
         {
             // The setup token is no longer valid, so sign-in has to start over.
-            Events.PublishAndForget(new GoToSelectedLoginFromMfaCmd(needsRestart: true));
+            Events.PublishAndForget(new GoToSelectedLoginFromMfaCmd(isMfaTimeout: true));
         }
         catch (InvalidPhoneNumberException ex)
         {
@@ -165,7 +165,7 @@ public class EnableMfaSmsVerifyViewModel : EnableMfaBaseVerifyViewModel, IListen
 
             await Dialogs.ShowError(
                 () => Texts.ErrorUnableToSetup2fa,
-                message: ex.GetTranslatedMessageExpression());
+                description: ex.GetTranslatedMessageExpression());
         }
         catch (DomainException ex)
         {

@@ -11,5 +11,6 @@ public partial class LoginMfaAppView : UserControl
     /// </summary>
     public LoginMfaAppView()
     {
+        InitializeComponent();
     }
 }

@@ -114,7 +114,7 @@ public abstract class LoginMfaBaseViewModel :
         catch (InvalidMultiFactorTokenException)
         {
             // Go back to login credentials.
-            Events.PublishAndForget(new GoToSelectedLoginFromMfaCmd(isBackTransition: true));
+            Events.PublishAndForget(new GoToSelectedLoginFromMfaCmd(isMfaTimeout: true));
             // Returning here still runs the finally block, so IsBusy is reset.
             return;
         }

@@ -10,5 +10,6 @@ public partial class LoginMfaRecoveryCodeView : UserControl
     /// </summary>
     public LoginMfaRecoveryCodeView()
     {
+        InitializeComponent();
     }
 }

@@ -129,13 +129,13 @@ public class LoginMfaSmsViewModel :
         }
         catch (InvalidMultiFactorTokenException)
         {
-            Events.PublishAndForget(new GoToSelectedLoginFromMfaCmd(isBackTransition: true));
+            Events.PublishAndForget(new GoToSelectedLoginFromMfaCmd(isMfaTimeout: true));
         }
         catch (RemoteErrorException remoteError)
         {
             await _dialogs.ShowError(
                 title: () => Texts.ErrorUnableToSendSms,
-                body: remoteError.GetTranslatedMessageExpression()
+                description: remoteError.GetTranslatedMessageExpression()
             );
         }
         catch (DomainException domainError)

@@ -55,6 +55,20 @@ namespace CalsaTra.Service.Communication.FeatureFlags
                     return ServiceContracts.FeatureFlags.FeatureFlag.F8J1L5P7Z2K4W9T6R;
                 case Common.Domain.FeatureFlags.FeatureFlag.GD4ZHMT4PP741GFM:
                     return ServiceContracts.FeatureFlags.FeatureFlag.GD4ZHMT4PP741GFM;
+                case Common.Domain.FeatureFlags.FeatureFlag.DspFirewallPrecheck:
+                    return ServiceContracts.FeatureFlags.FeatureFlag.DspFirewallPrecheck;
+                case Common.Domain.FeatureFlags.FeatureFlag.PlanEditing:
+                    return ServiceContracts.FeatureFlags.FeatureFlag.PlanEditing;
+                case Common.Domain.FeatureFlags.FeatureFlag.SupportLevelBasedOnVersion:
+                    return ServiceContracts.FeatureFlags.FeatureFlag.SupportLevelBasedOnVersion;
+                case Common.Domain.FeatureFlags.FeatureFlag.TosUpdated:
+                    return ServiceContracts.FeatureFlags.FeatureFlag.TosUpdated;
+                case Common.Domain.FeatureFlags.FeatureFlag.ValidateCredentialsFirstOnLogin:
+                    return ServiceContracts.FeatureFlags.FeatureFlag.ValidateCredentialsFirstOnLogin;
+                case Common.Domain.FeatureFlags.FeatureFlag.NoInternetReminder:
+                    return ServiceContracts.FeatureFlags.FeatureFlag.NoInternetReminder;
+                case Common.Domain.FeatureFlags.FeatureFlag.DeprecateSms2fa:
+                    return ServiceContracts.FeatureFlags.FeatureFlag.DeprecateSms2fa;
                 default:
                     throw new System.NotImplementedException($"Got unknown VpnState {flag}.");
             }

@@ -11,6 +11,7 @@ namespace CalsaTra.Authentication.LoginMethods.Azure
         /// </summary>
         public AzureLoginView()
         {
+            InitializeComponent();
         }
     }
 }

@@ -11,6 +11,7 @@ namespace CalsaTra.Authentication.LoginMethods.Google
         /// </summary>
         public GoogleLoginView()
         {
+            InitializeComponent();
         }
     }
 }

@@ -11,6 +11,7 @@ namespace CalsaTra.Authentication.LoginMethods.JumpCloud
         /// </summary>
         public JumpCloudLoginView()
         {
+            InitializeComponent();
         }
     }
 }

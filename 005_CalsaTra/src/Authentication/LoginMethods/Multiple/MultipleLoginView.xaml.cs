@@ -9,6 +9,7 @@ namespace CalsaTra.Authentication.LoginMethods.Multiple
         /// </summary>
         public MultipleLoginView()
         {
+            InitializeComponent();
         }
     }
 }

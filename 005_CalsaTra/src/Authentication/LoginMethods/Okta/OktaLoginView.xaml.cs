@@ -9,6 +9,7 @@ namespace CalsaTra.Authentication.LoginMethods.Okta
         /// </summary>
         public OktaLoginView()
         {
+            InitializeComponent();
         }
     }
 }

@@ -9,6 +9,7 @@ namespace CalsaTra.Authentication.LoginMethods.OneLogin
         /// </summary>
         public OneLoginView()
         {
+            InitializeComponent();
         }
     }
 }

@@ -23,6 +23,7 @@ namespace CalsaTra.Domain2.Settings.Acknowledgement
         /// reported.
         /// </summary>
         bool IsForced { get; }
+        bool IsFetchedOnline { get; }
     }
 
     public interface ISettingsAcknowledgement

@@ -27,6 +27,17 @@ public static class VpnProtocolSettingExtensions
         }
     }
 
+    /// <summary>
+    /// Technologies without a setting of their own map to Unknown.
+    /// </summary>
+    public static VpnProtocolSettingSelection ToVpnProtocolSettingSelection(this VpnTechnology t) => t switch
+    {
+        VpnTechnology.OpenUdp => VpnProtocolSettingSelection.OpenVpnUdp,
+        VpnTechnology.OpenTcp => VpnProtocolSettingSelection.OpenVpnTcp,
+        VpnTechnology.ValsaLia => VpnProtocolSettingSelection.ValsaLia,
+        _ => VpnProtocolSettingSelection.Unknown
+    };
+
     [NotNull]
     public static string ToAnalyticsString(this VpnProtocolSettingSelection s)
     {

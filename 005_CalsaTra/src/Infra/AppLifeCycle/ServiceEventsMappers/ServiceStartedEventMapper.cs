@@ -1,7 +1,7 @@
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Domain2.Service;
 using CalsaTra.Infra.EventsFromService;
-using ServiceContracts = CalsaTra.ServiceContracts.AppLifecycle.ServiceStartedEvent;
+using ServiceEvent = CalsaTra.ServiceContracts.AppLifecycle.ServiceStartedEvent;
 using DomainEvent = CalsaTra.Domain2.Service.ServiceIsRunningEvent;
 
 namespace CalsaTra.Infra.AppLifeCycle.ServiceEventsMappers
@@ -10,13 +10,13 @@ namespace CalsaTra.Infra.AppLifeCycle.ServiceEventsMappers
     /// Turns the service's started message into an app event saying the service is running; no data
     /// is carried over.
     /// </summary>
-    public class ServiceStartedEventMapper : EventMapperBase<ServiceContracts, DomainEvent>
+    public class ServiceStartedEventMapper : EventMapperBase<ServiceEvent, DomainEvent>
     {
         public ServiceStartedEventMapper(IEvents events, IMessagingServer serviceEvents):
             base(events, serviceEvents)
         {
         }
 
-        protected override DomainEvent Make(ServiceContracts source) => new DomainEvent();
+        protected override DomainEvent Make(ServiceEvent source) => new DomainEvent();
     }
 }

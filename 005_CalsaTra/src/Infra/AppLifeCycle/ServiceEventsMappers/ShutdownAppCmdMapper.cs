@@ -1,7 +1,7 @@
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Infra.EventsFromService;
 using CalsaTra.Shell;
-using ServiceContracts = CalsaTra.ServiceContracts.AppLifecycle.ShutdownAppCmd;
+using ServiceEvent = CalsaTra.ServiceContracts.AppLifecycle.ShutdownAppCmd;
 using DomainEvent = CalsaTra.Shell.ShutdownAppCmd;
 
 namespace CalsaTra.Infra.AppLifeCycle.ServiceEventsMappers
@@ -10,13 +10,13 @@ namespace CalsaTra.Infra.AppLifeCycle.ServiceEventsMappers
     /// Lets the service close the app: its shutdown message becomes the shell's own ShutdownAppCmd,
     /// which carries no data.
     /// </summary>
-    public class ShutdownAppCmdMapper : EventMapperBase<ServiceContracts, DomainEvent>
+    public class ShutdownAppCmdMapper : EventMapperBase<ServiceEvent, DomainEvent>
     {
         public ShutdownAppCmdMapper(IEvents events, IMessagingServer serviceEvents) :
             base(events, serviceEvents)
         {
         }
 
-        protected override DomainEvent Make(ServiceContracts source) => new DomainEvent();
+        protected override DomainEvent Make(ServiceEvent source) => new DomainEvent();
     }
 }

@@ -1,7 +1,7 @@
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Domain2.DeviceSecurityPosture;
 using CalsaTra.Infra.EventsFromService;
-using ServiceContracts = CalsaTra.ServiceContracts.DeviceSecurityPosture.ServiceMessages.DspIsBlockedChangedEvent;
+using ServiceEvent = CalsaTra.ServiceContracts.DeviceSecurityPosture.ServiceMessages.DspIsBlockedChangedEvent;
 using DomainEvent = CalsaTra.Domain2.DeviceSecurityPosture.DspIsBlockedChangedEvent;
 
 namespace CalsaTra.Infra.DeviceSecurityPosture.ServiceEventsMappers
@@ -10,13 +10,13 @@ namespace CalsaTra.Infra.DeviceSecurityPosture.ServiceEventsMappers
     /// Passes the service's new blocked value for device security posture on to the app as an
     /// event.
     /// </summary>
-    public class DspIsBlockedChangedEventMapper : EventMapperBase<ServiceContracts, DomainEvent>
+    public class DspIsBlockedChangedEventMapper : EventMapperBase<ServiceEvent, DomainEvent>
     {
         public DspIsBlockedChangedEventMapper(IEvents events, IMessagingServer serviceEvents) :
             base(events, serviceEvents)
         {
         }
 
-        protected override DomainEvent Make(ServiceContracts source) => new DomainEvent(source.NewValue);
+        protected override DomainEvent Make(ServiceEvent source) => new DomainEvent(source.NewValue);
     }
 }

@@ -2,11 +2,11 @@ using System;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
-using CalsaTra.Domain.Organizations;
+using CalsaTra.Domain2.LoginFlow.Organization;
 using CalsaTra.Common.Domain.Log;
 
 #nullable enable
-namespace CalsaTra.Infrastructure.Organizations
+namespace CalsaTra.Infra.LoginFlow.Organization
 {
     public class PresetOrgIdFromFile : IPresetOrgId
     {
@@ -29,7 +29,7 @@ namespace CalsaTra.Infrastructure.Organizations
         /// An empty string means there is no usable preset ID. This covers a missing file and every
         /// failed check.
         /// </summary>
-        public async Task<string> Get()
+        public async Task<string?> Get()
         {
             return await ReadOrgIdFromFileAndValidate();
         }

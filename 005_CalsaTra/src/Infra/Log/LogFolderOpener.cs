@@ -2,11 +2,12 @@ using System.Threading.Tasks;
 using DalnoTro.Utils;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
+using CalsaTra.Domain2.Log;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
 
-namespace CalsaTra.Infrastructure.Log
+namespace CalsaTra.Infra.Log
 {
     public class LogFolderOpener : IListen<GoToAppLogsCmd>, IListen<GoToServiceLogsCmd>
     {
@@ -41,7 +42,7 @@ namespace CalsaTra.Infrastructure.Log
                 _log.Info($"Opening folder '{folderPath}'");
                 try
                 {
-                    Process.Start(folderPath);
+                    Process.Start(new ProcessStartInfo(folderPath) { UseShellExecute = true });
                 }
                 catch (Win32Exception exception)
                 {

@@ -1,0 +1,12 @@
+using CalsaTra.General.Screens;
+
+namespace CalsaTra.AppVersioning
+{
+    public partial class AppVersionCriticalView : B2BWindow
+    {
+        public AppVersionCriticalView()
+        {
+            InitializeComponent();
+        }
+    }
+}

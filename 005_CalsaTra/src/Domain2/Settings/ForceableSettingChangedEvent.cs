@@ -1,0 +1,20 @@
+using DalnoTro.Utils;
+using CalsaTra.Domain2.Settings.Acknowledgement;
+
+namespace CalsaTra.Domain2.Settings
+{
+    /// <summary>
+    /// Change event for a setting that an administrator can enforce. IsFetchedOnline tells whether
+    /// the value came from an online fetch.
+    /// </summary>
+    public abstract class ForceableSettingChangedEvent<T> : SettingChangedEventBase<T>, IForceableSettingChangedEvent
+    {
+        protected ForceableSettingChangedEvent(Option<T> newValue, bool isForced, bool isFetchedOnline = false) : base(newValue,
+            isForced)
+        {
+            IsFetchedOnline = isFetchedOnline;
+        }
+
+        public bool IsFetchedOnline { get; }
+    }
+}

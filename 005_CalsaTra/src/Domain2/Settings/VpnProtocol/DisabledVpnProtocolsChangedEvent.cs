@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CalsaTra.Domain2.Vpn.Models;
+
+namespace CalsaTra.Domain2.Settings.VpnProtocol;
+
+/// <summary>
+/// Announces disabled technologies; the setting values are converted once, up front, into an
+/// array.
+/// </summary>
+public class DisabledVpnProtocolsChangedEvent
+{
+    public IEnumerable<VpnTechnology> NewValue { get; }
+    public IEnumerable<VpnProtocolSettingSelection> ConvertedToSettingEnum { get; }
+
+    public DisabledVpnProtocolsChangedEvent(IEnumerable<VpnTechnology> newValue)
+    {
+        // Null input throws; an empty sequence is accepted.
+        NewValue = newValue ?? throw new ArgumentNullException(nameof(newValue));
+        ConvertedToSettingEnum = newValue.Select(t => t.ToVpnProtocolSettingSelection()).ToArray();
+    }
+}

@@ -1,0 +1,21 @@
+using CalsaTra.Common.Domain.Events;
+using CalsaTra.Domain2.Gateways;
+using CalsaTra.Infra.EventsFromService;
+using ServiceInitialGatewaysLoadFailedEvent = CalsaTra.ServiceContracts.Gateways.InitialGatewaysLoadFailedEvent;
+
+namespace CalsaTra.Infra.Gateways.ServiceEventsMappers
+{
+    public class InitialGatewaysLoadFailedEventMapper
+        : EventMapperBase<ServiceInitialGatewaysLoadFailedEvent, InitialGatewaysLoadFailedEvent>
+    {
+        public InitialGatewaysLoadFailedEventMapper(IEvents events, IMessagingServer serviceEvents)
+            : base(events, serviceEvents)
+        {
+        }
+
+        protected override InitialGatewaysLoadFailedEvent Make(ServiceInitialGatewaysLoadFailedEvent source)
+        {
+            return new InitialGatewaysLoadFailedEvent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace CalsaTra.Mfa.Enable;
+
+public partial class EnableMfaSmsPhoneNumberView : UserControl
+{
+    public EnableMfaSmsPhoneNumberView()
+    {
+        InitializeComponent();
+    }
+}

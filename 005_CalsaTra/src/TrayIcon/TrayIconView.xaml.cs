@@ -1,0 +1,23 @@
+using System.Windows;
+using Hardcodet.Wpf.TaskbarNotification;
+
+namespace CalsaTra.TrayIcon
+{
+    public partial class TrayIconView : TaskbarIcon
+    {
+        public TrayIconView()
+        {
+            InitializeComponent();
+        }
+
+        private TrayIconViewModel? ViewModel => DataContext as TrayIconViewModel;
+
+        private void OnTrayMouseDoubleClick(object sender, RoutedEventArgs e) => ViewModel?.ShowApp();
+
+        private void OnShowAppClick(object sender, RoutedEventArgs e) => ViewModel?.ShowApp();
+
+        private void OnSettingsClick(object sender, RoutedEventArgs e) => ViewModel?.Settings();
+
+        private void OnQuitClick(object sender, RoutedEventArgs e) => ViewModel?.Quit();
+    }
+}
