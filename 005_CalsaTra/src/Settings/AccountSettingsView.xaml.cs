@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using CalsaTra.Domain2.MfaShared;
 
 namespace CalsaTra.Settings
 {
@@ -10,6 +12,14 @@ namespace CalsaTra.Settings
         public AccountSettingsView()
         {
             InitializeComponent();
+        }
+
+        private async void ToggleMfaMethod(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is AccountSettingsViewModel viewModel && sender is FrameworkElement { DataContext: MfaConfigurationItem item })
+            {
+                await (item.Enabled ? viewModel.DisableMfaMethod(item) : viewModel.EnableMfaMethod(item));
+            }
         }
     }
 }

@@ -14,6 +14,7 @@ public partial class AutoConnectSettingsView : UserControl
 
     private void OnAddWiFiToTrustedClick(object sender, RoutedEventArgs e)
     {
+        (DataContext as AutoConnectSettingsViewModel)?.AddWiFiToTrustedList(CurrentWiFiName.Text);
         AnnounceWithPanelContext(string.Format(Texts.AccessibilityWiFiAddedToTrustedListAnnouncement, CurrentWiFiName.Text));
     }
 
@@ -26,6 +27,7 @@ public partial class AutoConnectSettingsView : UserControl
             return;
         }
 
+        (DataContext as AutoConnectSettingsViewModel)?.RemoveFromTrustedList(entry);
         AnnounceWithPanelContext(string.Format(Texts.AccessibilityWiFiRemovedFromTrustedListAnnouncement, entry.Ssid));
 
         // Focus is moved back to the window's active item after the removal announcement.

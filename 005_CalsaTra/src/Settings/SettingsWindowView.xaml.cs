@@ -25,6 +25,15 @@ namespace CalsaTra.Settings
             }, DispatcherPriority.Input);
         }
 
+        private async void SelectTab(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is SettingsWindowViewModel viewModel && sender is FrameworkElement { DataContext: SettingsScreen screen })
+            {
+                await viewModel.ActivateItemAsync(screen);
+                FocusActiveItem(sender, e);
+            }
+        }
+
         internal void FocusActiveItem()
         {
             ActiveItem.Focus();

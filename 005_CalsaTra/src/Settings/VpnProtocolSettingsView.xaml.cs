@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using CalsaTra.Domain2.Settings.VpnProtocol;
 
 namespace CalsaTra.Settings
 {
@@ -10,6 +12,14 @@ namespace CalsaTra.Settings
         public VpnProtocolSettingsView()
         {
             InitializeComponent();
+        }
+
+        private async void SelectProtocol(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is VpnProtocolSettingsViewModel viewModel && sender is FrameworkElement { DataContext: VpnProtocolSettingSelection protocol })
+            {
+                await viewModel.SelectProtocol(protocol);
+            }
         }
     }
 }

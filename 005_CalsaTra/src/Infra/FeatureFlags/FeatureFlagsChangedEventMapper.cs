@@ -30,6 +30,16 @@ namespace CalsaTra.Infra.FeatureFlags
         /// </summary>
         private DomainFlag Map(ServiceFlag flag) => flag switch
         {
+            ServiceFlag.F6R9T2JW8M3C1P7B => DomainFlag.F6R9T2JW8M3C1P7B,
+            ServiceFlag.E2M6G9S4B1Y7Q3X5N => DomainFlag.E2M6G9S4B1Y7Q3X5N,
+            ServiceFlag.F8J1L5P7Z2K4W9T6R => DomainFlag.F8J1L5P7Z2K4W9T6R,
+            ServiceFlag.GD4ZHMT4PP741GFM => DomainFlag.GD4ZHMT4PP741GFM,
+            ServiceFlag.TermsOfServicePopup => DomainFlag.TermsOfServicePopup,
+            ServiceFlag.NcpValsaLia => DomainFlag.NcpValsaLia,
+            ServiceFlag.ShowNewMeshnetFeatures => DomainFlag.ShowNewMeshnetFeatures,
+            ServiceFlag.ShowNewApplicationUi => DomainFlag.ShowNewApplicationUi,
+            ServiceFlag.ShowScannerInNewApplicationUi => DomainFlag.ShowScannerInNewApplicationUi,
+            ServiceFlag.ProfiledThreatProtection => DomainFlag.ProfiledThreatProtection,
             ServiceFlag.DspFirewallPrecheck => DomainFlag.DspFirewallPrecheck,
             ServiceFlag.PlanEditing => DomainFlag.PlanEditing,
             ServiceFlag.SupportLevelBasedOnVersion => DomainFlag.SupportLevelBasedOnVersion,

@@ -23,7 +23,7 @@ namespace CalsaTra.Infra.ServiceCommunication
         {
             try
             {
-                await _messagingClient.Command(new SetExchangeTokenCmd { ExchangeToken = exchangeToken }, cancelToken);
+                await Task.Run(() => _messagingClient.Command(new SetExchangeTokenCmd { ExchangeToken = exchangeToken }, cancelToken));
             }
             catch (Exception e)
             {
