@@ -21,12 +21,7 @@ public class ActionMessage : TriggerAction
 
     protected override void Invoke(object eventArgs)
     {
-        var target = (AssociatedObject as FrameworkElement)?.DataContext;
-        if (target == null)
-        {
-            return;
-        }
-
+        var target = ((FrameworkElement)AssociatedObject).DataContext;
         var values = Parameters
             .Select(p => string.Equals(p.Value as string, "$eventArgs", StringComparison.OrdinalIgnoreCase) ? eventArgs : p.Value)
             .ToArray();

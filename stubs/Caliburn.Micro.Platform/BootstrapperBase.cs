@@ -11,30 +11,15 @@ namespace Caliburn.Micro;
 /// </summary>
 public abstract class BootstrapperBase
 {
-    private bool _isInitialized;
-
-    protected Application Application { get; private set; }
-
     /// <summary>
-    /// Runs once: sets the WPF platform provider, hooks Application.Current's Startup and Exit,
+    /// Sets the WPF platform provider, hooks Application.Current's Startup and Exit,
     /// calls Configure and points IoC at GetInstance, GetAllInstances and BuildUp.
     /// </summary>
     public void Initialize()
     {
-        if (_isInitialized)
-        {
-            return;
-        }
-
-        _isInitialized = true;
         PlatformProvider.Current = new XamlPlatformProvider();
-
-        Application = Application.Current;
-        if (Application != null)
-        {
-            Application.Startup += OnStartup;
-            Application.Exit += OnExit;
-        }
+        Application.Current.Startup += OnStartup;
+        Application.Current.Exit += OnExit;
 
         Configure();
         IoC.GetInstance = GetInstance;
@@ -42,29 +27,15 @@ public abstract class BootstrapperBase
         IoC.BuildUp = BuildUp;
     }
 
-    protected virtual void Configure()
-    {
-    }
+    protected abstract void Configure();
 
-    protected virtual object GetInstance(Type service, string key)
-    {
-        return Activator.CreateInstance(service);
-    }
+    protected abstract object GetInstance(Type service, string key);
 
-    protected virtual IEnumerable<object> GetAllInstances(Type service)
-    {
-        return new[] { Activator.CreateInstance(service) };
-    }
+    protected abstract IEnumerable<object> GetAllInstances(Type service);
 
-    protected virtual void BuildUp(object instance)
-    {
-    }
+    protected abstract void BuildUp(object instance);
 
-    protected virtual void OnStartup(object sender, StartupEventArgs e)
-    {
-    }
+    protected abstract void OnStartup(object sender, StartupEventArgs e);
 
-    protected virtual void OnExit(object sender, EventArgs e)
-    {
-    }
+    protected abstract void OnExit(object sender, EventArgs e);
 }

@@ -18,8 +18,6 @@ namespace Caliburn.Micro;
 /// </summary>
 public class ElementConvention
 {
-    public Type ElementType { get; set; }
-
     public DependencyProperty BindableProperty { get; set; }
 
     public Func<TriggerBase> CreateTrigger { get; set; }
@@ -38,11 +36,10 @@ public static class ConventionManager
     /// <summary>
     /// Shows a view model as its located and bound view; other values are shown as they are.
     /// </summary>
-    public static readonly IValueConverter ViewForModelConverter = new ViewForModel();
+    private static readonly IValueConverter ViewForModelConverter = new ViewForModel();
 
     static ConventionManager()
     {
-        AddElementConvention<FrameworkElement>(FrameworkElement.DataContextProperty, "Loaded");
         AddElementConvention<TextBlock>(TextBlock.TextProperty, "Loaded");
         AddElementConvention<TextBox>(TextBox.TextProperty, "TextChanged");
         AddElementConvention<ButtonBase>(ContentControl.ContentProperty, "Click");
@@ -62,11 +59,10 @@ public static class ConventionManager
             };
     }
 
-    public static ElementConvention AddElementConvention<T>(DependencyProperty bindableProperty, string eventName)
+    private static ElementConvention AddElementConvention<T>(DependencyProperty bindableProperty, string eventName)
     {
         var convention = new ElementConvention
         {
-            ElementType = typeof(T),
             BindableProperty = bindableProperty,
             CreateTrigger = () => new EventTrigger(eventName),
             ApplyBinding = (property, element, c) => SetBinding(property, element, c, null),

@@ -10,7 +10,7 @@ namespace Caliburn.Micro;
 public static class DependencyPropertyHelper
 {
     public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType,
-        object defaultValue = null, PropertyChangedCallback propertyChangedCallback = null)
+        object defaultValue, PropertyChangedCallback propertyChangedCallback)
     {
         return DependencyProperty.RegisterAttached(name, propertyType, ownerType,
             new PropertyMetadata(defaultValue, propertyChangedCallback));

@@ -1,6 +1,5 @@
 // Stand-in for Caliburn.Micro's WPF platform: finds the view of a view model by name.
 using System;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -28,10 +27,10 @@ public static class ViewLocator
             return cached;
         }
 
-        return LocateForModelType(model.GetType(), displayLocation, context);
+        return LocateForModelType(model.GetType());
     }
 
-    public static UIElement LocateForModelType(Type modelType, DependencyObject displayLocation, object context)
+    private static UIElement LocateForModelType(Type modelType)
     {
         var name = modelType.FullName!;
         var viewName = name.EndsWith("ViewModel", StringComparison.Ordinal) ? name[..^"Model".Length] : name;
@@ -41,9 +40,6 @@ public static class ViewLocator
             return new TextBlock { Text = $"Cannot find view for {modelType}." };
         }
 
-        var view = (UIElement)Activator.CreateInstance(viewType)!;
-        // The generated InitializeComponent loads the markup once, even if the constructor already called it.
-        viewType.GetMethod("InitializeComponent", BindingFlags.Public | BindingFlags.Instance)?.Invoke(view, null);
-        return view;
+        return (UIElement)Activator.CreateInstance(viewType)!;
     }
 }

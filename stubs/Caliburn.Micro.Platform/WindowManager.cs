@@ -10,8 +10,8 @@ using System.Windows.Data;
 namespace Caliburn.Micro;
 
 /// <summary>
-/// Shows a view model in the window of its located and bound view (a view that is not a window is
-/// put in a new one); the view model is activated with the window and closed with it.
+/// Shows a view model in its located and bound view, a window; the view model is activated with
+/// the window and closed with it.
 /// </summary>
 public class WindowManager : IWindowManager
 {
@@ -27,24 +27,24 @@ public class WindowManager : IWindowManager
         window.Show();
     }
 
-    protected virtual async Task<Window> CreateWindowAsync(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
+    private static async Task<Window> CreateWindowAsync(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
     {
         var view = ViewLocator.LocateForModel(rootModel, null, context);
         ViewModelBinder.Bind(rootModel, view, context);
-        var window = view as Window ?? new Window { Content = view, SizeToContent = SizeToContent.WidthAndHeight };
+        var window = (Window)view;
 
-        if (isDialog && window.Owner == null)
+        if (isDialog)
         {
-            var owner = Application.Current?.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive && w != window);
+            var owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive);
             if (owner != null)
             {
                 window.Owner = owner;
             }
         }
 
-        if (rootModel is IHaveDisplayName && !BindingOperations.IsDataBound(window, Window.TitleProperty))
+        if (rootModel is IHaveDisplayName)
         {
-            window.SetBinding(Window.TitleProperty, new Binding(nameof(IHaveDisplayName.DisplayName)) { Mode = BindingMode.TwoWay });
+            window.SetBinding(Window.TitleProperty, new Binding(nameof(IHaveDisplayName.DisplayName)));
         }
 
         foreach (var setting in settings ?? new Dictionary<string, object>())
@@ -58,14 +58,12 @@ public class WindowManager : IWindowManager
 
     /// <summary>
     /// Activates the view model when its window opens; closing the window asks the view model
-    /// (IGuardClose) and then closes it (IDeactivate), and closing the view model closes the window.
+    /// (IGuardClose) and then closes it (IDeactivate).
     /// </summary>
     private sealed class WindowConductor
     {
         private readonly object _model;
         private readonly Window _window;
-        private bool _deactivatingFromView;
-        private bool _deactivateFromViewModel;
         private bool _actuallyClosing;
 
         public WindowConductor(object model, Window window)
@@ -81,10 +79,9 @@ public class WindowManager : IWindowManager
                 await activator.ActivateAsync();
             }
 
-            if (_model is IDeactivate deactivatable)
+            if (_model is IDeactivate)
             {
                 _window.Closed += Closed;
-                deactivatable.Deactivated += Deactivated;
             }
 
             if (_model is IGuardClose)
@@ -97,44 +94,11 @@ public class WindowManager : IWindowManager
         {
             _window.Closed -= Closed;
             _window.Closing -= Closing;
-            if (_deactivateFromViewModel)
-            {
-                return;
-            }
-
-            _deactivatingFromView = true;
             await ((IDeactivate)_model).DeactivateAsync(true);
-            _deactivatingFromView = false;
-        }
-
-        private Task Deactivated(object sender, DeactivationEventArgs e)
-        {
-            if (!e.WasClosed)
-            {
-                return Task.CompletedTask;
-            }
-
-            ((IDeactivate)_model).Deactivated -= Deactivated;
-            if (_deactivatingFromView)
-            {
-                return Task.CompletedTask;
-            }
-
-            _deactivateFromViewModel = true;
-            _actuallyClosing = true;
-            _window.Close();
-            _actuallyClosing = false;
-            _deactivateFromViewModel = false;
-            return Task.CompletedTask;
         }
 
         private async void Closing(object sender, CancelEventArgs e)
         {
-            if (e.Cancel)
-            {
-                return;
-            }
-
             if (_actuallyClosing)
             {
                 _actuallyClosing = false;

@@ -11,9 +11,9 @@ namespace Caliburn.Micro;
 
 /// <summary>
 /// Platform services for WPF: work is sent to the dispatcher of the thread that created the
-/// provider, and a screen closes through its conductor or its window.
+/// provider, and a screen closes through its window.
 /// </summary>
-public class XamlPlatformProvider : IPlatformProvider
+internal class XamlPlatformProvider : IPlatformProvider
 {
     private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
 
@@ -87,20 +87,13 @@ public class XamlPlatformProvider : IPlatformProvider
     }
 
     /// <summary>
-    /// A conducted screen is closed by its conductor; otherwise the window holding one of its views
-    /// is closed, with the dialog result set when one is given.
+    /// The window that is one of the screen's views is closed, with the dialog result set when one is given.
     /// </summary>
     public Func<CancellationToken, Task> GetViewCloseAction(object viewModel, ICollection<object> views, bool? dialogResult)
     {
-        if (viewModel is IChild { Parent: IConductor conductor })
-        {
-            return ct => conductor.CloseItemAsync(viewModel, ct);
-        }
-
         foreach (var view in views)
         {
-            var window = view as Window ?? (view is DependencyObject d ? Window.GetWindow(d) : null);
-            if (window == null)
+            if (view is not Window window)
             {
                 continue;
             }

@@ -12,7 +12,7 @@ public class TaskbarIcon : H.NotifyIcon.TaskbarIcon
     /// <summary>
     /// Shows a balloon with the given title, text and icon.
     /// </summary>
-    public void ShowBalloonTip(string title, string message, Icon customIcon, bool largeIcon = false)
+    public void ShowBalloonTip(string title, string message, Icon customIcon, bool largeIcon)
     {
         ShowNotification(title, message, customIconHandle: customIcon?.Handle, largeIcon: largeIcon);
     }

@@ -15,16 +15,12 @@ public class EventTrigger : TriggerBase
     private EventInfo _event;
     private Delegate _handler;
 
-    public EventTrigger()
-    {
-    }
-
     public EventTrigger(string eventName)
     {
         EventName = eventName;
     }
 
-    public string EventName { get; set; } = "Loaded";
+    public string EventName { get; }
 
     protected override void OnAttached()
     {

@@ -13,21 +13,6 @@ public abstract class TriggerAction : DependencyObject
     public void Attach(DependencyObject dependencyObject)
     {
         AssociatedObject = dependencyObject;
-        OnAttached();
-    }
-
-    public void Detach()
-    {
-        OnDetaching();
-        AssociatedObject = null;
-    }
-
-    protected virtual void OnAttached()
-    {
-    }
-
-    protected virtual void OnDetaching()
-    {
     }
 
     internal void CallInvoke(object parameter)

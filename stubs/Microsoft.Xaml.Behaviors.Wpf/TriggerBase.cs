@@ -27,11 +27,6 @@ public abstract class TriggerBase : DependencyObject
     public void Detach()
     {
         OnDetaching();
-        foreach (var action in Actions)
-        {
-            action.Detach();
-        }
-
         AssociatedObject = null;
     }
 
@@ -47,12 +42,6 @@ public abstract class TriggerBase : DependencyObject
     {
         foreach (var action in Actions)
         {
-            // An action added after the trigger was attached gets the element on first use.
-            if (action.AssociatedObject == null)
-            {
-                action.Attach(AssociatedObject);
-            }
-
             action.CallInvoke(parameter);
         }
     }

@@ -22,26 +22,9 @@ public sealed class TriggerCollection : Collection<TriggerBase>
         item.Attach(_associatedObject);
     }
 
-    protected override void SetItem(int index, TriggerBase item)
-    {
-        this[index].Detach();
-        base.SetItem(index, item);
-        item.Attach(_associatedObject);
-    }
-
     protected override void RemoveItem(int index)
     {
         this[index].Detach();
         base.RemoveItem(index);
-    }
-
-    protected override void ClearItems()
-    {
-        foreach (var trigger in this)
-        {
-            trigger.Detach();
-        }
-
-        base.ClearItems();
     }
 }

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
+using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Common.Domain.MainThread;
 
@@ -27,5 +30,17 @@ namespace CalsaTra.Common.Domain.Tests
         public Task InvokeAsync(Func<Task> func) => Running ? func() : null;
         public Task<R> InvokeAsync<R>(Func<Task<R>> func) => func();
         public void ScheduleInEventQueue(Action action) => action();
+    }
+
+    /// <summary>Keeps every published message.</summary>
+    public class RecordingEvents : IEvents
+    {
+        private readonly BlockingCollection<object> _published = new BlockingCollection<object>();
+        public Task Publish(object message, bool ignoreExceptions = false) { _published.Add(message); return Task.CompletedTask; }
+        public void Subscribe(IListen subscriber) { }
+        public void Unsubscribe(IListen subscriber) { }
+        public List<object> Snapshot() => _published.ToList();
+        /// <summary>Takes the oldest message not taken yet, waiting up to ten seconds for one.</summary>
+        public object Take() => _published.TryTake(out var message, 10000) ? message : throw new TimeoutException();
     }
 }

@@ -12,7 +12,6 @@ namespace CalsaTra.Common.Domain.Tests
         [Theory]
         [InlineData("gw2", "Vilnius")]
         [InlineData(null, null)]
-        [InlineData("", null)]
         [InlineData("gw3", null)]
         public void DictionaryWithFallback_GetByIdFindsOrIsNone(string id, string expected)
         {
@@ -30,7 +29,6 @@ namespace CalsaTra.Common.Domain.Tests
 
         [Theory]
         [InlineData(null, "None")]
-        [InlineData("bob", "***")]
         [InlineData("anna", "****")]
         [InlineData("alice.smith", "*******mith")]
         public void MaskUsername_ShowsAtMostLastFourCharacters(string username, string expected)

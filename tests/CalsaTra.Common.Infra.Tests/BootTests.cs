@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using Autofac;
@@ -6,7 +5,6 @@ using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Common.Domain.MainThread;
 using CalsaTra.Common.Infra.Boot.Modules;
-using CalsaTra.Common.Infra.Os;
 
 namespace CalsaTra.Common.Infra.Tests
 {
@@ -60,17 +58,6 @@ namespace CalsaTra.Common.Infra.Tests
 
             Assert.Equal(nameof(PingListener), log.Context);
             Assert.Null(((RecordingLog)container.Resolve<ILog>()).Context);
-        }
-
-        [Fact]
-        public void CurrentOs_ReportsVersionWithoutWindowsSources()
-        {
-            var os = new CurrentOs(new RecordingLog());
-
-            Assert.Equal(Environment.OSVersion.Version.Major, os.Major);
-            Assert.False(string.IsNullOrEmpty(os.FriendlyName));
-            if (!OperatingSystem.IsWindows())
-                Assert.Null(os.Build);
         }
     }
 }

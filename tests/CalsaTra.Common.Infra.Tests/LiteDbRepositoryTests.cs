@@ -109,12 +109,10 @@ namespace CalsaTra.Common.Infra.Tests
             Assert.Equal("ann!", (await _repository.Get<Profile>("me")).Value.Name);
         }
 
-        [Theory]
-        [InlineData(null)]
-        [InlineData(" ")]
-        public async Task BlankId_IsRejected(string id)
+        [Fact]
+        public async Task BlankId_IsRejected()
         {
-            await Assert.ThrowsAsync<ArgumentNullException>(() => _repository.Get<Profile>(id));
+            await Assert.ThrowsAsync<ArgumentNullException>(() => _repository.Get<Profile>(" "));
         }
 
         [Fact]

@@ -5,23 +5,12 @@ using DalnoTro.Utils;
 using CalsaTra.Common.Domain.DateTime;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
-using CalsaTra.Common.Domain.MainThread;
 using CalsaTra.Common.Domain.Repository;
 using CalsaTra.Domain.AutoConnect;
 using CalsaTra.Domain.Timer;
 
 namespace CalsaTra.Domain.Tests
 {
-    /// <summary>The service's main thread, run inline.</summary>
-    public class InlineMainThread : IMainThread
-    {
-        public Task InvokeAsync(Action action) { action(); return Task.CompletedTask; }
-        public Task<T> InvokeAsync<T>(Func<T> func) => Task.FromResult(func());
-        public Task InvokeAsync(Func<Task> func) => func();
-        public Task<R> InvokeAsync<R>(Func<Task<R>> func) => func();
-        public void ScheduleInEventQueue(Action action) => action();
-    }
-
     public class NullLog : ILog
     {
         public void Init(string context) { }

@@ -11,7 +11,6 @@ using DalnoTro.ClientApiSdk.Extensions.Authentication;
 using DalnoTro.ClientApiSdk.Extensions.Custom;
 using DalnoTro.ClientApiSdk.Extensions.Exceptions;
 using DalnoTro.ClientApiSdk.Extensions.TokensStorage;
-using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Os;
 using CalsaTra.Common.Domain.Repository;
 using CalsaTra.Domain.DeviceId;
@@ -30,16 +29,6 @@ namespace CalsaTra.Infrastructure.Tests
         public int? Build => 1;
         public int? Revision => 0;
         public string Get() => "device-1";
-    }
-
-    /// <summary>Keeps every published message.</summary>
-    public class RecordingEvents : IEvents
-    {
-        public readonly List<object> Published = new();
-        public Task Publish(object message, bool ignoreExceptions = false) { lock (Published) Published.Add(message); return Task.CompletedTask; }
-        public void Subscribe(IListen subscriber) { }
-        public void Unsubscribe(IListen subscriber) { }
-        public List<object> Snapshot() { lock (Published) return Published.ToList(); }
     }
 
     public record Sent(string Method, string Uri, string Body, HttpRequestMessage Request);

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using System.Runtime.InteropServices;
+using System.Net;
 using System.Security;
 using System.Text;
 using System.Threading;
@@ -26,12 +26,6 @@ namespace CalsaTra.Service.Tests
 {
     public class CommunicationLoginFlowTests
     {
-        private static string Plain(SecureString s)
-        {
-            var p = Marshal.SecureStringToGlobalAllocUnicode(s);
-            try { return Marshal.PtrToStringUni(p); } finally { Marshal.ZeroFreeGlobalAllocUnicode(p); }
-        }
-
         /// <summary>
         /// The password arrives protected and reaches the domain unprotected; the enums arrive under the
         /// contract names and reach the domain under the same names.
@@ -45,7 +39,7 @@ namespace CalsaTra.Service.Tests
             var unprotect = Substitute.For<IDataUnprotect>();
             unprotect.Unprotect(Arg.Any<byte[]>()).Returns(c => ((byte[])c[0]).Reverse().ToArray());
             string password = null;
-            user.Login("org", "ann", Arg.Do<SecureString>(s => password = Plain(s)), Arg.Any<CancellationToken>()).Returns(Task.CompletedTask);
+            user.Login("org", "ann", Arg.Do<SecureString>(s => password = new NetworkCredential("", s).Password), Arg.Any<CancellationToken>()).Returns(Task.CompletedTask);
             _ = new UserLoginCommandsListener(user, exchangeToken, Comm.MainThread, Comm.Log, server, unprotect);
 
             await server.Command(new LoginCmd { OrganizationId = "org", UserName = "ann", ProtectedPasswordBytes = Encoding.UTF8.GetBytes("terces") });

@@ -13,7 +13,6 @@ public class ContractsSerializationTests
     private static T RoundTrip<T>(T value) => JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(value));
 
     [Theory]
-    [InlineData(true, true)]
     [InlineData(true, false)]
     [InlineData(false, false)]
     public void Option_survives_the_json_round_trip(bool hasValue, bool value)

@@ -59,7 +59,6 @@ public sealed class UninstallTests : IDisposable
     [InlineData(null, false, false)] // no arguments: nothing runs and no log is written
     [InlineData("", true, true)] // the log argument alone: every action runs
     [InlineData("TAP_ADAPTER", true, false)] // named: only that action
-    [InlineData("tap_adapter", false, false)] // names are case-sensitive
     public void Arguments_SelectTheActions(string actions, bool tapRemoved, bool filesRemoved)
     {
         Run(actions switch

@@ -13,11 +13,5 @@ namespace CalsaTra.TrayIcon
         private TrayIconViewModel? ViewModel => DataContext as TrayIconViewModel;
 
         private void OnTrayMouseDoubleClick(object sender, RoutedEventArgs e) => ViewModel?.ShowApp();
-
-        private void OnShowAppClick(object sender, RoutedEventArgs e) => ViewModel?.ShowApp();
-
-        private void OnSettingsClick(object sender, RoutedEventArgs e) => ViewModel?.Settings();
-
-        private void OnQuitClick(object sender, RoutedEventArgs e) => ViewModel?.Quit();
     }
 }

@@ -3,7 +3,6 @@ using DalnoTro.Utils;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
 using CalsaTra.Domain.Analytics;
-using CalsaTra.Domain2.Shutdown;
 using CalsaTra.Domain2.Updates;
 using CalsaTra.Domain2.Vpn.Events;
 using CalsaTra.Domain2.Vpn.Models;
@@ -26,15 +25,12 @@ namespace CalsaTra.TrayIcon
     {
         private const string PackUriPrefix = "pack://application:,,,";
 
-        private readonly IShutdown _shutdown;
-
         private VpnState _vpnState = VpnState.Disconnected;
         private bool _isUpdateReady;
 
-        public TrayIconViewModel(IEvents events, ILog log, IAnalytics analytics, IShutdown shutdown)
+        public TrayIconViewModel(IEvents events, ILog log, IAnalytics analytics)
             : base(events, log, analytics)
         {
-            _shutdown = shutdown;
         }
 
         public string IconSource => PackUriPrefix + (_vpnState switch
@@ -63,18 +59,6 @@ namespace CalsaTra.TrayIcon
         {
             Log.Info("User: Show app from tray");
             return Events.Publish(new ShowAppCmd());
-        }
-
-        public Task Settings()
-        {
-            Log.Info("User: Settings from tray");
-            return Events.Publish(new GoToSettingsCmd());
-        }
-
-        public void Quit()
-        {
-            Log.Info("User: Quit from tray");
-            _shutdown.Shutdown("Tray icon quit");
         }
 
         public Task Handle(VpnStateChangedEvent e) => SyncTask.Run(() =>

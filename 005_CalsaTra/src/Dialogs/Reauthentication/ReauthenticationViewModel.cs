@@ -98,8 +98,6 @@ public class ReauthenticationViewModel : B2BScreen, IOverrideToString, IEquatabl
     /// </summary>
     public int SecondsLeft => _secondsToWait - (int)(_dateTime.Now - _lastSendTime).TotalSeconds;
 
-    public TimeSpan TimeRemaining => TimeSpan.FromSeconds(SecondsLeft);
-
     /// <summary>
     /// Asks the service for a code; within its cooldown it sends none and answers the seconds left.
     /// </summary>
@@ -198,7 +196,6 @@ public class ReauthenticationViewModel : B2BScreen, IOverrideToString, IEquatabl
         SyncTask.Run(() =>
         {
             NotifyOfPropertyChange(nameof(SecondsLeft));
-            NotifyOfPropertyChange(nameof(TimeRemaining));
 
             if (SecondsLeft <= 0)
             {

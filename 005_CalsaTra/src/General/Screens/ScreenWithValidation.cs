@@ -22,12 +22,6 @@ namespace CalsaTra.General.Screens
 
         public event EventHandler<DataErrorsChangedEventArgs> ErrorsChanged;
 
-        public string MainError
-        {
-            get => _mainError;
-            private set => Set(ref _mainError, value);
-        }
-
         public bool HasErrors => _singleError != null || _mainError != null;
 
         /// <summary>
@@ -107,7 +101,7 @@ namespace CalsaTra.General.Screens
             var changedPropertyNames = _mainErrorPropertyNames.Union(propertyNames).ToArray();
 
             _mainErrorPropertyNames = propertyNames;
-            MainError = error;
+            _mainError = error;
             foreach (var propertyName in changedPropertyNames)
                 OnErrorsChanged(propertyName);
             NotifyOfPropertyChange(nameof(HasErrors));

@@ -27,7 +27,6 @@ public class EnableMfaAppScanCodeViewModel : B2BMfaScreen
     private readonly IDialogs _dialogs;
 
     private string? _totpSecret;
-    private bool _isBusy;
 
     public override MfaScreenType MfaScreenType { get; } = MfaScreenType.SetupAppScanCode;
     protected override AnalyticEventBase ShowWindowAnalyticsEvent => new ShowMfaQrCodeScreen();
@@ -62,18 +61,12 @@ public class EnableMfaAppScanCodeViewModel : B2BMfaScreen
         : string.Join(" ", Enumerable.Range(0, (_totpSecret.Length + GroupLength - 1) / GroupLength)
             .Select(i => _totpSecret.Substring(i * GroupLength, Math.Min(GroupLength, _totpSecret.Length - i * GroupLength))));
 
-    public bool IsBusy
-    {
-        get => _isBusy;
-        private set => Set(ref _isBusy, value);
-    }
-
     public bool CanNext => _totpSecret != null;
 
     public async Task Next()
     {
         await Events.Publish(new TotpSecretReceivedEvent(_totpSecret!));
-        await Events.Publish(new GoToMfaScreenCmd(MfaScreenType.SetupAppVerify));
+        await Events.Publish(new GoToMfaSetupAppVerifyCmd());
     }
 
     protected override async Task OnActivateAsync(CancellationToken cancellationToken)
@@ -88,7 +81,6 @@ public class EnableMfaAppScanCodeViewModel : B2BMfaScreen
     private async Task LoadTotpSecret()
     {
         TotpSecret = null;
-        IsBusy = true;
         try
         {
             TotpSecret = await _user.GetTotpSecret();
@@ -96,7 +88,7 @@ public class EnableMfaAppScanCodeViewModel : B2BMfaScreen
         catch (InvalidMultiFactorSetupTokenException)
         {
             // The setup token is no longer valid, so sign-in has to start over.
-            Events.PublishAndForget(new GoToSelectedLoginFromMfaCmd(true));
+            Events.PublishAndForget(new GoToSelectedLoginFromMfaCmd(isMfaTimeout: true));
         }
         catch (RemoteErrorException ex)
         {
@@ -105,10 +97,6 @@ public class EnableMfaAppScanCodeViewModel : B2BMfaScreen
         catch (DomainException ex)
         {
             await _dialogs.ShowErrorDefaultDescription(() => Texts.ErrorUnableToSetup2fa, ex: ex);
-        }
-        finally
-        {
-            IsBusy = false;
         }
     }
 }

@@ -100,7 +100,7 @@ public abstract class EnableMfaBaseVerifyViewModel : B2BMfaScreen
         catch (InvalidMultiFactorSetupTokenException)
         {
             // The setup token is no longer valid, so sign-in has to start over.
-            Events.PublishAndForget(new GoToSelectedLoginFromMfaCmd(true));
+            Events.PublishAndForget(new GoToSelectedLoginFromMfaCmd(isMfaTimeout: true));
         }
         catch (RemoteErrorException e)
         {

@@ -52,8 +52,6 @@ public class EnableMfaRecoveryCodesViewModel :
         private set => Set(ref _recoveryCodes, value);
     }
 
-    public string Title => _mfaType == MfaType.Sms ? Texts.Enable2faRecoveryCodesSmsTitle : Texts.Enable2faRecoveryCodesAppTitle;
-
     /// <summary>
     /// With codes on screen, the user first confirms having saved them.
     /// </summary>
@@ -77,7 +75,7 @@ public class EnableMfaRecoveryCodesViewModel :
         }
         else
         {
-            await Events.Publish(new GoToSelectedLoginFromMfaCmd(false));
+            await Events.Publish(new GoToSelectedLoginFromMfaCmd(isMfaTimeout: false));
         }
     }
 
@@ -85,7 +83,6 @@ public class EnableMfaRecoveryCodesViewModel :
     {
         _mfaType = e.MfaType;
         RecoveryCodes = e.RecoveryCodes ?? new List<string>();
-        NotifyOfPropertyChange(nameof(Title));
     });
 
     public Task Handle(UserLoggedInEvent e) => SyncTask.Run(() => _isUserLoggedIn = true);

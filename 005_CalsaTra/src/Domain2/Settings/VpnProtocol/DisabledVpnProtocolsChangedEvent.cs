@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using CalsaTra.Domain2.Vpn.Models;
@@ -11,13 +10,10 @@ namespace CalsaTra.Domain2.Settings.VpnProtocol;
 /// </summary>
 public class DisabledVpnProtocolsChangedEvent
 {
-    public IEnumerable<VpnTechnology> NewValue { get; }
     public IEnumerable<VpnProtocolSettingSelection> ConvertedToSettingEnum { get; }
 
     public DisabledVpnProtocolsChangedEvent(IEnumerable<VpnTechnology> newValue)
     {
-        // Null input throws; an empty sequence is accepted.
-        NewValue = newValue ?? throw new ArgumentNullException(nameof(newValue));
         ConvertedToSettingEnum = newValue.Select(t => t.ToVpnProtocolSettingSelection()).ToArray();
     }
 }
