@@ -13,18 +13,24 @@ namespace Caliburn.Micro;
 public static class ViewLocator
 {
     /// <summary>
-    /// Returns the view the model already holds for this context when it is free to show again,
-    /// else a new view.
+    /// Returns the view the model already holds for this context, taken from the window or content
+    /// control that still holds it, when it is free to show again, else a new view.
     /// </summary>
     public static UIElement LocateForModel(object model, DependencyObject displayLocation, object context)
     {
         // A window cannot be shown again once closed, and an element cannot have two parents.
         if (model is IViewAware viewAware
-            && viewAware.GetView(context) is FrameworkElement cached and not Window
-            && cached.Parent == null
-            && VisualTreeHelper.GetParent(cached) == null)
+            && viewAware.GetView(context) is FrameworkElement cached and not Window)
         {
-            return cached;
+            if (cached.Parent is ContentControl oldParent)
+            {
+                oldParent.Content = null;
+            }
+
+            if (cached.Parent == null && VisualTreeHelper.GetParent(cached) == null)
+            {
+                return cached;
+            }
         }
 
         return LocateForModelType(model.GetType());

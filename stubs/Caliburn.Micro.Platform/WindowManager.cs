@@ -30,7 +30,6 @@ public class WindowManager : IWindowManager
     private static async Task<Window> CreateWindowAsync(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
     {
         var view = ViewLocator.LocateForModel(rootModel, null, context);
-        ViewModelBinder.Bind(rootModel, view, context);
         var window = (Window)view;
 
         if (isDialog)
@@ -41,6 +40,9 @@ public class WindowManager : IWindowManager
                 window.Owner = owner;
             }
         }
+
+        // Bound after the owner is set, so an owner the view model sets when its view attaches wins.
+        ViewModelBinder.Bind(rootModel, view, context);
 
         if (rootModel is IHaveDisplayName)
         {

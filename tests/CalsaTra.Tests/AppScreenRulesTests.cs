@@ -1,3 +1,5 @@
+extern alias app;
+
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -7,10 +9,13 @@ using Caliburn.Micro;
 using CalsaTra.Domain2.AppVersioning;
 using CalsaTra.Domain2.LoginFlow;
 using CalsaTra.Domain2.LoginFlow.Organization;
-using CalsaTra.General.Helpers;
+using CalsaTra.Domain2.MfaShared;
 using CalsaTra.General.Screens;
+using CalsaTra.Mfa.Login;
+using CalsaTra.Resources;
 using CalsaTra.Shell;
 using NSubstitute;
+using IAnalytics = app::CalsaTra.Domain.Analytics.IAnalytics;
 
 namespace CalsaTra.Tests
 {
@@ -27,21 +32,21 @@ namespace CalsaTra.Tests
         }
 
         [Fact]
-        public void MfaCodeInputBlanksRejectedCharactersAndCountsOnlyFullCodes()
+        public void MfaCodeInputBlanksRejectedCharactersAndSignsInOnlyWithAFullCode()
         {
-            var helper = new B2BValidationHelper(6, "digits only", char.IsDigit);
-            var errors = new List<ValidationErrorEventArgs>();
-            helper.ValidationErrorOccurred += (_, e) => errors.Add(e);
+            var loginFlow = Substitute.For<ILoginFlow>();
+            var screen = new LoginMfaAppViewModel(new RecordingEvents(), new RecordingLog(), Substitute.For<IAnalytics>(), loginFlow);
 
-            Assert.Equal("12  56", helper.FixValue("12a 56", "VerificationCode"));
-            Assert.Equal(("digits only", "VerificationCode"), (Assert.Single(errors).Error, errors[0].PropertyName));
-            Assert.Equal("123456", helper.FixValue("123456"));
-            Assert.Single(errors);
+            screen.VerificationCode = "12a 56";
 
-            Assert.True(helper.IsRequiredLength("123456"));
-            Assert.False(helper.IsRequiredLength("12 456"));
-            Assert.False(helper.IsRequiredLength("1234567"));
-            Assert.False(helper.IsRequiredLength(null));
+            Assert.Equal("12  56", screen.VerificationCode);
+            Assert.Equal(Texts.ValidationOnlyDigits, Assert.Single(screen.GetErrors(nameof(screen.VerificationCode)).Cast<string>()));
+            Assert.Empty(loginFlow.ReceivedCalls());
+
+            screen.VerificationCode = "123456";
+
+            Assert.False(screen.HasErrors);
+            loginFlow.Received(1).LoginMfa(null, "123456", Arg.Any<MfaType>());
         }
 
         [Fact]

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using Autofac;
 using Caliburn.Micro;
-using DalnoTro.Utils;
 using CalsaTra.Boot.DbMigrationToService;
 using CalsaTra.Boot.Modules;
 using CalsaTra.Common.Domain.Boot;
@@ -25,6 +24,10 @@ namespace CalsaTra.Boot;
 public class AutofacBootstrapper : BootstrapperBase
 {
     protected static IContainer Container { get; private set; }
+
+    // Only the copy that passed the single-instance check tells the service on exit that it is
+    // shutting down and releases its resources.
+    private bool _isFirstInstance;
 
     public AutofacBootstrapper()
     {
@@ -78,12 +81,12 @@ public class AutofacBootstrapper : BootstrapperBase
             .RegisterModule(new InfrastructureModule())
             .RegisterModule(new UiModule());
         builder.RegisterType<WindowManager>().As<IWindowManager>().SingleInstance();
-        builder.Register(_ => EntryAssemblyInfo.Version);
     }
 
     /// <summary>
-    /// A second copy hands its sign-in token to the first one and exits; the first one starts its
-    /// pipe server and opens the loading window.
+    /// A second copy brings the first one to front, sends its sign-in link's exchange token to the
+    /// service (SetExchangeTokenCmd) and exits; the first one starts its pipe server and opens the
+    /// loading window.
     /// </summary>
     protected override async void OnStartup(object sender, StartupEventArgs e)
     {
@@ -100,6 +103,8 @@ public class AutofacBootstrapper : BootstrapperBase
             Application.Current.Shutdown();
             return;
         }
+
+        _isFirstInstance = true;
 
         var events = Resolve<IEvents>();
         AppSingleInstance.BringToFront += (_, _) => events.Publish(new ShowAppCmd());
@@ -119,7 +124,7 @@ public class AutofacBootstrapper : BootstrapperBase
 
     protected override void OnExit(object sender, EventArgs e)
     {
-        if (Container != null)
+        if (_isFirstInstance)
         {
             Resolve<IAppShutdownNotifier>().NotifyAndWait();
             Resolve<IAppDisposer>().ReleaseResources();

@@ -126,7 +126,7 @@ namespace CalsaTra.Localization
         {
             // cmd waits one second so this instance can exit before the executable is started
             // again.
-            var command = "/s /c \"timeout 1 & \"" + Environment.GetCommandLineArgs()[0] + "\"\"";
+            var command = "/s /c \"timeout 1 & \"" + Environment.ProcessPath + "\"\"";
 
             Process.Start(new ProcessStartInfo("cmd", command) { WindowStyle = ProcessWindowStyle.Hidden });
             _shutdown.Shutdown("Applying new Culture");

@@ -23,6 +23,20 @@ namespace CalsaTra.Main
         }
 
         /// <summary>
+        /// Pins the clicked shared gateway, or unpins it when it is already pinned.
+        /// </summary>
+        private void TogglePinnedGateway(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is MainViewModel viewModel && sender is FrameworkElement { DataContext: Gateway gateway })
+            {
+                if (!viewModel.PinnedSharedGateways.Remove(gateway))
+                {
+                    viewModel.PinnedSharedGateways.Add(gateway);
+                }
+            }
+        }
+
+        /// <summary>
         /// Keeps the view model's IsVisible in step with the window, so notifications know whether
         /// the state is already on screen.
         /// </summary>

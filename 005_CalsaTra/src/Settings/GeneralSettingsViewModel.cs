@@ -450,7 +450,7 @@ namespace CalsaTra.Settings
         }
 
         /// <summary>
-        /// Any encouragement level other than NoEncouragement marks the version as expiring.
+        /// Any supportability level other than Supported marks the version as expiring.
         /// </summary>
         public Task Handle(AppSupportabilityInfoChangedEvent e) => SyncTask.Run(() => IsExpiringVersion = e.Level != SupportabilityLevel.Supported);
 

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Threading;
 using CalsaTra.Common.Domain.Log;
@@ -37,6 +38,34 @@ namespace CalsaTra.Settings
         internal void FocusActiveItem()
         {
             ActiveItem.Focus();
+        }
+
+        /// <summary>
+        /// Hands the window's size, state and position changes to the view model, which stores them
+        /// for the next opening.
+        /// </summary>
+        private async void OnSizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            if (DataContext is SettingsWindowViewModel viewModel)
+            {
+                await viewModel.SizeChanged(e);
+            }
+        }
+
+        private async void OnStateChanged(object sender, EventArgs e)
+        {
+            if (DataContext is SettingsWindowViewModel viewModel)
+            {
+                await viewModel.StateChanged(this);
+            }
+        }
+
+        private async void OnLocationChanged(object sender, EventArgs e)
+        {
+            if (DataContext is SettingsWindowViewModel viewModel)
+            {
+                await viewModel.LocationChanged(this);
+            }
         }
 
         void MinimizeWindow(object sender, RoutedEventArgs e)

@@ -58,8 +58,8 @@ namespace CalsaTra.Settings
         return false;
       }
 
-      // failFast is false, so a failing handler of this command does not stop the window from
-      // closing.
+      // Handler exceptions are ignored, so a failing handler of this command does not stop the
+      // window from closing.
       await Events.Publish(new Shell.GoToMainCmd(), ignoreExceptions: true);
 
       return true;

@@ -550,11 +550,11 @@ namespace CalsaTra.Boot.Modules
             // Positional parameters bind by constructor position, so reordering the constructor's
             // parameters breaks this mapping without a compile error. Position 0 is the Windows
             // "Run" key path, position 1 is the entry assembly title used as the value name, and
-            // position 2 is the entry assembly location used as the value data.
+            // position 2 is the running program's path used as the value data.
             builder.RegisterType<WinRegistryAutoStartAdapter>()
                 .WithParameter(new PositionalParameter(0, "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run"))
                 .WithParameter(new PositionalParameter(1, EntryAssemblyInfo.Title))
-                .WithParameter(new PositionalParameter(2, EntryAssemblyInfo.Location))
+                .WithParameter(new PositionalParameter(2, Environment.ProcessPath))
                 .AsImplementedInterfaces()
                 .SingleInstance();
 

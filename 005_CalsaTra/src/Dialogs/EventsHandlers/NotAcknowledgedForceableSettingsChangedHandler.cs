@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using CalsaTra.Common.Domain.Events;
 using CalsaTra.Common.Domain.Log;
@@ -34,6 +35,12 @@ namespace CalsaTra.Dialogs.EventsHandlers
 
         public async Task Handle(NotAcknowledgedForceableSettingsChangedEvent e)
         {
+            // The service answers each acknowledgement with the list still unconfirmed, often empty.
+            if (!e.NotAcknowledgedEvents.Any())
+            {
+                return;
+            }
+
             await _dialogs.Show(new NotAcknowledgedOrganizationSettingsChangeDialogViewModel(e.NotAcknowledgedEvents, _events, _log, _analytics));
             await _settingsAcknowledgement.Acknowledge(e.NotAcknowledgedEvents);
         }

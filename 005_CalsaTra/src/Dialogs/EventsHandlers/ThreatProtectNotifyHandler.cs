@@ -3,6 +3,7 @@ using CalsaTra.Common.Domain.Events;
 using CalsaTra.Domain2.ThreatProtection;
 using CalsaTra.OsNotifications;
 using CalsaTra.Resources;
+using CalsaTra.Styles.LogoIcons;
 using DalnoTro.Utils;
 
 namespace CalsaTra.Dialogs.EventsHandlers
@@ -23,7 +24,8 @@ namespace CalsaTra.Dialogs.EventsHandlers
         {
             return SyncTask.Run(() => _notifications.Show(
                 () => Texts.NotificationThreatDetectedMessage,
-                title: () => Texts.NotificationThreatDetectedTitle));
+                title: () => Texts.NotificationThreatDetectedTitle,
+                customIconRelativePath: LogoIconsPaths.Warning));
         }
     }
 }

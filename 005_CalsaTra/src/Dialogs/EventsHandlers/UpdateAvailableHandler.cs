@@ -5,6 +5,7 @@ using CalsaTra.Common.Domain.Events;
 using CalsaTra.Domain2.Timer;
 using CalsaTra.Domain2.Updates;
 using CalsaTra.OsNotifications;
+using CalsaTra.Styles.LogoIcons;
 using DalnoTro.Utils;
 
 namespace CalsaTra.Dialogs.EventsHandlers
@@ -61,8 +62,7 @@ namespace CalsaTra.Dialogs.EventsHandlers
 
         /// <summary>
         /// leftUntilForced null means an optional update: no countdown and the optional
-        /// description. On the last call the dismiss button is dropped and the negative action is
-        /// marked destructive.
+        /// description. On the last call the dismiss button is dropped.
         /// </summary>
         private async Task ShowUpdateDialog(string title, TimeSpan? leftUntilForced = null, bool isLastCall = false)
         {
@@ -118,7 +118,8 @@ namespace CalsaTra.Dialogs.EventsHandlers
             _notifications.Show(
                 () => Resources.Texts.NewAppVersionAvailableForcedNotificationMessage,
                 title: () => Resources.Texts.NewAppVersionAvailableForcedNotificationTitle,
-                messageStringFormatParams: new object[] { leftUntilForced.RoundToNearest(TimeSpan.FromSeconds(1)) });
+                messageStringFormatParams: new object[] { leftUntilForced.RoundToNearest(TimeSpan.FromSeconds(1)) },
+                customIconRelativePath: LogoIconsPaths.Warning);
         }
     }
 }
