@@ -12,20 +12,19 @@ public class EventTrigger : TriggerBase
     private static readonly MethodInfo OnEventMethod =
         typeof(EventTrigger).GetMethod(nameof(OnEvent), BindingFlags.NonPublic | BindingFlags.Instance);
 
+    private readonly string _eventName;
     private EventInfo _event;
     private Delegate _handler;
 
     public EventTrigger(string eventName)
     {
-        EventName = eventName;
+        _eventName = eventName;
     }
-
-    public string EventName { get; }
 
     protected override void OnAttached()
     {
-        _event = AssociatedObject.GetType().GetEvent(EventName)
-                 ?? throw new ArgumentException($"{AssociatedObject.GetType().Name} has no event {EventName}.");
+        _event = AssociatedObject.GetType().GetEvent(_eventName)
+                 ?? throw new ArgumentException($"{AssociatedObject.GetType().Name} has no event {_eventName}.");
         // Every event handler type takes (sender, some EventArgs), so one handler serves them all.
         _handler = Delegate.CreateDelegate(_event.EventHandlerType!, this, OnEventMethod);
         _event.AddEventHandler(AssociatedObject, _handler);

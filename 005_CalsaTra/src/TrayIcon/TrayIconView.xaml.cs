@@ -1,4 +1,5 @@
 using System.Windows;
+using CalsaTra.Shell;
 using Hardcodet.Wpf.TaskbarNotification;
 
 namespace CalsaTra.TrayIcon
@@ -12,6 +13,6 @@ namespace CalsaTra.TrayIcon
 
         private TrayIconViewModel? ViewModel => DataContext as TrayIconViewModel;
 
-        private void OnTrayMouseDoubleClick(object sender, RoutedEventArgs e) => ViewModel?.ShowApp();
+        private void OnTrayMouseDoubleClick(object sender, RoutedEventArgs e) => ViewModel?.PublishMessage(new ShowAppCmd(), e);
     }
 }

@@ -8,7 +8,6 @@ using CalsaTra.Domain2.Vpn.Events;
 using CalsaTra.Domain2.Vpn.Models;
 using CalsaTra.General.Screens;
 using CalsaTra.Resources;
-using CalsaTra.Shell;
 using CalsaTra.Styles.LogoIcons;
 
 namespace CalsaTra.TrayIcon
@@ -53,12 +52,6 @@ namespace CalsaTra.TrayIcon
 
                 return string.Format(Texts.TrayTooltipFormat, state) + (_isUpdateReady ? Texts.TrayTooltipUpdateAvailableSuffix : string.Empty);
             }
-        }
-
-        public Task ShowApp()
-        {
-            Log.Info("User: Show app from tray");
-            return Events.Publish(new ShowAppCmd());
         }
 
         public Task Handle(VpnStateChangedEvent e) => SyncTask.Run(() =>

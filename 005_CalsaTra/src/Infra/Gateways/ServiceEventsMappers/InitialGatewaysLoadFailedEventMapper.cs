@@ -5,6 +5,9 @@ using ServiceInitialGatewaysLoadFailedEvent = CalsaTra.ServiceContracts.Gateways
 
 namespace CalsaTra.Infra.Gateways.ServiceEventsMappers
 {
+    /// <summary>
+    /// Tells the app the service could not load the first gateway list; no data is carried over.
+    /// </summary>
     public class InitialGatewaysLoadFailedEventMapper
         : EventMapperBase<ServiceInitialGatewaysLoadFailedEvent, InitialGatewaysLoadFailedEvent>
     {
