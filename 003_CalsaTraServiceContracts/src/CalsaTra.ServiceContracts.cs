@@ -225,11 +225,11 @@ namespace CalsaTra.ServiceContracts.Vpn.Models
         {
             // Routes add only their count to the hash, which stays consistent with the
             // element-by-element comparison in Equals.
-            return (GatewayId?.GetHashCode() ?? 0) ^ Type.GetHashCode() ^ DisplayName?.GetHashCode() ??
-                   Ip?.GetHashCode() ??
-                   0 ^ VpnProtocol.GetHashCode() ^ ClientVpnLocalIp?.GetHashCode() ??
-                   0 ^ ConnectAttemptId.GetHashCode() ^ Hostname.GetHashCode() ^ DnsHost?.GetHashCode() ??
-                   AlternativeDnsHost?.GetHashCode() ?? 0 ^ Routes?.Length ?? 0 ^
+            return (GatewayId?.GetHashCode() ?? 0) ^ Type.GetHashCode() ^ (DisplayName?.GetHashCode() ?? 0) ^
+                   (Ip?.GetHashCode() ?? 0) ^
+                   VpnProtocol.GetHashCode() ^ (ClientVpnLocalIp?.GetHashCode() ?? 0) ^
+                   ConnectAttemptId.GetHashCode() ^ (Hostname?.GetHashCode() ?? 0) ^ (DnsHost?.GetHashCode() ?? 0) ^
+                   (AlternativeDnsHost?.GetHashCode() ?? 0) ^ (Routes?.Length ?? 0) ^
                    (SplitTunnelMode?.GetHashCode() ?? 0);
         }
     }

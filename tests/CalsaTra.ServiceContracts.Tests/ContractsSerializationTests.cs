@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Text.Json;
 using CalsaTra.ServiceContracts.Gateways;
 using CalsaTra.ServiceContracts.Serialization;
 using CalsaTra.ServiceContracts.Settings;
 using CalsaTra.ServiceContracts.Settings.ServiceMessages;
+using CalsaTra.ServiceContracts.Vpn.Models;
 using DalnoTro.Utils;
 
 namespace CalsaTra.ServiceContracts.Tests;
@@ -57,5 +59,13 @@ public class ContractsSerializationTests
         Assert.Equal(Option<bool>.Some(false), setting.NewValue.ConvertToOption());
         Assert.True(setting.IsForced);
         Assert.Throws<InvalidOperationException>(() => ForceableSettingWrapper.Unwrap<LanAccessSettingChangedEvent>(wrapped));
+    }
+
+    [Fact]
+    public void Attempt_known_only_by_its_gateway_goes_into_a_set()
+    {
+        var attempt = new ConnectionAttemptInfo { GatewayId = "de-1", ConnectAttemptId = 1 };
+
+        Assert.True(new HashSet<ConnectionAttemptInfo>().Add(attempt));
     }
 }
