@@ -31,7 +31,7 @@ namespace CalsaTra.AttachedProperties
 
         private static void CenterBaselineChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // Turning the property off neither removes the handlers nor restores the alignment.
+            // Turning the property off removes the handlers but does not restore the alignment.
             if ((bool)e.NewValue)
             {
                 if (d is TextBlock textBlock)
@@ -39,9 +39,41 @@ namespace CalsaTra.AttachedProperties
                     CenterAllInlines(textBlock, EventArgs.Empty);
                     // Setting Text rebuilds the inlines, so they must be centred again after each
                     // change.
-                    TextBlockTextChangedDescriptor.AddValueChanged(textBlock, CenterAllInlines);
+                    if (textBlock.IsLoaded)
+                    {
+                        AttachTextChanged(textBlock, EventArgs.Empty);
+                    }
+                    textBlock.Loaded -= CenterAllInlines;
                     textBlock.Loaded += CenterAllInlines;
+                    textBlock.Loaded -= AttachTextChanged;
+                    textBlock.Loaded += AttachTextChanged;
+                    textBlock.Unloaded -= DetachTextChanged;
+                    textBlock.Unloaded += DetachTextChanged;
                 }
+            }
+            else if (d is TextBlock offTextBlock)
+            {
+                DetachTextChanged(offTextBlock, EventArgs.Empty);
+                offTextBlock.Loaded -= CenterAllInlines;
+                offTextBlock.Loaded -= AttachTextChanged;
+                offTextBlock.Unloaded -= DetachTextChanged;
+            }
+        }
+
+        private static void AttachTextChanged(object sender, EventArgs e)
+        {
+            if (sender is TextBlock textBlock)
+            {
+                TextBlockTextChangedDescriptor.RemoveValueChanged(textBlock, CenterAllInlines);
+                TextBlockTextChangedDescriptor.AddValueChanged(textBlock, CenterAllInlines);
+            }
+        }
+
+        private static void DetachTextChanged(object sender, EventArgs e)
+        {
+            if (sender is TextBlock textBlock)
+            {
+                TextBlockTextChangedDescriptor.RemoveValueChanged(textBlock, CenterAllInlines);
             }
         }
 
