@@ -20,8 +20,9 @@ namespace CalsaTra.Domain.Localization
         GeoIsoUnNumber = 12,
         GeoParent = 13,
         GeoDialingCode = 14,
-        GeoCurrencySymbol = 15,
-        GeoName = 16,
-        GeoId = 17,
+        GeoCurrencyCode = 15,
+        GeoCurrencySymbol = 16,
+        GeoName = 17,
+        GeoId = 18,
     }
 }
