@@ -352,14 +352,14 @@ namespace CalsaTra.Styles.Controls
             // The selected item always stays in the view, even when it does not match. A
             // non-matching selection is collapsed and disabled by HideSelectedItem instead, so the
             // filter never drops the selection.
-            return ReferenceEquals(o, SelectedItem) || Matches(o);
+            return Equals(o, SelectedItem) || Matches(o);
         }
         internal bool IsListed(object? item)
         {
             // Null items are separators and are never listed. Every other item in the view has
             // already passed the filter, so only the kept-in selected item needs checking against
             // the search.
-            return item != null && (!ReferenceEquals(item, SelectedItem) || Matches(item));
+            return item != null && (!Equals(item, SelectedItem) || Matches(item));
         }
         internal static bool IsListed(DependencyObject owner, object? item)
         {
