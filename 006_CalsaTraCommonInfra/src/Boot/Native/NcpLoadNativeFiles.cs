@@ -8,7 +8,7 @@ namespace CalsaTra.Common.Infra.Boot.Native
     {
         /// <summary>
         /// Runs once per process, before the first use of the type. Loads the libsodium build that
-        /// matches the native CPU.
+        /// matches the process architecture.
         /// </summary>
         static NcpLoadNativeFiles()
         {
@@ -42,7 +42,18 @@ namespace CalsaTra.Common.Infra.Boot.Native
 
         private static ProcessorArchitecture GetArchitecture()
         {
-            // GetNativeSystemInfo reports the machine CPU even when the process runs under WOW64.
+            // The build must match the process, which can differ from the machine CPU under WOW64 or emulation.
+            switch (RuntimeInformation.ProcessArchitecture)
+            {
+                case Architecture.X64:
+                    return ProcessorArchitecture.win_x64;
+                case Architecture.X86:
+                    return ProcessorArchitecture.win_x86;
+                case Architecture.Arm64:
+                    return ProcessorArchitecture.win_arm64;
+            }
+
+            // Other process architectures fall back to the machine CPU reported by GetNativeSystemInfo.
             NativeMethods.GetNativeSystemInfo(out var result);
             return Map(result);
         }
