@@ -110,6 +110,26 @@ namespace CalsaTra.Common.Infra.Tests
         }
 
         [Fact]
+        public async Task ShutdownDuringAWrite_WaitsForTheWriteAndKeepsIt()
+        {
+            await _repository.Overwrite("me", (Option<Profile>)new Profile { Name = "ann" });
+            await _repository.Overwrite("boss", (Option<Profile>)new Profile { Name = "eve" });
+            using var inside = new System.Threading.ManualResetEventSlim();
+            using var release = new System.Threading.ManualResetEventSlim();
+
+            var write = _repository.Modify<Profile>("me", old => { inside.Set(); release.Wait(); return (new Profile { Name = "bob" }, true); });
+            inside.Wait();
+            var shutdown = _repository.Act();
+            release.Set();
+            await shutdown;
+
+            Assert.True(await write);
+            Assert.Equal("bob", (await _repository.Get<Profile>("me")).Value.Name);
+            Assert.Equal("eve", (await _repository.Get<Profile>("boss")).Value.Name);
+            Assert.Empty(_log.Lines);
+        }
+
+        [Fact]
         public async Task BlankId_IsRejected()
         {
             await Assert.ThrowsAsync<ArgumentNullException>(() => _repository.Get<Profile>(" "));

@@ -208,17 +208,19 @@ namespace CalsaTra.Common.Infra.Repository
             await SafelyExecuteDbOperationAsync(db => OverwriteUnsafe<TKey, T>(db, modifyFunc(GetValue<T, TKey>(db, id)!)));
         }
 
-        public Task Dispose()
+        public async Task Dispose()
         {
-            return SyncTask.Run(() => DisposeInternal());
+            using var _ = await _asyncLock.LockAsync();
+            DisposeInternal();
         }
 
         /// <summary>
         /// On shutdown the database is closed the same way as on Dispose.
         /// </summary>
-        public Task Act()
+        public async Task Act()
         {
-            return SyncTask.Run(() => DisposeInternal());
+            using var _ = await _asyncLock.LockAsync();
+            DisposeInternal();
         }
 
         private Void OverwriteUnsafe<TKey, T>(LiteDatabase db, params T[] newValues) where T : class, IId<TKey>
