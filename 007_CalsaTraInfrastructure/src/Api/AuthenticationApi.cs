@@ -166,13 +166,19 @@ namespace CalsaTra.Infrastructure.Api
         /// </summary>
         public async Task SignOut(bool isRemoteInitiated = false)
         {
-            if (!isRemoteInitiated)
+            // The revocation is sent with the stored tokens before they are deleted; they are
+            // deleted even when it fails.
+            try
             {
-                // Not awaited, so local logout goes ahead without waiting for the delete request
-                // to finish.
-                InvalidateTokens();
+                if (!isRemoteInitiated)
+                {
+                    await InvalidateTokens();
+                }
             }
-            await Logout();
+            finally
+            {
+                await Logout();
+            }
         }
 
         private async Task LoginInternal(HttpRequestMessage httpRequestMessage, CancellationToken cancellationToken)

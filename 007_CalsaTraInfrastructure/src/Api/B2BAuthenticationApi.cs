@@ -142,8 +142,16 @@ namespace CalsaTra.Infrastructure.Api
 
         public async Task SignOut()
         {
-            InvalidateTokens();
-            await Logout();
+            // The revocation is sent with the stored tokens before they are deleted; they are
+            // deleted even when it fails.
+            try
+            {
+                await InvalidateTokens();
+            }
+            finally
+            {
+                await Logout();
+            }
         }
 
         /// <summary>
