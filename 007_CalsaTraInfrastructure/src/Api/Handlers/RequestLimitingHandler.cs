@@ -24,8 +24,8 @@ namespace CalsaTra.Infrastructure.Api.Handlers
         private readonly IDateTime _dateTime;
         private readonly TimeSpan _interval = TimeSpan.FromHours(1);
         /// <summary>
-        /// Keyed by full URI, so query strings count separately. Plain Dictionary and List with no
-        /// locking, so concurrent calls through one instance are not guarded.
+        /// Keyed by full URI, so query strings count separately. Plain Dictionary and List, guarded
+        /// by locking on this dictionary so concurrent calls through one instance are safe.
         /// </summary>
         private readonly Dictionary<Uri, List<RequestInfo>> _dic = new Dictionary<Uri, List<RequestInfo>>();
 
@@ -60,19 +60,22 @@ namespace CalsaTra.Infrastructure.Api.Handlers
 
         private (int, RequestInfo) AdjustRequestHistory(Uri uri)
         {
-            if (!_dic.TryGetValue(uri, out var requestInfos))
+            lock (_dic)
             {
-                _dic.Add(uri, requestInfos = new List<RequestInfo>());
+                if (!_dic.TryGetValue(uri, out var requestInfos))
+                {
+                    _dic.Add(uri, requestInfos = new List<RequestInfo>());
+                }
+
+                // Minutes are truncated, so an entry is dropped only once it is at least 61 whole
+                // minutes old.
+                requestInfos.RemoveAll(ri => Math.Truncate((_dateTime.Now - ri.When).TotalMinutes) > _interval.TotalMinutes);
+
+                var requestInfo = new RequestInfo(_dateTime.Now);
+                requestInfos.Add(requestInfo);
+
+                return (requestInfos.Count, requestInfo);
             }
-
-            // Minutes are truncated, so an entry is dropped only once it is at least 61 whole
-            // minutes old.
-            requestInfos.RemoveAll(ri => Math.Truncate((_dateTime.Now - ri.When).TotalMinutes) > _interval.TotalMinutes);
-
-            var requestInfo = new RequestInfo(_dateTime.Now);
-            requestInfos.Add(requestInfo);
-
-            return (requestInfos.Count, requestInfo);
         }
 
         private async Task DelayRequest(Uri uri, int requestCount, CancellationToken cancellationToken)
