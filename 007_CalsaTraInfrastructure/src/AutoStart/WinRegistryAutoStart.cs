@@ -99,7 +99,7 @@ namespace CalsaTra.Infrastructure.AutoStart
         {
             // SetValue overwrites any existing entry, so this also updates a stale executable
             // path.
-            UpdateRegistryKey(key => { key.SetValue(_applicationName, _executablePath); });
+            UpdateRegistryKey(key => { key.SetValue(_applicationName, $"\"{_executablePath}\""); });
         }
 
         private void DisableInRegistry()
