@@ -66,7 +66,7 @@ namespace CalsaTra.Infrastructure.Network
                     // otherwise the fixed default is asked.
                     return await GetValsaLiaLocalIp(connectionAttemptInfo.ClientVpnLocalIp.HasValue
                         ? CalculateServerIpInLocalValsaLiaNetwork(connectionAttemptInfo.ClientVpnLocalIp.Value)
-                        : _defaultValsaLiaServerLocalIp);
+                        : _defaultValsaLiaServerLocalIp, cancellationToken);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(connectionAttemptInfo.VpnProtocol),
                         connectionAttemptInfo.VpnProtocol, null);
@@ -134,7 +134,7 @@ namespace CalsaTra.Infrastructure.Network
             return null;
         }
 
-        private async Task<Option<IPAddress>> GetValsaLiaLocalIp(IPAddress serverLocalIp)
+        private async Task<Option<IPAddress>> GetValsaLiaLocalIp(IPAddress serverLocalIp, CancellationToken cancellationToken)
         {
             return await _webRequestRetry.FallbackIfAllFail(async () =>
             {
@@ -142,7 +142,7 @@ namespace CalsaTra.Infrastructure.Network
                 {
                     // The server's address on the tunnel answers with the client's address as JSON
                     // field dynamic_ip.
-                    var response = await httpClient.GetAsync($"http://{serverLocalIp}:4444/ip");
+                    var response = await httpClient.GetAsync($"http://{serverLocalIp}:4444/ip", cancellationToken);
                     // A non-success status throws HttpRequestException, which the retry policy
                     // repeats.
                     response.EnsureSuccessStatusCode();
