@@ -17,7 +17,7 @@ namespace CalsaTra.Infrastructure.Updates
     /// </summary>
     [CallbackBehavior(UseSynchronizationContext = false)]
     public class WcfUpdatesAdapter :
-        ServiceChannelWithCallback<IUpdateService>,
+        ServiceChannelWithCallback<ServiceContracts.Update.IUpdateService>,
         IUpdateEventsCallback,
         Domain.Updates.Updates.IUpdateAdapter
     {
