@@ -127,6 +127,20 @@ namespace CalsaTra.Infrastructure.Tests
             Assert.Single(h.Events.Snapshot().OfType<TokensDeletedEvent>());
         }
 
+        [Fact]
+        public async Task Cancelling_an_earlier_single_sign_on_leaves_the_newer_one_waiting_for_its_exchange_token()
+        {
+            var exchange = new CalsaTra.Infrastructure.User.OAuthExchangeToken(new NullLog());
+            using var earlier = new System.Threading.CancellationTokenSource();
+            _ = exchange.Receive(earlier.Token);
+            var newer = exchange.Receive(System.Threading.CancellationToken.None);
+
+            earlier.Cancel();
+            exchange.Set("EXCHANGE");
+
+            Assert.Equal("EXCHANGE", await newer);
+        }
+
         [Theory]
         [InlineData(401, "{\"code\":1002,\"message\":\"bad credentials\"}", typeof(UnauthorizedException))]
         [InlineData(403, "{\"code\":1170,\"message\":\"device limit\"}", typeof(DeviceLimitReachedException))]

@@ -23,10 +23,10 @@ namespace CalsaTra.Infrastructure.User
             _log.Info("Waiting for exchange token.");
             // A new Receive cancels the previous waiter; only the latest caller gets the token.
             _waitingForExchangeToken?.TrySetCanceled();
-            _waitingForExchangeToken = new TaskCompletionSource<string>();
-            // The callback reads the field at cancel time, so a later Receive's task may be the
-            // one cancelled.
-            cancellationToken.Register(() => _waitingForExchangeToken.TrySetCanceled());
+            var waiter = new TaskCompletionSource<string>();
+            _waitingForExchangeToken = waiter;
+            // The callback cancels only the task created by this call.
+            cancellationToken.Register(() => waiter.TrySetCanceled());
 
             return _waitingForExchangeToken.Task;
         }
