@@ -33,7 +33,7 @@ namespace CalsaTra.Domain.Events
 
         public async Task Publish(object message, bool ignoreExceptions = false)
         {
-            // Looked up outside the listener lock; the cache dictionaries themselves have no lock.
+            // Looked up outside the listener lock; the interfaces cache is guarded by its own lock.
             var applicableInterfaces = GetApplicableIListenInterfaces(message.GetType());
             var vipFuncs = new List<Func<Task>>();
             var regularFuncs = new List<Func<Task>>();
@@ -80,12 +80,15 @@ namespace CalsaTra.Domain.Events
 
         private Type[] GetApplicableIListenInterfaces(Type msgType)
         {
-            if (_applicableInterfacesCache.TryGetValue(msgType, out var value))
-                return value;
+            lock (_applicableInterfacesCache)
+            {
+                if (_applicableInterfacesCache.TryGetValue(msgType, out var value))
+                    return value;
 
-            // Example: a ForcedUpdateAvailableEvent maps to IListen of itself and of
-            // UpdateAvailableEventBase.
-            return _applicableInterfacesCache[msgType] = GetAllApplicableTypes(msgType).Select(t => typeof(IListen<>).MakeGenericType(t)).ToArray();
+                // Example: a ForcedUpdateAvailableEvent maps to IListen of itself and of
+                // UpdateAvailableEventBase.
+                return _applicableInterfacesCache[msgType] = GetAllApplicableTypes(msgType).Select(t => typeof(IListen<>).MakeGenericType(t)).ToArray();
+            }
         }
 
         private IEnumerable<Type> GetAllApplicableTypes(Type msgType)
