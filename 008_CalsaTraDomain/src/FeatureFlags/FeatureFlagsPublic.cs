@@ -21,7 +21,8 @@ namespace CalsaTra.Domain.FeatureFlags
     /// </summary>
     public class FeatureFlagsPublic :
         ExpiringAppContextDataRefresh<PublicFeatureFlagsDto>,
-        IListen<UserLoggedOutEvent>
+        IListen<UserLoggedOutEvent>,
+        IListen<UserRepositoryReadyEvent>
     {
         private readonly IFeatureFlagsApi _featureFlagsApi;
 
