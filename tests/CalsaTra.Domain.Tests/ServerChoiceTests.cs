@@ -153,5 +153,25 @@ namespace CalsaTra.Domain.Tests
             Assert.Equal(new[] { "pl", "es", "xx" }, last.GatewaysOrderedByDistance.Select(g => g.Identifier));
             Assert.Equal(new[] { "es", "pl", "xx" }, last.GatewaysOrderedByName.Select(g => g.Identifier));
         }
+
+        [Fact]
+        public async Task Servers_of_a_disabled_protocol_come_back_when_it_is_enabled_again()
+        {
+            var events = Broker.Create();
+            var api = new GatewaysApi();
+            var userRepository = new UserSettingsAndCacheRepository(new MemoryRepository(), new NullLog());
+            userRepository.SetUser("user-1");
+            var gateways = new Gateways.Gateways(events, new ManualTimer(), userRepository, api,
+                new CustomDnses(api, userRepository, new DnsOrchestrator(new NullLog())), new NullLog(),
+                new Common.Domain.DateTime.CurrentDateTime());
+            var changed = new Recorder<GatewaysChangedEvent>(events);
+
+            await gateways.ForceRefresh();
+            await gateways.Handle(new VpnProtocolDisabling.DisabledVpnProtocolsChangedEvent(new[] { VpnTechnology.OpenUdp }));
+            Assert.Empty(changed.Got.Last().GatewaysOrderedByName);
+
+            await gateways.Handle(new VpnProtocolDisabling.DisabledVpnProtocolsChangedEvent(new VpnTechnology[0]));
+            Assert.Equal(new[] { "es", "pl", "xx" }, changed.Got.Last().GatewaysOrderedByName.Select(g => g.Identifier));
+        }
     }
 }

@@ -167,18 +167,24 @@ namespace CalsaTra.Domain.Gateways
             // Keeps a copy of the list before servers are filtered below, so later republishing
             // starts from the same gateways.
             _gateways = gateways.ToList();
-            // Servers are filtered in place on the shared gateway objects, so protocols disabled
-            // earlier stay removed even after they are re-enabled, until fresh data arrives.
-            gateways.Apply(g =>
-            {
-                g.Servers = g.Servers
-                    .Where(DisabledVpnProtocolsFilter)
-                    .Where(s => s.Technology != VpnTechnology.Unknown)
-                    .ToList();
-            });
 
+            // Servers are filtered on copies of the gateways, so the kept and stored gateways keep
+            // every server and re-enabled protocols show their servers again on republishing.
             // Gateways left with no usable server are dropped from every list in the event.
             var gatewaysWithServers = gateways
+                .Select(g => new Gateway
+                {
+                    Id = g.Id,
+                    Identifier = g.Identifier,
+                    Type = g.Type,
+                    Name = g.Name,
+                    Servers = g.Servers
+                        .Where(DisabledVpnProtocolsFilter)
+                        .Where(s => s.Technology != VpnTechnology.Unknown)
+                        .ToList(),
+                    IsSmartAccessEnabled = g.IsSmartAccessEnabled,
+                    IsSplitTunneling = g.IsSplitTunneling,
+                })
                 .Where(g => g.Servers.Any())
                 .ToList();
 
