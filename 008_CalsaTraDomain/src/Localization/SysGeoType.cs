@@ -19,11 +19,12 @@ namespace CalsaTra.Domain.Localization
         GeoIsoUnNumber = 12,
         GeoParent = 13,
         GeoDialingCode = 14,
-        GeoCurrencySymbol = 15,
+        GeoCurrencyCode = 15,
+        GeoCurrencySymbol = 16,
         /// <summary>
-        /// GeoName and GeoId follow GeoCurrencySymbol in order, as 16 and 17.
+        /// GeoName and GeoId follow GeoCurrencySymbol in order, as 17 and 18.
         /// </summary>
-        GeoName = 16,
-        GeoId = 17,
+        GeoName = 17,
+        GeoId = 18,
     }
 }
