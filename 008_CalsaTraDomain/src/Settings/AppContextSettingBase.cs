@@ -41,14 +41,14 @@ namespace CalsaTra.Domain.Settings
         /// Init may run without being awaited before the app starts, since
         /// InitMustBeAwaitedBeforeAppStart is false.
         /// </summary>
-        public Task Init()
+        public async Task Init()
         {
             try {
-                return InitFromRepository();
+                await InitFromRepository();
             }
             catch (DomainOperationCanceledException) {
                 _log.Warn("ConvertToExternal was canceled. Suppressing exception to not throw on init");
-                return Task.CompletedTask;
+                return;
             }
         }
 
