@@ -41,6 +41,22 @@ namespace CalsaTra.Domain.Tests
             Assert.Equal("True/False", Last());
         }
 
+        [Fact]
+        public async Task Settings_without_a_lan_access_section_leave_lan_access_not_enforced()
+        {
+            var events = Broker.Create();
+            var userRepository = new UserSettingsAndCacheRepository(new MemoryRepository(), new NullLog());
+            userRepository.SetUser("user-1");
+            var setting = new Settings.LanAccess.LanAccessSetting(events, userRepository, new NullLog());
+            events.Subscribe(setting);
+            var changes = new Recorder<Settings.LanAccess.LanAccessSettingChangedEvent>(events);
+
+            await events.Publish(KillSwitch(isEnforced: true, enabled: true));
+            await setting.Overwrite(true);
+
+            Assert.Equal("True/False", $"{changes.Got.Last().NewValue.Value}/{changes.Got.Last().IsForced}");
+        }
+
         /// <summary>
         /// Each step is "on"/"off" (an always-on change from storage), "ON"/"OFF" (from an online
         /// fetch) or "is-off" (the service reports always-on currently off).

@@ -34,13 +34,13 @@ namespace CalsaTra.Domain.Settings.LanAccess
         protected override bool IsForcedFromRemoteSettingsEvent(
             UserCentralizedSettingsChangedEvent e)
         {
-            // Reads LanAccess with no null check, so a missing section throws.
-            return e.UserCentralizedSettings.LanAccess.IsEnforced;
+            // A missing LanAccess section means the setting is not enforced.
+            return e.UserCentralizedSettings.LanAccess?.IsEnforced ?? false;
         }
 
         protected override Task<bool> GetForcedValue(UserCentralizedSettingsChangedEvent e)
         {
-            return Task.FromResult(e.UserCentralizedSettings.LanAccess.Enabled);
+            return Task.FromResult(e.UserCentralizedSettings.LanAccess?.Enabled ?? false);
         }
     }
 }

@@ -41,8 +41,8 @@ namespace CalsaTra.Domain.Settings.ThreatProtection
 
         protected override Task<bool> GetForcedValue(Domain.User.Events.UserCentralizedSettingsChangedEvent e)
         {
-            // Reads DownloadProtection with no null check, so a missing section throws.
-            return Task.FromResult(e.UserCentralizedSettings.DownloadProtection.Enabled);
+            // A missing DownloadProtection section means the protection is off.
+            return Task.FromResult(e.UserCentralizedSettings.DownloadProtection?.Enabled ?? false);
         }
     }
 }
