@@ -21,18 +21,16 @@ namespace CalsaTra.Domain.Settings
             _log = log;
         }
 
-        public virtual Task Handle(UserRepositoryReadyEvent a)
+        public virtual async Task Handle(UserRepositoryReadyEvent a)
         {
-            // Only exceptions thrown synchronously are caught here; a cancellation inside the
-            // returned task still reaches the caller.
+            // The initialisation is awaited, so a cancellation inside it is caught here as well.
             try
             {
-                return InitFromRepository();
+                await InitFromRepository();
             }
             catch (DomainOperationCanceledException)
             {
                 _log.Warn("ConvertToExternal was canceled. Suppressing exception to not throw from event");
-                return Task.CompletedTask;
             }
         }
     }
