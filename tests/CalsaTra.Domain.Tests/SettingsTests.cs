@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CalsaTra.Domain.AlwaysOnVpn;
@@ -7,7 +8,11 @@ using CalsaTra.Domain.Repository;
 using CalsaTra.Domain.Settings.AlwaysOnVpn;
 using CalsaTra.Domain.Settings.AppStartAutoConnect;
 using CalsaTra.Domain.Settings.KillSwitch;
+using CalsaTra.Domain.Settings.Protocol;
 using CalsaTra.Domain.User.Events;
+using CalsaTra.Domain.Vpn.Models;
+using CalsaTra.Domain.VpnStatus;
+using DalnoTro.Utils;
 
 namespace CalsaTra.Domain.Tests
 {
@@ -85,6 +90,34 @@ namespace CalsaTra.Domain.Tests
             }
 
             Assert.Equal(connects, connection.Ensured);
+        }
+
+        private class ConnectedTo : ICurrentConnection, Vpn.IVpn
+        {
+            public readonly List<string> Connects = new();
+            public bool IsActive => true;
+            public ConnectionAttemptInfo ActiveInfo => null;
+            public Option<Gateway> ActiveGateway { get; init; }
+            public Task Connect(string gatewayId) { Connects.Add(gatewayId); return Task.CompletedTask; }
+            public Task Disconnect() => Task.CompletedTask;
+        }
+
+        [Fact]
+        public async Task Picking_a_specific_protocol_while_connected_reconnects_to_the_same_gateway()
+        {
+            var userRepository = new UserSettingsAndCacheRepository(new MemoryRepository(), new NullLog());
+            userRepository.SetUser("user-1");
+            var connection = new ConnectedTo
+            {
+                ActiveGateway = new Gateway { Identifier = "de", Name = "de", Servers = new[] { new Server { Technology = VpnTechnology.OpenTcp } } }
+            };
+            var setting = new VpnProtocolSetting(Broker.Create(), userRepository, new NullLog(), new Analytics.LoggingAnalytics(new NullLog()),
+                connection, connection, new InlineMainThread());
+
+            var conflict = setting.GetConflict(VpnProtocolSettingSelection.OpenVpnTcp);
+            await setting.SetVpnProtocol(VpnProtocolSettingSelection.OpenVpnTcp, conflict);
+
+            Assert.Equal(new[] { "de" }, connection.Connects);
         }
     }
 }

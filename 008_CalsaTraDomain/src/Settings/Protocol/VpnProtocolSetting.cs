@@ -69,10 +69,9 @@ namespace CalsaTra.Domain.Settings.Protocol
         {
             await Overwrite(newVpnProtocolSetting, isForcedLocally);
 
-            // Only a change to Auto is followed here by reconnecting to the same gateway; the
+            // A change while connected is followed here by reconnecting to the same gateway; the
             // connect call is posted to the main thread.
-            if (newVpnProtocolSetting == VpnProtocolSettingSelection.Auto
-                && protocolChangeConflict == ProtocolChangeConflict.CurrentlyConnected)
+            if (protocolChangeConflict == ProtocolChangeConflict.CurrentlyConnected)
             {
                 var reconnectGateway = _currentConnection.ActiveGateway.Value;
 
