@@ -38,13 +38,13 @@ namespace CalsaTra.Domain.Settings.SmartAccess
             if (string.IsNullOrEmpty(newValue))
             {
                 await _smartAccessApi.DeleteSmartAccessDnsName(_deviceId.Get());
-                await Overwrite(new SmartAccessInfo());
+                await Overwrite(new SmartAccessInfo(), isForcedLocally);
             }
             else
             {
                 var setSmartAccessDnsName = await _smartAccessApi.SetSmartAccessDnsName(_deviceId.Get(), newValue);
                 // The value the API returns is stored, not the raw input.
-                await Overwrite(setSmartAccessDnsName);
+                await Overwrite(setSmartAccessDnsName, isForcedLocally);
             }
         }
 
