@@ -174,5 +174,23 @@ namespace CalsaTra.Domain.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, _api.SecretSent);
             Assert.Single(_loggedIn.Got);
         }
+
+        [Fact]
+        public async Task A_second_onboarding_without_logout_in_between_completes()
+        {
+            var repository = new MemoryRepository();
+            var userRepository = new UserSettingsAndCacheRepository(repository, new NullLog());
+            userRepository.SetUser("user-1");
+            var flow = new OnboardingFlow(_events, userRepository, new AppContextRepository(repository));
+            await flow.Handle(new UserRepositoryReadyEvent(true));
+            await flow.Handle(new UserInfoShowTosChangedEvent(false));
+            await flow.Handle(new FeatureFlags.FeatureFlagsChangedEvent(new Common.Domain.FeatureFlags.FeatureFlag[0], true));
+            Assert.True(await flow.Agree());
+
+            var again = flow.Agree();
+
+            Assert.True(again.IsCompleted);
+            Assert.True(await again);
+        }
     }
 }

@@ -62,8 +62,7 @@ namespace CalsaTra.Domain.User
             _isBusy = true;
             try
             {
-                // Cancels any earlier run's waits and arms cancellation so logout interrupts this
-                // run.
+                // Arms cancellation so logout interrupts this run.
                 RecreateOnboardingCts();
 
                 // Terms are asked only when the stored state shows no agreement and user info
@@ -113,7 +112,7 @@ namespace CalsaTra.Domain.User
 
         private void RecreateOnboardingCts()
         {
-            _cancelOnboardingCts?.Cancel();
+            _cancelOnboardingCts?.Dispose();
             _cancelOnboardingCts = new CancellationTokenSource();
             // Cancelling runs InterruptOnboarding, which cancels every pending wait so Agree ends
             // with a cancellation.
