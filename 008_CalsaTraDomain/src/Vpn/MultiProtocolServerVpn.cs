@@ -78,7 +78,7 @@ namespace CalsaTra.Domain.Vpn
             // callers share the same waiter.
             if (!_serviceCredentials.HasValue)
             {
-                if (_waitingForServiceCredentials == null)
+                if (_waitingForServiceCredentials == null || _waitingForServiceCredentials.Task.IsCompleted)
                 {
                     _waitingForServiceCredentials = new TaskCompletionSource<Void>();
                 }
@@ -86,8 +86,8 @@ namespace CalsaTra.Domain.Vpn
                 await _waitingForServiceCredentials.Task;
             }
             
-            // The waiter is never replaced once completed, so a later Connect without credentials
-            // does not wait and ends up here.
+            // Credentials may have been reset again by the time the waiter resumes, which ends up
+            // here.
             if (!_serviceCredentials.HasValue)
             {
                 throw new InvalidOperationException(
