@@ -39,7 +39,7 @@ namespace CalsaTra.Domain.Vpn
                         {
                             _log.Error(null,
                                 new ApplicationException(
-                                    $"Connected with not preferred protocol ({e.ConnectionInfo.Value.VpnProtocol} instead of {_preferredProtocol.Value}) for {e.ConnectionInfo.Value.GatewayId}"));
+                                    $"Connected with not preferred protocol ({e.ConnectionInfo.Value.VpnProtocol} instead of {(_preferredProtocol.HasValue ? _preferredProtocol.Value.ToString() : "unknown")}) for {e.ConnectionInfo.Value.GatewayId}"));
                         }
                     }
                 }
