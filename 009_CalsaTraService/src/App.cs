@@ -66,9 +66,9 @@ namespace CalsaTra.Service
             // Shutdown actions run first and concurrently, while lifecycle components are still
             // running.
             await Task.WhenAll(_actOnShutDown.Select(x => x.Act()));
-            // StopAsync tasks are started but not awaited, so Stop may return before components
-            // finish stopping.
-            _requireManageLifecycle.Apply(ml => ml.StopAsync(CancellationToken.None));
+            // StopAsync tasks run concurrently and are awaited, so Stop returns once all components
+            // have finished stopping.
+            await Task.WhenAll(_requireManageLifecycle.Select(ml => ml.StopAsync(CancellationToken.None)));
         }
     }
 }
