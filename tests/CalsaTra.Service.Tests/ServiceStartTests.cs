@@ -22,6 +22,7 @@ using BrareVan.Communication.Pipes.Client;
 using BrareVan.Communication.Pipes.Encryption;
 using BrareVan.Communication.Pipes.PubSub;
 using Microsoft.Extensions.Logging.Abstractions;
+using NSubstitute;
 
 namespace CalsaTra.Service.Tests
 {
@@ -104,6 +105,22 @@ namespace CalsaTra.Service.Tests
         public async Task OsUsersLoginTellsWhenTheFirstUserLogsIn()
         {
             using var service = new ServiceContainer();
+            var osUsersLogin = service.Container.Resolve<IOsUsersLogin>();
+            var firstUserLoggedIn = false;
+            osUsersLogin.FirstUserLoggedIn += (_, _) => firstUserLoggedIn = true;
+
+            await service.Container.Resolve<IEnumerable<IManagedLifecycle>>().Single(l => l is IMainThread).StartAsync(default);
+            await osUsersLogin.Init();
+
+            Assert.True(firstUserLoggedIn);
+        }
+
+        [Fact]
+        public async Task OsUsersLoginTellsWhenTwoUsersAreLoggedInAtStart()
+        {
+            var sessions = Substitute.For<OsUsersLogin.ILoggedInSessions>();
+            sessions.Get().Returns(new Dictionary<string, bool> { ["PC\\ann"] = true, ["PC\\bob"] = true });
+            using var service = new ServiceContainer(b => b.RegisterInstance(sessions).As<OsUsersLogin.ILoggedInSessions>());
             var osUsersLogin = service.Container.Resolve<IOsUsersLogin>();
             var firstUserLoggedIn = false;
             osUsersLogin.FirstUserLoggedIn += (_, _) => firstUserLoggedIn = true;

@@ -110,6 +110,7 @@ namespace CalsaTra.Service.Domain.OsUsers
                     break;
 
                 default:
+                    if (oldCount == 0) FirstUserLoggedIn?.Invoke(this, EventArgs.Empty);
                     InvokeIfNew(firstNewUsername);
                     break;
             }
