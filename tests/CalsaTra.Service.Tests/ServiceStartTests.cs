@@ -130,5 +130,27 @@ namespace CalsaTra.Service.Tests
 
             Assert.True(firstUserLoggedIn);
         }
+
+        [Fact]
+        public async Task ADayOfThreatProtectStatisticsMarkedReportedIsNotReportedAgain()
+        {
+            var scans = Substitute.For<Domain.ThreatProtection.ThreatProtectReporting.IThreatProtectAdapter>();
+            using var service = new ServiceContainer(b => b.RegisterInstance(scans).As<Domain.ThreatProtection.ThreatProtectReporting.IThreatProtectAdapter>());
+            var statistics = service.Container.Resolve<CalsaTra.Domain.ThreatProtection.ThreatProtectDailyStatisticsReporting.IThreatProtectDailyStatisticsFetchingAdapter>();
+            await ((IInitAsync)statistics).Init();
+            var download = new Domain.ThreatProtection.Models.DownloadInfo { Id = "e1", ScanEndedAt = DateTimeOffset.UtcNow, FileScans = new Domain.ThreatProtection.Models.FileScanDetails[0] };
+            scans.FileScanned += Raise.Event<EventHandler<(Domain.ThreatProtection.Models.DownloadInfo, bool)>>(scans, (download, false));
+            var unreported = await statistics.GetUnreportedDailyStatistics();
+            for (var i = 0; unreported.Count == 0 && i < 100; i++)
+            {
+                await Task.Delay(50);
+                unreported = await statistics.GetUnreportedDailyStatistics();
+            }
+
+            await statistics.MarkAsReportedDailyStatistics(unreported.ToDictionary(d => d.Key, d => d.Value.RecordVersion));
+
+            Assert.Single(unreported);
+            Assert.Empty(await statistics.GetUnreportedDailyStatistics());
+        }
     }
 }

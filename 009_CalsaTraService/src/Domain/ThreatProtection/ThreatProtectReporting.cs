@@ -67,14 +67,19 @@ namespace CalsaTra.Service.Domain.ThreatProtection
 
             _initFinished = new TaskCompletionSource<bool>();
 
-            _unreportedMalwareEvents = await _repository.Get<string, DownloadInfo>();
-            _unreportedDailyStatistics = await _repository
-                .Get<DateTimeOffset, DailyStatistics>(s => s.LastReportedEventId != s.LastUpdatedFromEventId);
-
-            // Completing and then clearing the source releases any waiters, and later
-            // EnsureInitFinished calls skip the wait.
-            _initFinished.SetResult(true);
-            _initFinished = null;
+            try
+            {
+                _unreportedMalwareEvents = await _repository.Get<string, DownloadInfo>();
+                _unreportedDailyStatistics = await _repository
+                    .Get<DateTimeOffset, DailyStatistics>(s => s.LastReportedEventId != s.LastUpdatedFromEventId);
+            }
+            finally
+            {
+                // Completing and then clearing the source releases any waiters, and later
+                // EnsureInitFinished calls skip the wait.
+                _initFinished.SetResult(true);
+                _initFinished = null;
+            }
 
             // Stored events with no malware scan are dropped at startup, so only real findings
             // stay unreported.
@@ -274,7 +279,7 @@ namespace CalsaTra.Service.Domain.ThreatProtection
                 ds.ScanStatusCounts,
                 ds.Downloads,
                 ds.MalwareDownloads,
-                ds.LastReportedEventId);
+                ds.LastUpdatedFromEventId);
 
         private Dictionary<string, CalsaTraDownloadInfo> Map(Dictionary<string, DownloadInfo> source) => source
             .ToDictionary(
