@@ -152,5 +152,24 @@ namespace CalsaTra.Service.Tests
             Assert.Single(unreported);
             Assert.Empty(await statistics.GetUnreportedDailyStatistics());
         }
+
+        [Fact]
+        public async Task UpdatesStopWhenTheOrgTurnsThemOffAfterARestart()
+        {
+            var repository = new Domain.Repository.RepositoryWithDefaultKey(new MemoryRepository(), new NullLog());
+            await repository.Overwrite<Domain.Update.Models.OrgUpdateSettings>(new Domain.Update.Models.OrgUpdateSettings { IsUpdateEnabled = true });
+            var adapter = Substitute.For<Domain.Update.Updates.IUpdateAdapter>();
+            var updates = new Domain.Update.Updates(repository, adapter, new ManualTimer(), new ManualTimer(), new NullLog(), new Version(1, 0), new Clock(),
+                new Domain.Update.Updates.Options(TimeSpan.FromMinutes(10), TimeSpan.Zero, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), TimeSpan.FromHours(4),
+                    TimeSpan.FromMinutes(2), TimeSpan.FromMinutes(30), TimeSpan.FromMinutes(3), 1.5, new Domain.Update.Models.CertificateInfo("t", "n", "o"),
+                    Domain.Update.Models.UpdateChannel.Default, TimeSpan.FromHours(6), TimeSpan.FromSeconds(2)));
+            await updates.Init();
+
+            await updates.Handle(new CalsaTra.Domain.User.Events.UserCentralizedSettingsChangedEvent(
+                new CalsaTra.Domain.Api.Models.UserCentralizedSettings { AutoUpdates = new CalsaTra.Domain.Api.Models.BoolSetting() }, true));
+
+            adapter.Received().StopChecking();
+            Assert.False((await repository.Get<Domain.Update.Models.OrgUpdateSettings>()).Value.IsUpdateEnabled);
+        }
     }
 }

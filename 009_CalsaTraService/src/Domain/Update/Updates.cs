@@ -184,6 +184,8 @@ namespace CalsaTra.Service.Domain.Update
 
             var settingsOption = await _repository.Get<OrgUpdateSettings>();
             _settings = settingsOption.IfNull(new OrgUpdateSettings());
+            _autoUpdatesEnabled = _settings.IsUpdateEnabled;
+            _forceAutoUpdates = _settings.IsForcedAfterMaxTimeout;
             
             await _repository.Modify((Option<UpdateInfo> oldValue) =>
             {
