@@ -92,7 +92,7 @@ namespace CalsaTra.Service.Infra.OsMessageBox
         {
             private const uint MB_OK = 0x0;
             
-            [DllImport("wtsapi32.dll", SetLastError = true)]
+            [DllImport("wtsapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
             static extern bool WTSSendMessage(
                 IntPtr hServer, [MarshalAs(UnmanagedType.U4)] UInt32 sessionId, String? pTitle, [MarshalAs(UnmanagedType.U4)] UInt32 titleLength,
                 String? pMessage, [MarshalAs(UnmanagedType.U4)] UInt32 messageLength, [MarshalAs(UnmanagedType.U4)] UInt32 style, [MarshalAs(UnmanagedType.U4)] UInt32 timeout,
@@ -100,10 +100,10 @@ namespace CalsaTra.Service.Infra.OsMessageBox
 
             public static void ShowMessageInOsUserSession(uint sessionId, string title, string msg)
             {
-                // The lengths are character counts of UTF-16 strings. A zero timeout with bWait
-                // set blocks until the user answers.
-                WTSSendMessage(IntPtr.Zero, sessionId, title, (uint)title.Length, msg,
-                    (uint)msg.Length, MB_OK, 0, out var response, true);
+                // The lengths are in bytes of the UTF-16 strings. A zero timeout with bWait set
+                // blocks until the user answers.
+                WTSSendMessage(IntPtr.Zero, sessionId, title, (uint)(title.Length * sizeof(char)), msg,
+                    (uint)(msg.Length * sizeof(char)), MB_OK, 0, out var response, true);
             }
         }
     }
