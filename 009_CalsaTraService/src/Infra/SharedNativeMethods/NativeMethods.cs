@@ -104,14 +104,14 @@ namespace CalsaTra.Service.Infra.SharedNativeMethods
             }
         }
 
-        private static int QuerySessionInformationInt32(uint sessionId, WtsInfoClass infoClass)
+        private static int QuerySessionInformationInt16(uint sessionId, WtsInfoClass infoClass)
         {
             var pBuffer = IntPtr.Zero;
             try
             {
                 ThrowIfFailed(() => WTSQuerySessionInformationW(IntPtr.Zero, sessionId, infoClass, out pBuffer, out _));
-                // For the protocol-type class, the buffer holds an integer read as 32 bits.
-                return Marshal.ReadInt32(pBuffer);
+                // For the protocol-type class, the buffer holds a 16-bit integer.
+                return Marshal.ReadInt16(pBuffer);
             }
             finally
             {
@@ -124,7 +124,7 @@ namespace CalsaTra.Service.Infra.SharedNativeMethods
 
         private static WtsProtocolType GetProtocolType(uint sessionId)
         {
-            var result = QuerySessionInformationInt32(sessionId, WtsInfoClass.WTSClientProtocolType);
+            var result = QuerySessionInformationInt16(sessionId, WtsInfoClass.WTSClientProtocolType);
             return result switch
             {
                 ClientProtocol.Console => WtsProtocolType.Console,
