@@ -57,7 +57,7 @@ namespace CalsaTra.Service.Infra.Timers
         {
             // Callbacks run on the main thread; _func is read when the callback runs, so a
             // callback queued before Stop sees null and does nothing.
-            _mainThread.InvokeAsync<object>(() => _func?.Invoke()).ContinueWith(t =>
+            _mainThread.InvokeAsync<Task>(() => _func?.Invoke() ?? Task.CompletedTask).Unwrap().ContinueWith(t =>
             {
                 // Exceptions are logged and marked handled so a faulted task never surfaces as
                 // unobserved.
