@@ -9,7 +9,7 @@ namespace CalsaTra.Service.Infra.Timers
     /// Raises Resumed when a one-second tick arrives much later than scheduled, as happens when the
     /// process was suspended, for example while the machine slept.
     /// </summary>
-    public class TimerBasedProccessSleepWatcher : Timer.IProccessSleepWatcher
+    public class TimerBasedProccessSleepWatcher : Timer.IProcessSleepWatcher
     {
         private readonly IDateTime _dateTime;
         private readonly TimeSpan _thresholdToConsiderResumed;
