@@ -86,7 +86,7 @@ namespace CalsaTra.Service.Update
 
                 if (!updateInfoFlare.UpdateDownloaded)
                 {
-                    updateInfoFlare = await _flareUpdater.DownloadUpdateAsync(Map(certificateOriginal), currentAppVersion, updateChannelFlare);
+                    updateInfoFlare = await _flareUpdater.DownloadUpdateAsync(certificateOriginal != null ? Map(certificateOriginal) : null, currentAppVersion, updateChannelFlare);
                 }
 
                 // Start or Stop may have been called while awaiting; a result for stale parameters
