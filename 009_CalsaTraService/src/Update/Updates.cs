@@ -412,7 +412,7 @@ public class Updates : IUpdates, IInitAsync
 
                 // The wait grows geometrically and is capped. For example, with 1 min, rate 2 and
                 // cap 10 min, the waits are 1, 2, 4, 8, 10, 10 minutes.
-                await Task.Delay(TimeSpan.FromTicks((long)(_options.UpdateAttemptTimeout.Ticks * Math.Pow(_options.UpdateAttemptTimeoutsGrowthRate, i))).Min(_options.MaxUpdateAttemptTimeout));
+                await Task.Delay(TimeSpan.FromTicks((long)Math.Min(_options.UpdateAttemptTimeout.Ticks * Math.Pow(_options.UpdateAttemptTimeoutsGrowthRate, i), _options.MaxUpdateAttemptTimeout.Ticks)));
 
                 _log.Warn("The service wasn't stopped by the installation");
 
