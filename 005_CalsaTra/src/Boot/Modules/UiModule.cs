@@ -327,7 +327,7 @@ namespace CalsaTra.Boot.Modules
             builder.RegisterType<VpnStateNotifyEventMapper>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
-            builder.RegisterType<NotAcknowledgedForceableSettingsChangedEvenMapper>()
+            builder.RegisterType<NotAcknowledgedForceableSettingsChangedEventMapper>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
             builder.RegisterType<GatewaysChangedEventMapper>()

@@ -10,10 +10,10 @@ namespace CalsaTra.Infra.Settings.ServiceEventsMappers
     /// <summary>
     /// Turns the service's list of unacknowledged forced changes into the app-side domain event.
     /// </summary>
-    public class NotAcknowledgedForceableSettingsChangedEvenMapper
+    public class NotAcknowledgedForceableSettingsChangedEventMapper
         : EventMapperBase<NotAcknowledgedForceableSettingsChangedEvent, Domain2.Settings.Acknowledgement.NotAcknowledgedForceableSettingsChangedEvent>
     {
-        public NotAcknowledgedForceableSettingsChangedEvenMapper(IEvents events, IMessagingServer serviceEvents) : base(events, serviceEvents)
+        public NotAcknowledgedForceableSettingsChangedEventMapper(IEvents events, IMessagingServer serviceEvents) : base(events, serviceEvents)
         {
         }
 
