@@ -27,7 +27,7 @@ namespace CalsaTra.Infrastructure.Api.Handlers
         /// Keyed by full URI, so query strings count separately. Plain Dictionary and List, guarded
         /// by locking on this dictionary so concurrent calls through one instance are safe.
         /// </summary>
-        private readonly Dictionary<Uri, List<RequestInfo>> _dic = new Dictionary<Uri, List<RequestInfo>>();
+        private readonly Dictionary<Uri, List<RequestInfo>> _requestHistoryByUri = new Dictionary<Uri, List<RequestInfo>>();
 
         public RequestLimitingHandler(IDateTime dateTime, ILog log)
         {
@@ -60,11 +60,11 @@ namespace CalsaTra.Infrastructure.Api.Handlers
 
         private (int, RequestInfo) AdjustRequestHistory(Uri uri)
         {
-            lock (_dic)
+            lock (_requestHistoryByUri)
             {
-                if (!_dic.TryGetValue(uri, out var requestInfos))
+                if (!_requestHistoryByUri.TryGetValue(uri, out var requestInfos))
                 {
-                    _dic.Add(uri, requestInfos = new List<RequestInfo>());
+                    _requestHistoryByUri.Add(uri, requestInfos = new List<RequestInfo>());
                 }
 
                 // Minutes are truncated, so an entry is dropped only once it is at least 61 whole
