@@ -57,7 +57,7 @@ namespace CalsaTra.Authentication
             MultipleLoginViewModel multipleLoginViewModel,
             IEnumerable<B2BSingleAuthenticationTypeScreen> authenticationMethodsViewModels,
             IEnumerable<B2BMfaScreen> mfaViewModels,
-            ILoginFlow loginFLow,
+            ILoginFlow loginFlow,
             IAlwaysOnVpnTemporaryOffStateWidgetViewModel alwaysOnVpnTemporaryOffState,
             IShutdown shutdown,
             IDialogs dialogs,
@@ -65,7 +65,7 @@ namespace CalsaTra.Authentication
             ILog log)
             : base(events, log)
         {
-            _loginFlow = loginFLow;
+            _loginFlow = loginFlow;
             AovTemporaryOffState = alwaysOnVpnTemporaryOffState;
             _shutdown = shutdown;
             _dialogs = dialogs;

@@ -12,8 +12,8 @@ namespace CalsaTra.Infrastructure.KillSwitch
     /// </summary>
     public class KillSwitchService : ServiceChannelOneWay<ServiceContracts.KillSwitch.IKillSwitchService>, KillSwitch.IKillSwitchAdapter
     {
-        public KillSwitchService(IEvents events, ILog log, IInprocChannelFactory chanelFactory, ISharedDelayQueue sharedDelayQueue)
-            : base(events, log, chanelFactory, "CalsaTra/KillSwitchService", sharedDelayQueue)
+        public KillSwitchService(IEvents events, ILog log, IInprocChannelFactory channelFactory, ISharedDelayQueue sharedDelayQueue)
+            : base(events, log, channelFactory, "CalsaTra/KillSwitchService", sharedDelayQueue)
         {
         }
 

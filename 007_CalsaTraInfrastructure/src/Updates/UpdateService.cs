@@ -16,8 +16,8 @@ namespace CalsaTra.Infrastructure.Updates
     [CallbackBehavior(UseSynchronizationContext = false)]
     public class UpdateService : ServiceChannelWithCallback<IUpdateService>, IUpdateEventsCallback, Domain.Updates.IUpdateService
     {
-        public UpdateService(IEvents events, ILog log, IInprocChannelFactory chanelFactory, ISharedDelayQueue sharedDelayQueue)
-            : base(events, log, chanelFactory, "CalsaTra/UpdateService", sharedDelayQueue)
+        public UpdateService(IEvents events, ILog log, IInprocChannelFactory channelFactory, ISharedDelayQueue sharedDelayQueue)
+            : base(events, log, channelFactory, "CalsaTra/UpdateService", sharedDelayQueue)
         {
         }
 

@@ -24,9 +24,9 @@ namespace CalsaTra.Infrastructure.Updates
         public WcfUpdatesAdapter(
             IEvents events,
             ILog log,
-            IInprocChannelFactory chanelFactory,
+            IInprocChannelFactory channelFactory,
             ServiceChannel_SharedDelayQueue sharedDelayQueue
-        ) : base(events, log, chanelFactory, "CalsaTra/UpdateService", sharedDelayQueue)
+        ) : base(events, log, channelFactory, "CalsaTra/UpdateService", sharedDelayQueue)
         {
         }
 

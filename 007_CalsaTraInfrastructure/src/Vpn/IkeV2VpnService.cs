@@ -24,8 +24,8 @@ namespace CalsaTra.Infrastructure.Vpn
         public event EventHandler<(IkeV2Error error, string lastInitiatorWindowsUsername)> ErrorOccurred;
         public event EventHandler<(VpnConnection State, string lastInitiatorWindowsUsername)> StateChanged;
 
-        public IkeV2VpnService(IEvents events, ILog log, IInprocChannelFactory chanelFactory,
-            ServiceChannelBase.ISharedDelayQueue sharedDelayQueue) : base(events, log, chanelFactory, "CalsaTra/IkeV2VpnService", sharedDelayQueue)
+        public IkeV2VpnService(IEvents events, ILog log, IInprocChannelFactory channelFactory,
+            ServiceChannelBase.ISharedDelayQueue sharedDelayQueue) : base(events, log, channelFactory, "CalsaTra/IkeV2VpnService", sharedDelayQueue)
         {
         }
 

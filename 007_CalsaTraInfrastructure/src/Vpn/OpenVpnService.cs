@@ -18,12 +18,12 @@ namespace CalsaTra.Infrastructure.Vpn;
 public class OpenVpnService(
     IEvents events,
     ILog log,
-    IInprocChannelFactory chanelFactory,
+    IInprocChannelFactory channelFactory,
     ServiceChannelBase.ISharedDelayQueue sharedDelayQueue)
     : ServiceChannelWithCallback<IOpenVpnService>(
             events,
             log,
-            chanelFactory,
+            channelFactory,
             "CalsaTra/OpenVpnService",
             sharedDelayQueue),
         IOpenVpnEventsCallback

@@ -70,10 +70,10 @@ namespace CalsaTra.Infra.ServiceCommunication
 
         /// <summary>
         /// Turns pipe-level exceptions into domain exceptions, cancellations or
-        /// OperationFailedException. onUnkownError receives true when the service pipe still looks
+        /// OperationFailedException. onUnknownError receives true when the service pipe still looks
         /// reachable.
         /// </summary>
-        private async Task<R> Send<T, R>(Func<T, Task<R>> func, T message, CancellationToken ct, Action<bool>? onUnkownError = null) where T : IAppMessage
+        private async Task<R> Send<T, R>(Func<T, Task<R>> func, T message, CancellationToken ct, Action<bool>? onUnknownError = null) where T : IAppMessage
         {
             try
             {
@@ -100,7 +100,7 @@ namespace CalsaTra.Infra.ServiceCommunication
                 else
                 {
                     _log.Error(Msg(), ex);
-                    onUnkownError?.Invoke(true);
+                    onUnknownError?.Invoke(true);
                 }
                 
                 throw new OperationFailedException(Msg(), ex);
@@ -116,7 +116,7 @@ namespace CalsaTra.Infra.ServiceCommunication
             catch (Exception ex)
             {
                 _log.Error(Msg(), ex);
-                onUnkownError?.Invoke(true);
+                onUnknownError?.Invoke(true);
                 
                 throw new OperationFailedException(Msg(), ex);
             }

@@ -39,11 +39,11 @@ namespace CalsaTra.Service.Domain.SplitTunneling
             OnConnecting(sender, (ConnectionAttemptInfo)e.Server);
         }
 
-        private void OnConnecting(object sender, ConnectionAttemptInfo connectionAtempt)
+        private void OnConnecting(object sender, ConnectionAttemptInfo connectionAttempt)
         {
             // Without split-tunnel routes the unblock is released, so a reconnection without them
             // leaves the firewall fully blocking.
-            if (connectionAtempt.SplitTunnelRoutesThroughVpn.Any())
+            if (connectionAttempt.SplitTunnelRoutesThroughVpn.Any())
             {
                 _firewallTemporaryOff.TemporaryUnblockNonVpnTraffic(sender);
             }
