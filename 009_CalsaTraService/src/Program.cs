@@ -28,7 +28,7 @@ namespace CalsaTra.Service
         private static ILog _log;
         private static App _app;
 
-        public static void Main(string[] a)
+        public static void Main(string[] args)
         {
             if (!OperatingSystem.IsWindows())
             {

@@ -12,11 +12,11 @@ public class HardcodetTaskbarIconOsNotificationsAdapter : OsNotifications.IOsNot
     /// The tray icon is taken from this view model's view, so balloons share the tray icon's
     /// lifetime.
     /// </summary>
-    private readonly TrayIcon.TrayIconViewModel _tivm;
+    private readonly TrayIcon.TrayIconViewModel _trayIconViewModel;
 
-    public HardcodetTaskbarIconOsNotificationsAdapter(TrayIcon.TrayIconViewModel tivm)
+    public HardcodetTaskbarIconOsNotificationsAdapter(TrayIcon.TrayIconViewModel trayIconViewModel)
     {
-        _tivm = tivm;
+        _trayIconViewModel = trayIconViewModel;
     }
 
     public void Show(string title, string message, Icon customIcon)
@@ -28,12 +28,12 @@ public class HardcodetTaskbarIconOsNotificationsAdapter : OsNotifications.IOsNot
     private TaskbarIcon GetTaskBarIcon()
     {
         // If cache is empty for particular view - create in our new instance and map it in cache!
-        object view = _tivm.GetView();
+        object view = _trayIconViewModel.GetView();
         // A view model that has no view yet gets one created and bound here; the cast throws if
         // the located view is not a TaskbarIcon.
-        TaskbarIcon? tbi = (TaskbarIcon?)view ?? (TaskbarIcon)CreateAndBindView(_tivm);
+        TaskbarIcon? taskbarIcon = (TaskbarIcon?)view ?? (TaskbarIcon)CreateAndBindView(_trayIconViewModel);
 
-        return tbi;
+        return taskbarIcon;
     }
 
 

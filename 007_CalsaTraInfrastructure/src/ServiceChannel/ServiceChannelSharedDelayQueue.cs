@@ -25,7 +25,7 @@ namespace CalsaTra.Infrastructure.ServiceChannel
         private readonly ILog _log;
         private readonly Options _options;
 
-        private readonly Channel<TaskCompletionSource<object?>> _ch = Channel.CreateUnbounded<TaskCompletionSource<object?>>();
+        private readonly Channel<TaskCompletionSource<object?>> _waiters = Channel.CreateUnbounded<TaskCompletionSource<object?>>();
 
         public ServiceChannelSharedDelayQueue(ILog log, Options options)
         {
@@ -39,7 +39,7 @@ namespace CalsaTra.Infrastructure.ServiceChannel
         public async Task Delay()
         {
             var tcs = new TaskCompletionSource<object?>();
-            if (_ch.Writer.TryWrite(tcs))
+            if (_waiters.Writer.TryWrite(tcs))
             {
                 await tcs.Task;
             }
@@ -58,7 +58,7 @@ namespace CalsaTra.Infrastructure.ServiceChannel
         /// </summary>
         public void ContinueAll()
         {
-            while (_ch.Reader.TryRead(out var tcs))
+            while (_waiters.Reader.TryRead(out var tcs))
             {
                 tcs.SetResult(null);
             }
@@ -68,7 +68,7 @@ namespace CalsaTra.Infrastructure.ServiceChannel
         {
             while (true)
             {
-                var tcs = await _ch.Reader.ReadAsync();
+                var tcs = await _waiters.Reader.ReadAsync();
                 tcs.SetResult(null);
                 // The first waiter goes through immediately. Each later one waits at least
                 // DelayPeriod after the previous release.

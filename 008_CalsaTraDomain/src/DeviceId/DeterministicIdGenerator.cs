@@ -16,14 +16,14 @@ namespace CalsaTra.Domain.DeviceId
             using (var sha = SHA256.Create()) {
                 // The source name is mixed in so the same material from two sources gives two
                 // different identifiers.
-                var h = sha.ComputeHash(Encoding.UTF8.GetBytes(source + "|" + material));
-                var b = new byte[16];
-                Array.Copy(h, b, b.Length);
+                var hash = sha.ComputeHash(Encoding.UTF8.GetBytes(source + "|" + material));
+                var guidBytes = new byte[16];
+                Array.Copy(hash, guidBytes, guidBytes.Length);
                 // Sets the version and variant bits so the result has the shape of a version 4
                 // UUID.
-                b[7] = (byte) ((b[7] & 0x0F) | 0x40);
-                b[8] = (byte) ((b[8] & 0x3F) | 0x80);
-                return new Guid(b);
+                guidBytes[7] = (byte) ((guidBytes[7] & 0x0F) | 0x40);
+                guidBytes[8] = (byte) ((guidBytes[8] & 0x3F) | 0x80);
+                return new Guid(guidBytes);
             }
         }
     }

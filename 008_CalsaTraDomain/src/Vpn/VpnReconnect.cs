@@ -119,8 +119,8 @@ namespace CalsaTra.Domain.Vpn
                         // attempt, unless the state was Disconnected or the attempt is unchanged.
                         // HasConnectionAttemptChangedFromLastEvent requires a non-null _lastState,
                         // so the dereference is covered.
-                        var e1 = _lastState;
-                        if ((e1 == null || e1.ConnectionState != VpnState.Disconnected) &&
+                        var lastState = _lastState;
+                        if ((lastState == null || lastState.ConnectionState != VpnState.Disconnected) &&
                             HasConnectionAttemptChangedFromLastEvent())
                         {
                             _lastState = updatedState = new VpnStateEventArgs(_lastState.ConnectionState, _vpnRetryQueue.Current.ConnectionAttempt, _lastState.InternalStateName);

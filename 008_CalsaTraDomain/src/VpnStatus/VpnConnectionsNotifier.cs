@@ -74,9 +74,9 @@ namespace CalsaTra.Domain.VpnStatus
             catch (AppMakingTooManyRequestsException)
             {
             }
-            catch (DomainException e2)
+            catch (DomainException domainException)
             {
-                _log.Error("SendConnectionInfo-> " + e2.Message + ".", e2);
+                _log.Error("SendConnectionInfo-> " + domainException.Message + ".", domainException);
             }
         }
 

@@ -25,7 +25,7 @@ namespace CalsaTra.Infra.ServiceCommunication
         private readonly ILog _log;
         private readonly Options _options;
 
-        private readonly Channel<TaskCompletionSource<object?>> _ch = Channel.CreateUnbounded<TaskCompletionSource<object?>>();
+        private readonly Channel<TaskCompletionSource<object?>> _waiters = Channel.CreateUnbounded<TaskCompletionSource<object?>>();
 
         public ServiceChannelSharedDelayQueue(ILog log, Options options)
         {
@@ -38,7 +38,7 @@ namespace CalsaTra.Infra.ServiceCommunication
         public async Task Delay()
         {
             var tcs = new TaskCompletionSource<object?>();
-            if (_ch.Writer.TryWrite(tcs))
+            if (_waiters.Writer.TryWrite(tcs))
             {
                 await tcs.Task;
             }
@@ -55,7 +55,7 @@ namespace CalsaTra.Infra.ServiceCommunication
         /// </summary>
         public void ContinueAll()
         {
-            while (_ch.Reader.TryRead(out var tcs))
+            while (_waiters.Reader.TryRead(out var tcs))
             {
                 tcs.SetResult(null);
             }
@@ -65,7 +65,7 @@ namespace CalsaTra.Infra.ServiceCommunication
         {
             while (true)
             {
-                var tcs = await _ch.Reader.ReadAsync();
+                var tcs = await _waiters.Reader.ReadAsync();
                 tcs.SetResult(null);
                 // Each later waiter waits at least DelayPeriod after the previous release.
                 await Task.Delay(_options.DelayPeriod);

@@ -46,7 +46,7 @@ namespace CalsaTra.Service.Infra.ThreatProtection
         private readonly TaskQueue _taskQueue = new TaskQueue();
         private readonly ILog _log;
         private PrineVan.PrineVan _sdk;
-        private FileProtection _fp;
+        private FileProtection _fileProtection;
         private bool _retryOnDriverInstallFail;
         private bool _isInitSuccessful;
 
@@ -117,9 +117,9 @@ namespace CalsaTra.Service.Infra.ThreatProtection
             try
             {
                 _log.Info("Disabling File Protection.");
-                _fp?.Stop();
-                _fp?.UninstallFileSystemDriver();
-                _fp?.Disable();
+                _fileProtection?.Stop();
+                _fileProtection?.UninstallFileSystemDriver();
+                _fileProtection?.Disable();
             }
             catch (Exception e)
             {
@@ -127,7 +127,7 @@ namespace CalsaTra.Service.Infra.ThreatProtection
             }
             finally
             {
-                _fp = null;
+                _fileProtection = null;
             }
         }
 
@@ -191,7 +191,7 @@ namespace CalsaTra.Service.Infra.ThreatProtection
 
         private void SetupFileProtection(ThreatProtectConfig config)
         {
-            if (_fp == null)
+            if (_fileProtection == null)
             {
                 // This allows exactly one retry of the full enable sequence for a newly created
                 // file protection.
@@ -207,21 +207,21 @@ namespace CalsaTra.Service.Infra.ThreatProtection
         {
             try
             {
-                _fp = _sdk.EnableFileProtection(
+                _fileProtection = _sdk.EnableFileProtection(
                     _options.QuarantineFolder,
                     _options.DriverName,
                     _options.DriverAltitude);
                 // The flag is cleared once the driver installs, so a later failure in this
                 // sequence does not retry and goes to full teardown.
-                _fp.InstallFileSystemDriver();
+                _fileProtection.InstallFileSystemDriver();
                 _retryOnDriverInstallFail = false;
-                _fp.OnMalwareDetected = OnMalwareDetected;
-                _fp.OnScanEnd = OnScanEnd;
-                _fp.Start();
-                _fp.AllowFileUpload(config.IsDeepScanEnabled);
-                SetMachineLearningEnabled(_fp, config.IsMachineLearningEnabled);
-                _fp.EnableScanner(Scanner.Hash, true);
-                _fp.EnableScanner(Scanner.Pdf, true);
+                _fileProtection.OnMalwareDetected = OnMalwareDetected;
+                _fileProtection.OnScanEnd = OnScanEnd;
+                _fileProtection.Start();
+                _fileProtection.AllowFileUpload(config.IsDeepScanEnabled);
+                SetMachineLearningEnabled(_fileProtection, config.IsMachineLearningEnabled);
+                _fileProtection.EnableScanner(Scanner.Hash, true);
+                _fileProtection.EnableScanner(Scanner.Pdf, true);
             }
             catch (Exception e)
             {
@@ -246,8 +246,8 @@ namespace CalsaTra.Service.Infra.ThreatProtection
         {
             try
             {
-                _fp.AllowFileUpload(config.IsDeepScanEnabled);                
-                SetMachineLearningEnabled(_fp, config.IsMachineLearningEnabled);
+                _fileProtection.AllowFileUpload(config.IsDeepScanEnabled);                
+                SetMachineLearningEnabled(_fileProtection, config.IsMachineLearningEnabled);
             }
             catch (Exception e)
             {
@@ -297,15 +297,15 @@ namespace CalsaTra.Service.Infra.ThreatProtection
                 (Map(info, list), list?.Any(x => x.Status is ScanStatus.Malware) == true));
         }
 
-        private static void SetMachineLearningEnabled(FileProtection fp, bool isMachineLearningEnabled)
+        private static void SetMachineLearningEnabled(FileProtection fileProtection, bool isMachineLearningEnabled)
         {
             if (isMachineLearningEnabled)
             {
-                fp.EnableMlModel();
+                fileProtection.EnableMlModel();
             }
             else
             {
-                fp.DisableMlModel();
+                fileProtection.DisableMlModel();
             }
         }
 
