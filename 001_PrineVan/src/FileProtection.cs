@@ -220,8 +220,7 @@ namespace PrineVan
         /// </summary>
         public Result Stop()
         {
-            Result result = PrineVanH.NgStopFileProtection();
-            return result;
+            return PrineVanH.NgStopFileProtection();
         }
 
         public void InstallFileSystemDriver()
@@ -238,8 +237,7 @@ namespace PrineVan
         /// </summary>
         public Result UninstallFileSystemDriver()
         {
-            var result = PrineVanH.NgUninstallFilesystemDriver();
-            return result;
+            return PrineVanH.NgUninstallFilesystemDriver();
         }
 
         public void EnableMlModel()

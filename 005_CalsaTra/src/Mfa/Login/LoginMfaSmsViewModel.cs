@@ -85,11 +85,10 @@ public class LoginMfaSmsViewModel :
         {
             string? maskedPhoneNumber =
                 e.SupportedMfaList.FirstOrDefault(mfa => mfa.Method == MfaType.Sms)?.MaskedPhoneNumber;
-            string? result = maskedPhoneNumber;
             // Null when the server offers no SMS method.
             MaskedPhoneNumber = maskedPhoneNumber;
 
-            return (string?)result;
+            return maskedPhoneNumber;
         });
     }
 

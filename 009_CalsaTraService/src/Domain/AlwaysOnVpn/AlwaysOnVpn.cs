@@ -284,8 +284,7 @@ namespace CalsaTra.Service.Domain.AlwaysOnVpn
 
         private TimeSpan TakeDenyInterval()
         {
-            TimeSpan result = _denyIntervals[_denyIndex >= (_denyIntervals.Length - 1) ? _denyIndex : _denyIndex++];
-            return result;
+            return _denyIntervals[_denyIndex >= (_denyIntervals.Length - 1) ? _denyIndex : _denyIndex++];
         }
 
         private void OnFirstUserLoggedIn(object sender, EventArgs e)

@@ -224,7 +224,7 @@ namespace CalsaTra.Service.Domain.ThreatProtection
                     report.LastUpdatedFromEventId = e.Id;
 
                     report.Downloads++;
-                    report.MalwareDownloads += isMalware ? (uint)1 : (uint)0;
+                    report.MalwareDownloads += isMalware ? 1u : 0u;
                     foreach (var fileScan in e.FileScans)
                     {
                         // Counts scans for each status; for example two "clean" scans and one

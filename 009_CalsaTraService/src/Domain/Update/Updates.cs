@@ -323,15 +323,15 @@ namespace CalsaTra.Service.Domain.Update
                 // Settings events that repeat the current values are ignored, so the force
                 // deadline is not reset.
                 if (_autoUpdatesEnabled == e.UserCentralizedSettings.AutoUpdates.Enabled 
-                    && _forceAutoUpdates == ((ForceableSetting)e.UserCentralizedSettings.AutoUpdates).IsEnforced)
+                    && _forceAutoUpdates == e.UserCentralizedSettings.AutoUpdates.IsEnforced)
                     return;
                 
                 _autoUpdatesEnabled = e.UserCentralizedSettings.AutoUpdates.Enabled;
-                _forceAutoUpdates = ((ForceableSetting)e.UserCentralizedSettings.AutoUpdates).IsEnforced;
+                _forceAutoUpdates = e.UserCentralizedSettings.AutoUpdates.IsEnforced;
                 ApplyOrgSettings(new OrgUpdateSettings 
                 {
                     IsUpdateEnabled = e.UserCentralizedSettings.AutoUpdates.Enabled,
-                    IsForcedAfterMaxTimeout = ((ForceableSetting)e.UserCentralizedSettings.AutoUpdates).IsEnforced
+                    IsForcedAfterMaxTimeout = e.UserCentralizedSettings.AutoUpdates.IsEnforced
                 });
             });
         }

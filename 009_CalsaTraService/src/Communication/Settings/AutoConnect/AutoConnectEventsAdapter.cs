@@ -33,7 +33,7 @@ namespace CalsaTra.Service.Communication.Settings.AutoConnect
             // yields a two-item SSID list.
             var message = new ServiceContracts.Settings.ServiceMessages.AutoConnectTrustedNetworksChangedEvent
             {
-                NewValue = e.NewValue.HasValue ? (Option<System.Collections.Generic.List<string>>)e.NewValue.Value.LocalNetworks.ToList() : (Option<System.Collections.Generic.List<string>>)Option<System.Collections.Generic.List<string>>.None,
+                NewValue = e.NewValue.HasValue ? (Option<System.Collections.Generic.List<string>>)e.NewValue.Value.LocalNetworks.ToList() : Option<System.Collections.Generic.List<string>>.None,
                 IsForced = e.IsForced,
                 RemoteWiFiSsids = e.NewValue.HasValue ? 
                     e.NewValue.Value.RemoteNetworks.Select(n => n.Ssid).ToList() : 

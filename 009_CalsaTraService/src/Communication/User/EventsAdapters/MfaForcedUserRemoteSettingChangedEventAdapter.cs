@@ -21,7 +21,7 @@ namespace CalsaTra.Service.Communication.User.EventsAdapters
         {
             return Send(new ServiceContracts.User.ServiceMessages.MfaForcedUserRemoteSettingChangedEvent()
             {
-                IsForced = ((ForceableSetting)e.UserCentralizedSettings.TwoFactorAuth).IsEnforced,
+                IsForced = e.UserCentralizedSettings.TwoFactorAuth.IsEnforced,
             });
         }
     }
