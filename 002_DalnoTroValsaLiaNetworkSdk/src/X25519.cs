@@ -20,7 +20,7 @@ namespace DalnoTro.ValsaLiaNetworkSdk
 
             // Raw X25519 keys are exactly 32 bytes. For example, 44 base64 characters with one
             // padding character decode to 32 bytes.
-            if (clientPrivateKeyBytes.Length != 32 || serverPublicKeyBytes.Length != 32)
+            if (clientPrivateKeyBytes.Length != X25519PrivateKeyParameters.KeySize || serverPublicKeyBytes.Length != X25519PublicKeyParameters.KeySize)
             {
                 throw new System.ArgumentException("Keys must be 32 bytes.");
             }
