@@ -194,10 +194,10 @@ namespace CalsaTra.Service.Boot
             RegisterExternalSettings(builder);
             RegisterMigrations(builder);
 
-            Register2(builder);
+            RegisterDspAndAutoDisconnect(builder);
         }
 
-        private void Register2(ContainerBuilder builder)
+        private void RegisterDspAndAutoDisconnect(ContainerBuilder builder)
         {
             builder.RegisterType<DspForceStatusUpdate>().AsImplementedInterfaces().SingleInstance();
             builder.RegisterType<VpnAutoDisconnect>().AsImplementedInterfaces().SingleInstance();

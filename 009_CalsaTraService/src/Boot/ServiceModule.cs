@@ -332,7 +332,7 @@ namespace CalsaTra.Service.Boot
             // NcpMessagingClient, because it is the only client registration shown.
             builder.RegisterDecorator<ResendServiceMessagingDecorator, IMessagingClient>();
 
-            Register2(builder);
+            RegisterTimerIpInsightsAndDbMigration(builder);
         }
 
         private void RegisterOpenVpn(ContainerBuilder builder)
@@ -382,7 +382,7 @@ namespace CalsaTra.Service.Boot
                 .SingleInstance();
         }
 
-        private void Register2(ContainerBuilder builder)
+        private void RegisterTimerIpInsightsAndDbMigration(ContainerBuilder builder)
         {
             builder.RegisterType<PeriodicTimer>()
                 .AsImplementedInterfaces();

@@ -145,7 +145,7 @@ namespace CalsaTra.Boot.Modules
                 .SingleInstance();
 
             // This handler is the dialogs-side one. A different type with the same short name is
-            // registered in Register2, and both stay registered under their own interfaces.
+            // registered in RegisterServiceCommunication, and both stay registered under their own interfaces.
             builder.RegisterType<Dialogs.EventsHandlers.ServiceNotRunningHandler>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
@@ -217,7 +217,7 @@ namespace CalsaTra.Boot.Modules
             // Event mappers, messaging, updates and adapters are registered here before the shell
             // and screens. Autofac resolves lazily, so this order groups the registrations and
             // does not decide construction order.
-            Register2(builder);
+            RegisterServiceCommunication(builder);
 
             // Registered both as itself and by interface. Both service forms return the same
             // single instance.
@@ -443,7 +443,7 @@ namespace CalsaTra.Boot.Modules
                 .SingleInstance();
         }
 
-        private static void Register2(ContainerBuilder builder)
+        private static void RegisterServiceCommunication(ContainerBuilder builder)
         {
             // Mappers are registered first. Registration order only matters where two components
             // provide the same service and a single one is resolved, in which case Autofac picks
