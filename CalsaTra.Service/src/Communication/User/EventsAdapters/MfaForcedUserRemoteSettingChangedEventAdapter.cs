@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using CalsaTra.Common.Domain.Events;
-using CalsaTra.Domain.Api.Models;
 using CalsaTra.Domain.User.Events;
 using CalsaTra.Service.Communication.ServiceEvents;
 using CalsaTra.ServiceContracts.User.ServiceMessages;
