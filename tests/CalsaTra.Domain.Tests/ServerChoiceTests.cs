@@ -21,10 +21,10 @@ namespace CalsaTra.Domain.Tests
         private static readonly GeoCoordinate Madrid = GeoCoordinate.Create(40.42, -3.70).Value;
         private static readonly GeoCoordinate Warsaw = GeoCoordinate.Create(52.23, 21.01).Value;
 
-        private static Server S(VpnTechnology t, string ip, GeoCoordinate at = null)
+        private static Server ServerOf(VpnTechnology t, string ip, GeoCoordinate at = null)
             => new() { Technology = t, Ip = IPAddress.Parse(ip), PublicKey = "key", Hostname = ip, GeoCoordinate = at, SplitTunnelRoutesThroughVpn = new Route[0] };
 
-        private static Gateway G(string id, params Server[] servers) => new() { Identifier = id, Name = id, Servers = servers };
+        private static Gateway GatewayOf(string id, params Server[] servers) => new() { Identifier = id, Name = id, Servers = servers };
 
         private static async Task<List<string>> Walk(VpnProtocolSettingSelection setting, VpnTechnology[] history, Gateway gateway,
             IpInsight here = null)
@@ -56,8 +56,8 @@ namespace CalsaTra.Domain.Tests
             return tried;
         }
 
-        private static readonly Gateway AllThree = G("de", S(VpnTechnology.ValsaLia, "10.0.0.1"), S(VpnTechnology.OpenUdp, "10.0.0.2"),
-            S(VpnTechnology.OpenTcp, "10.0.0.3"));
+        private static readonly Gateway AllThree = GatewayOf("de", ServerOf(VpnTechnology.ValsaLia, "10.0.0.1"), ServerOf(VpnTechnology.OpenUdp, "10.0.0.2"),
+            ServerOf(VpnTechnology.OpenTcp, "10.0.0.3"));
 
         public static IEnumerable<object[]> Walks => new[]
         {
@@ -72,7 +72,7 @@ namespace CalsaTra.Domain.Tests
                 "OpenTcp@10.0.0.3 OpenTcp@10.0.0.3 OpenUdp@10.0.0.2 ValsaLia@10.0.0.1 OpenTcp@10.0.0.3" },
             // The chosen protocol is missing from the gateway: the others are the fallback.
             new object[] { VpnProtocolSettingSelection.OpenVpnTcp, new VpnTechnology[0],
-                G("pl", S(VpnTechnology.ValsaLia, "10.0.0.1"), S(VpnTechnology.OpenUdp, "10.0.0.2")),
+                GatewayOf("pl", ServerOf(VpnTechnology.ValsaLia, "10.0.0.1"), ServerOf(VpnTechnology.OpenUdp, "10.0.0.2")),
                 "OpenUdp@10.0.0.2 ValsaLia@10.0.0.1" },
         };
 
@@ -92,16 +92,16 @@ namespace CalsaTra.Domain.Tests
             var queue = await new VpnRetryQueue(new NullLog(), new DistanceServerRatingCalculator(), chooser).Reset(AllThree);
             queue.MoveNext();
 
-            Assert.False(queue.UpdateAndCheckReconnectRequired(G("de", AllThree.Servers.ToArray())).HasValue);
+            Assert.False(queue.UpdateAndCheckReconnectRequired(GatewayOf("de", AllThree.Servers.ToArray())).HasValue);
 
-            var next = queue.UpdateAndCheckReconnectRequired(G("de", S(VpnTechnology.OpenUdp, "10.0.0.2"), S(VpnTechnology.OpenTcp, "10.0.0.3")));
+            var next = queue.UpdateAndCheckReconnectRequired(GatewayOf("de", ServerOf(VpnTechnology.OpenUdp, "10.0.0.2"), ServerOf(VpnTechnology.OpenTcp, "10.0.0.3")));
             Assert.Equal(VpnTechnology.OpenUdp, next.Value.ConnectionAttempt.VpnProtocol);
         }
 
         [Fact]
         public async Task Nearest_server_of_the_protocol_is_tried_first_then_the_next_untried_one()
         {
-            var gateway = G("eu", S(VpnTechnology.OpenUdp, "10.0.0.9", Madrid), S(VpnTechnology.OpenUdp, "10.0.0.8", Warsaw));
+            var gateway = GatewayOf("eu", ServerOf(VpnTechnology.OpenUdp, "10.0.0.9", Madrid), ServerOf(VpnTechnology.OpenUdp, "10.0.0.8", Warsaw));
 
             var tried = await Walk(VpnProtocolSettingSelection.OpenVpnUdp, new VpnTechnology[0], gateway,
                 new IpInsight { Coordinates = Berlin });
@@ -122,10 +122,10 @@ namespace CalsaTra.Domain.Tests
                 {
                     Data = new List<Gateway>
                     {
-                        G("es", S(VpnTechnology.OpenUdp, "10.0.1.1", Madrid)),
-                        G("pl", S(VpnTechnology.OpenUdp, "10.0.2.1", Warsaw)),
-                        G("xx", S(VpnTechnology.OpenUdp, "10.0.3.1")),
-                        G("gone", S(VpnTechnology.Unknown, "10.0.4.1", Berlin)),
+                        GatewayOf("es", ServerOf(VpnTechnology.OpenUdp, "10.0.1.1", Madrid)),
+                        GatewayOf("pl", ServerOf(VpnTechnology.OpenUdp, "10.0.2.1", Warsaw)),
+                        GatewayOf("xx", ServerOf(VpnTechnology.OpenUdp, "10.0.3.1")),
+                        GatewayOf("gone", ServerOf(VpnTechnology.Unknown, "10.0.4.1", Berlin)),
                     }
                 });
             }

@@ -433,7 +433,7 @@ namespace CalsaTra.Common.Infra.Repository
             GetCollection<T>(db).Upsert(db.Mapper.Serialize(id), value);
         }
 
-        private static bool DeleteValue<T, Tkey>(LiteDatabase db, Tkey id) where T : class
+        private static bool DeleteValue<T, TKey>(LiteDatabase db, TKey id) where T : class
         {
             if (typeof(IEnumerable).IsAssignableFrom(typeof(T)))
                 return GetCollection<EnumerableWrapper<T>>(db).Delete(db.Mapper.Serialize(id));

@@ -37,7 +37,7 @@ namespace CalsaTra.Service.Communication.NcpAdapter
         /// </summary>
         public bool InitMustBeAwaitedBeforeAppStart { get; } = true;
 
-        public Task StartAsync(CancellationToken cst)
+        public Task StartAsync(CancellationToken cancellationToken)
         {
             return SyncTask.Run(() =>
             {
@@ -53,7 +53,7 @@ namespace CalsaTra.Service.Communication.NcpAdapter
             });
         }
 
-        public Task StopAsync(CancellationToken cst)
+        public Task StopAsync(CancellationToken cancellationToken)
         {
             return SyncTask.Run(() =>
             {
