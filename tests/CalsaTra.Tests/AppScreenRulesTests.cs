@@ -6,20 +6,24 @@ using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using CalsaTra.Dialogs;
 using CalsaTra.Domain2.AppVersioning;
+using CalsaTra.Domain2.Exceptions;
 using CalsaTra.Domain2.LoginFlow;
 using CalsaTra.Domain2.LoginFlow.Organization;
 using CalsaTra.Domain2.MfaShared;
+using CalsaTra.Domain2.Settings.VpnProtocol;
 using CalsaTra.General.Screens;
 using CalsaTra.Mfa.Login;
 using CalsaTra.Resources;
+using CalsaTra.Settings;
 using CalsaTra.Shell;
 using NSubstitute;
 using IAnalytics = app::CalsaTra.Domain.Analytics.IAnalytics;
 
 namespace CalsaTra.Tests
 {
-    /// <summary>The rules the login and MFA screens and the window switcher rest on.</summary>
+    /// <summary>The rules the login, MFA and settings screens and the window switcher rest on.</summary>
     public class AppScreenRulesTests
     {
         [Fact]
@@ -80,6 +84,27 @@ namespace CalsaTra.Tests
                 OnlyOneActiveWindowType.AppVersionCritical,
                 OnlyOneActiveWindowType.Main,
             }, shown);
+        }
+
+        [Fact]
+        public async Task TryAgainAfterAFailedProtocolChangeSetsTheProtocolAgain()
+        {
+            var setting = Substitute.For<IVpnProtocolSetting>();
+            setting.GetConflict(Arg.Any<VpnProtocolSettingSelection>()).Returns(ProtocolChangeConflict.None);
+            setting.SetVpnProtocol(default, default).ReturnsForAnyArgs(
+                Task.FromException(new OtherDomainException("engine busy")), Task.CompletedTask);
+            var dialogs = Substitute.For<IDialogs>();
+            dialogs.Show(Arg.Any<GeneralDialogViewModel>()).Returns(async call =>
+            {
+                var dialog = call.Arg<GeneralDialogViewModel>();
+                await dialog.PrimaryAction();
+                return (bool?)await dialog.CanCloseAsync();
+            });
+            var screen = new VpnProtocolSettingsViewModel(new RecordingEvents(), new RecordingLog(), Substitute.For<IAnalytics>(), setting, dialogs);
+
+            await screen.SelectProtocol(VpnProtocolSettingSelection.ValsaLia);
+
+            await setting.Received(2).SetVpnProtocol(VpnProtocolSettingSelection.ValsaLia, ProtocolChangeConflict.None);
         }
     }
 }

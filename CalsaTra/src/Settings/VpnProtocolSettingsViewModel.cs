@@ -163,18 +163,18 @@ namespace CalsaTra.Settings
             }
             catch (OtherDomainException)
             {
-                await ShowSomethingWentWrongDialog(protocol);
+                await ShowSomethingWentWrongDialog(protocol, conflict);
 
                 return false;
             }
         }
 
-        private Task ShowSomethingWentWrongDialog(VpnProtocolSettingSelection protocol) => _dialogs.Show<GeneralDialogViewModel>(
+        private Task ShowSomethingWentWrongDialog(VpnProtocolSettingSelection protocol, ProtocolChangeConflict conflict) => _dialogs.Show<GeneralDialogViewModel>(
             new GeneralDialogViewModel(
                 title: () => Texts.ErrorSelectingProtocolTitle,
                 description: () => Texts.ErrorSomethingWentWrongWhileSettingProtocolDescription,
                 primaryButtonText: () => Texts.ButtonTryAgain,
-                primaryButtonAction: () => SelectProtocol(protocol)));
+                primaryButtonAction: () => TrySetProtocol(protocol, conflict)));
 
         private Task ShowUnsupportedConflictDialog(ProtocolChangeConflict conflict) => _dialogs.ShowErrorDefaultDescription(
             () => Texts.ErrorSelectingProtocolTitle,
