@@ -28,6 +28,7 @@ namespace CalsaTra.OsNotifications
 
         public Icon GetLargeIcon(string iconRelativePath)
         {
+            iconRelativePath ??= FallbackIconRelativePath;
             if (_balloonIconsCache.ContainsKey(iconRelativePath) == false)
             {
                 // Not thread-safe: concurrent callers on a new path can both build an icon.
