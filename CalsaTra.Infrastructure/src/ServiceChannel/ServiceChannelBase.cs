@@ -45,7 +45,10 @@ namespace CalsaTra.Infrastructure.ServiceChannel
 
         protected async Task<R> Invoke<R>(Func<T, R> serviceCall)
         {
-            return await CallWithRetry(serviceCall);
+            using (await _asyncLock.LockAsync())
+            {
+                return await CallWithRetry(serviceCall);
+            }
         }
 
         protected async Task Invoke(Action<T> serviceCall)
