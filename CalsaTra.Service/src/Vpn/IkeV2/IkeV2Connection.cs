@@ -83,9 +83,6 @@ namespace CalsaTra.Service.Vpn.IkeV2
         {
             return LogException(() =>
             {
-                // The connection is deleted before it is read, so this query changes tunnel state
-                // as well as reporting it.
-                _ikeV2VpnSdk.DeleteConnection();
                 return (Map(_ikeV2VpnSdk.GetCurrentConnection()), _actionsInitiatorContext.LastInitiatorWindowsUsername);
             }, nameof(GetCurrentConnection));
         }
