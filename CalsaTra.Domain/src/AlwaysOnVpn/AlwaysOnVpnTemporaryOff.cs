@@ -42,7 +42,7 @@ namespace CalsaTra.Domain.AlwaysOnVpn
         public async Task Init()
         {
             var state = await _alwaysOnVpnTemporaryOffAdapter.GetCurrentState();
-            _isOn = state.IsOn;
+            _isOn = state?.IsOn;
 
             if (state != null)
             {
