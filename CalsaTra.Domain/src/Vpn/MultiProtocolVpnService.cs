@@ -60,7 +60,7 @@ namespace CalsaTra.Domain.Vpn
             {
                 // An event must be sent so that the app would not hang
                 StateChanged?.Invoke(this,
-                    new VpnStateEventArgs(VpnState.Disconnected, isUserTermination: true,
+                    new VpnStateEventArgs(VpnState.Disconnected,
                         Option<ConnectionAttemptInfo>.None));
 
                 await Disconnect();
@@ -140,7 +140,7 @@ namespace CalsaTra.Domain.Vpn
                 // entry was added, removed or changed.
                 if (_currentConnection.IsActiveByCurrentOsUser && IsCustomDnsChanged(e.ServerHostnameToCustomDnsMap, oldMap, _currentConnection.ActiveInfo.Hostname))
                 {
-                    OnStateChanged(this, new VpnStateEventArgs(VpnState.Disconnected, isUserTermination: true, _currentConnection.ActiveInfo));
+                    OnStateChanged(this, new VpnStateEventArgs(VpnState.Disconnected, _currentConnection.ActiveInfo));
                 }
             });
         }
