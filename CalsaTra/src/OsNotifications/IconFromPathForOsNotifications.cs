@@ -10,8 +10,8 @@ namespace CalsaTra.OsNotifications
     public class IconFromPathForOsNotifications : IIconFromPath
     {
         /// <summary>
-        /// Pack URI of the icon used when a requested one cannot be read; it must exist, or the
-        /// rethrow below surfaces.
+        /// Pack URI of the icon used when none is given or a requested one cannot be read; it must
+        /// exist, or the rethrow below surfaces.
         /// </summary>
         private const string FallbackIconRelativePath = "/CalsaTra;component/Styles/LogoIcons/app-window.ico";
 
